@@ -1,0 +1,276 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    /// <summary>
+    /// Reads appointments from a desktop Outlook instance through late-bound COM calls, so no
+    /// interop assembly is referenced and every member is looked up by name at run time.
+    /// </summary>
+    public static class OutlookCalendarImporter
+    {
+        public static Activity[] GetEvents( List<OutlookCalendar> outlookCalendars, bool useCategories, 
+            Func<Group> getNewGroup,
+            Func<Activity> getNewActivity,
+            DateTime from,
+            DateTime to)
+        {
+            // Kept outside the try so the finally block can release whichever instance was
+            // attached to or created.
+            object outlook = null;
+            try
+            {
+                try
+                {
+                    // On FileNotFoundException the same lookup is simply repeated once; a second
+                    // failure of that kind propagates to the caller.
+                    try
+                    {
+                        outlook = Marshal.GetActiveObject("Outlook.Application");
+                    }
+                    catch (System.IO.FileNotFoundException)
+                    {
+                        outlook = Marshal.GetActiveObject("Outlook.Application");
+                    }
+                }
+                catch (COMException e)
+                {
+                    // No running instance was found, so a new one is started.
+                    outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                }
+
+                var session = InvokeMember(outlook, "Session", BindingFlags.GetProperty);
+                var events = new List<Activity>();
+                var outlookGroups = new OutlookGroups();
+
+                var ns = InvokeMember(outlook, "GetNamespace", BindingFlags.InvokeMethod, "MAPI");
+
+                try
+                {
+                    var categories = (System.Collections.IEnumerable)InvokeMember(ns, "Categories", BindingFlags.GetProperty);
+                    foreach (var category in categories)
+                    {
+                        var group = getNewGroup();
+                        group.DisplayName = Convert.ToString(InvokeMember(category, "Name", BindingFlags.GetProperty));
+                        group.DisplayKey = group.DisplayName;
+                        group.Color = OutlookGroups.GetCategoryColor((int)InvokeMember(category, "Color", BindingFlags.GetProperty));
+                        group.EntityId = group.DisplayName;
+                        outlookGroups.Add(group);
+                    }
+                    Marshal.ReleaseComObject(categories);
+                }
+                catch (COMException)
+                {
+                }
+
+                // Only appointments lying wholly inside the window pass this filter. The dates are
+                // formatted month-first with literal slashes, e.g. 03/07/2024 14:05:00, whatever
+                // the current culture is.
+                var dateFilter = string.Format("[EndDate] <= \"{0}\" AND [StartDate] >= \"{1}\"", to.ToString(@"MM\/dd\/yyyy HH:mm:ss"), from.ToString(@"MM\/dd\/yyyy HH:mm:ss"));
+
+                foreach (var outlookCalendar in outlookCalendars)
+                {
+                    // A null id selects the default calendar folder (constant 9); any other id is
+                    // looked up through the session.
+                    var folder = outlookCalendar.OutlookCalendarId == null
+                        ? InvokeMember(ns, "GetDefaultFolder", BindingFlags.InvokeMethod, 9)
+                        : InvokeMember(session, "GetFolderFromID", BindingFlags.InvokeMethod, outlookCalendar.OutlookCalendarId);
+                    var calendarItems = InvokeMember(folder, "Items", BindingFlags.InvokeMethod, null);
+
+                    var calendarGroup = getNewGroup();
+                    calendarGroup.Color = outlookCalendar.Color;
+                    calendarGroup.DisplayName = outlookCalendar.Name;
+                    calendarGroup.DisplayKey = calendarGroup.DisplayName;
+                    calendarGroup.EntityId = outlookCalendar.OutlookCalendarId;
+                    // Must be set before this calendar's items are read, so category lookups that
+                    // find no match fall back to this calendar's group.
+                    outlookGroups.SetDefaultGroup(calendarGroup);
+
+                    // Sort and IncludeRecurrences have to come before Restrict for recurring
+                    // occurrences to be expanded in the result.
+                    InvokeMember(calendarItems, "Sort", BindingFlags.InvokeMethod, "[Start]", false);
+                    InvokeMember(calendarItems, "IncludeRecurrences", BindingFlags.SetProperty, true);
+                    var tmpAppointments = InvokeMember(calendarItems, "Restrict", BindingFlags.InvokeMethod, dateFilter);
+
+                    var appointments = InvokeMember(tmpAppointments, "GetFirst", BindingFlags.InvokeMethod, null);
+                    var subjectGroups = new Dictionary<string, Group>();
+                    while (appointments != null)
+                    {
+                        var startDate = (DateTime)InvokeMember(appointments, "Start", BindingFlags.GetProperty, null);
+                        var endDate = (DateTime)InvokeMember(appointments, "End", BindingFlags.GetProperty, null);
+                        var isRecurring = (bool)InvokeMember(appointments, "IsRecurring", BindingFlags.GetProperty, null);
+
+                        // A non-recurring item is kept only if it overlaps the window and has a
+                        // positive length; zero-length or inverted items are dropped.
+                        var isInRange = !isRecurring && startDate <= to && endDate >= from && startDate < endDate;
+                        // Recurring items skip the overlap test and are kept whenever they start
+                        // on or before the day of the window start.
+                        if (isInRange || (isRecurring && startDate.Date <= from.Date))
+                        {
+                            var subject = Convert.ToString(InvokeMember(appointments, "Subject", BindingFlags.GetProperty, null));
+                            var location = Convert.ToString(InvokeMember(appointments, "Location", BindingFlags.GetProperty, null));
+                            var itemId = Convert.ToString(InvokeMember(appointments, "EntryID", BindingFlags.GetProperty, null));
+                            var body = Convert.ToString(InvokeMember(appointments, "Body", BindingFlags.GetProperty, null));
+
+                            var evnt = getNewActivity();
+                            evnt.EntityId = itemId;
+                            evnt.Title = subject + (string.IsNullOrEmpty(location) ? "" : " (" + location + ")");
+                            var appointmentCategory = Convert.ToString(InvokeMember(appointments, "Categories", BindingFlags.GetProperty, null));
+
+                            if (useCategories)
+                            {
+                                evnt.Group = outlookGroups.GetGroup(appointmentCategory);
+                            }
+                            else
+                            {
+                                var cat = subject;
+                                // Subjects are matched ignoring case, so "Standup" and "standup"
+                                // share one group, named after whichever appears first.
+                                if (!subjectGroups.ContainsKey(cat.ToLower()))
+                                {
+                                    var newGroup = getNewGroup();
+                                    newGroup.DisplayName = cat;
+                                    newGroup.DisplayKey = newGroup.DisplayName;
+                                    // The color is derived from the subject's hash, so the same
+                                    // subject gets the same color within one run.
+                                    newGroup.Color = cat.GetHashCode();
+                                    newGroup.EntityId = cat;
+                                    subjectGroups[cat.ToLower()] = newGroup;
+                                }
+                                evnt.Group = subjectGroups[cat.ToLower()];
+                            }
+
+                            evnt.Notes = body;
+                            // A recurring item is stretched across the whole requested window
+                            // instead of using its own times.
+                            if (isRecurring)
+                            {
+                                evnt.StartDate = from;
+                                evnt.EndDate = to;
+                                evnt.PartiallyVisible = false;
+                            }
+                            else
+                            {
+                                // Clamped to the window: an item from 08:00 to 12:00 with a window
+                                // from 09:00 to 17:00 becomes 09:00 to 12:00.
+                                evnt.StartDate = (from > startDate ? from : startDate);
+                                evnt.EndDate = (to < endDate ? to : endDate);
+                            }
+                            events.Add(evnt);
+                        }
+
+                        // Released before GetNext so only one item's COM reference is held at a
+                        // time.
+                        Marshal.ReleaseComObject(appointments);
+                        appointments = InvokeMember(tmpAppointments, "GetNext", BindingFlags.InvokeMethod, null);
+                    }
+                    Marshal.ReleaseComObject(calendarItems);
+                    Marshal.ReleaseComObject(folder);
+                }
+
+                Marshal.ReleaseComObject(ns);
+                Marshal.ReleaseComObject(session);
+                return events.ToArray();
+            }
+            finally
+            {
+                if (outlook != null)
+                {
+                    Marshal.ReleaseComObject(outlook);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Always starts or attaches through CreateInstance, unlike GetEvents, and returns every
+        /// folder whose default item type is appointments.
+        /// </summary>
+        public static List<OutlookCalendarFolder> GetAllCalendarFolders()
+        {
+            object outlook = null;
+            try
+            {
+                outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                var session = InvokeMember(outlook, "Session", BindingFlags.GetProperty);
+                var folders = InvokeMember(session, "Folders", BindingFlags.GetProperty);
+
+                var outlookCalendars = new List<OutlookCalendarFolder>();
+                AddFolders(outlookCalendars, "", folders, 0);
+                Marshal.ReleaseComObject(session);
+                Marshal.ReleaseComObject(folders);
+                return outlookCalendars;
+            }
+            finally
+            {
+                if (outlook != null)
+                {
+                    Marshal.ReleaseComObject(outlook);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Walks the folder tree depth first, recording each folder's path as parent and name
+        /// joined by backslashes.
+        /// </summary>
+        static void AddFolders(List<OutlookCalendarFolder> outlookCalendars, string parent, object folders, int level)
+        {
+            var subFolder = InvokeMember(folders, "GetFirst", BindingFlags.InvokeMethod, null);
+            while (subFolder != null)
+            {
+                try
+                {
+                    var type = InvokeMember(subFolder, "DefaultItemType", BindingFlags.GetProperty);
+                    var name = InvokeMember(subFolder, "Name", BindingFlags.GetProperty);
+                    var folderName = (String.IsNullOrEmpty(parent))
+                        ? Convert.ToString(name)
+                        : parent + @"\" + name;
+                    const int olAppointmentItem = 1;
+                    if ((int) type == olAppointmentItem)
+                    {
+                        var entryId = InvokeMember(subFolder, "EntryID", BindingFlags.GetProperty);
+                        outlookCalendars.Add(
+                            new OutlookCalendarFolder
+                            {
+                                Name = folderName,
+                                OutlookCalendarId = Convert.ToString(entryId)
+                            });
+                    }
+
+                    var subFolders = InvokeMember(subFolder, "Folders", BindingFlags.GetProperty);
+                    // Below the first two levels, only calendar folders are descended into, which
+                    // limits how deep the walk goes through mail folders.
+                    if ((int) type == olAppointmentItem || level <= 1)
+                    {
+                        AddFolders(outlookCalendars, folderName, subFolders, level + 1);
+                    }
+                    Marshal.ReleaseComObject(subFolders);
+                }
+                catch (Exception exception)
+                {
+                    //keep looking for other folders, in error case:
+                }
+                finally
+                {
+                    Marshal.ReleaseComObject(subFolder);
+                    // Runs in finally so that a folder which throws does not stop the walk over
+                    // its siblings.
+                    subFolder = InvokeMember(folders, "GetNext", BindingFlags.InvokeMethod, null);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Late-bound call on a COM object; args are passed straight through, so a lone null
+        /// becomes a null argument array.
+        /// </summary>
+        private static object InvokeMember(object target, string name, BindingFlags bindingFlags, params object[] args)
+        {
+            return target.GetType().InvokeMember(name, bindingFlags, null, target, args);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
+{
+    /// <summary>
+    /// Server connection data stored for a timeline
+    /// </summary>
+    public class SourceServerDocument
+    {
+        /// <summary>
+        /// Gets or sets a value indicating whether the connection to the server is paused
+        /// </summary>
+        public bool IsPaused { get; set; }
+        /// <summary>
+        /// Gets or sets the Id of the server
+        /// </summary>
+        public int ServerId { get; set; }
+    }
+}

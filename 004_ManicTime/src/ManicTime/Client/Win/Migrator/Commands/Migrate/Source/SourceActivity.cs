@@ -1,0 +1,93 @@
+using System;
+
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
+{
+	/// <summary>
+	/// One activity row from the old database. TextData is the optional XML payload read by
+	/// SourceEntityTextDataHelper. GroupId and GroupListId may be null, and the start and end times
+	/// are not checked against each other.
+	/// </summary>
+	public class SourceActivity
+	{
+		private readonly int activityId;
+
+		private readonly string displayName;
+
+		private readonly int? groupId;
+
+		private readonly int? groupListId;
+
+		private readonly DateTimeOffset startTime;
+
+		private readonly DateTimeOffset endTime;
+
+		private readonly string textData;
+
+		public int ActivityId
+		{
+			get
+			{
+				return this.activityId;
+			}
+		}
+
+		public string DisplayName
+		{
+			get
+			{
+				return this.displayName;
+			}
+		}
+
+		public int? GroupId
+		{
+			get
+			{
+				return this.groupId;
+			}
+		}
+
+		public int? GroupListId
+		{
+			get
+			{
+				return this.groupListId;
+			}
+		}
+
+		public DateTimeOffset StartTime
+		{
+			get
+			{
+				return this.startTime;
+			}
+		}
+
+		public DateTimeOffset EndTime
+		{
+			get
+			{
+				return this.endTime;
+			}
+		}
+
+		public string TextData
+		{
+			get
+			{
+				return this.textData;
+			}
+		}
+
+		public SourceActivity(int activityId, string displayName, int? groupId, int? groupListId, DateTimeOffset startTime, DateTimeOffset endTime, string textData)
+		{
+			this.activityId = activityId;
+			this.displayName = displayName;
+			this.groupId = groupId;
+			this.groupListId = groupListId;
+			this.startTime = startTime;
+			this.endTime = endTime;
+			this.textData = textData;
+		}
+	}
+}

@@ -1,0 +1,16 @@
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
+{
+    /// <summary>
+    /// Statistics row tied to a statistics group and, when TimelineId is set, a timeline.
+    /// </summary>
+    public class SourceDbStatistics
+    {
+        public int StatisticsId { get; set; }
+        public string Name { get; set; }
+        public int Color { get; set; }
+        public bool IsVisible { get; set; }
+        public string StatisticsType { get; set; }
+        public int StatisticsGroupId { get; set; }
+        public int? TimelineId { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+internal static class Module1
+{
+    private static void Main()
+    {
+    }
+}

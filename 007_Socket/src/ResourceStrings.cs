@@ -1,0 +1,49 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+internal sealed class ResourceStrings
+{
+    private delegate string StringLookupDelegate(int p0);
+
+    private sealed class StringTable
+    {
+        private static readonly StringLookupDelegate resourceNameProvider = XorTransform;
+
+        public static readonly StringTable Instance = new StringTable();
+
+        private readonly Dictionary<int, string> entries;
+
+        private StringTable()
+        {
+            MemoryStream stream = y.ea(typeof(StringTable).GetTypeInfo().Assembly.GetManifestResourceStream(resourceNameProvider(0)));
+            long length = stream.Length;
+            BinaryReader reader = new BinaryReader(stream);
+            entries = new Dictionary<int, string>();
+            while (stream.Position < length)
+            {
+                entries.Add(((int)stream.Position + 1) ^ 4841, reader.ReadString());
+            }
+        }
+
+        public string GetEntry(int e)
+        {
+            return entries[e];
+        }
+    }
+
+    public static string GetString(int e)
+    {
+        return StringTable.Instance.GetEntry(e);
+    }
+
+    public static string XorTransform(int e)
+    {
+        char[] chars = "èöòýÖ".ToCharArray();
+        for (int i = chars.Length - 1; i >= 0; i--)
+        {
+            chars[i] = (char)(chars[i] ^ 158 ^ e);
+        }
+        return new string(chars);
+    }
+}
