@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using Oblatix.ManicTime.Client.Exchange365WebService;
+using Finkit.ManicTime.Client.Exchange365WebService;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {

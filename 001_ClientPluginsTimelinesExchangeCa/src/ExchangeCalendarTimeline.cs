@@ -1,4 +1,4 @@
-using Oblatix.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Plugins.Timelines;
 using System;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar

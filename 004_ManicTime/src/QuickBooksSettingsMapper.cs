@@ -1,6 +1,6 @@
 using System.Threading;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport;
 using Shared.Storage.QuickBooksSettings;
 
 /// <summary>

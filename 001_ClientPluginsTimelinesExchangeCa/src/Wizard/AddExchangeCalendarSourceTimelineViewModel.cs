@@ -1,15 +1,15 @@
 using System;
 using System.Threading.Tasks;
 using System.Windows;
-using Oblatix.ManicTime.Plugins;
-using Oblatix.ManicTime.Plugins.Activities;
-using Oblatix.ManicTime.Plugins.Groups;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Servers.Repositories;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using ClientPlugins.Timelines.ExchangeCalendar.Properties;
-using Oblatix.ManicTime.Shared.ObjectBuilding;
+using Finkit.ManicTime.Shared.ObjectBuilding;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {

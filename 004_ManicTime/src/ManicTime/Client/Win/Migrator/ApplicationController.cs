@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 using ManicTime.Client.Win.Migrator.CommandLineParsing;
 using ManicTime.Client.Win.Migrator.Processes;
 using ManicTime.Client.Win.Migrator.Utils;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.StartupServices;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.StartupServices;
 
 namespace ManicTime.Client.Win.Migrator
 {

@@ -1,9 +1,9 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Autofac;
-using Oblatix.ManicTime.Shared;
-using Oblatix.ManicTime.Shared.AppSettings;
-using Oblatix.ManicTime.Utils;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Utils;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.Moves;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;

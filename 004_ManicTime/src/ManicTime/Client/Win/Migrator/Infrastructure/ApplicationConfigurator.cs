@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Reflection;
 using Autofac;
 using Autofac.Builder;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Ioc;
 using Shared.Storage.Sqlite;
 
 namespace ManicTime.Client.Win.Migrator.Infrastructure

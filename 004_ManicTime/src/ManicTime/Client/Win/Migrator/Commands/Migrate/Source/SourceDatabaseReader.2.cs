@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Oblatix.ManicTime.Shared.Database;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.Database;
+using Finkit.ManicTime.Shared.Logging;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.QuickBooksExport;

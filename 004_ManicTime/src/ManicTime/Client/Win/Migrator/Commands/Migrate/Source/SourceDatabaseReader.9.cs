@@ -3,7 +3,7 @@
 using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
-using Oblatix.ManicTime.Common.Extensions;
+using Finkit.ManicTime.Common.Extensions;
 using global::ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server;
 using Newtonsoft.Json;
 using Shared.Storage.Sqlite;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Data.SqlServerCe;
 using System.Threading;
 using Autofac;
-using Oblatix.ManicTime.Shared.Database;
+using Finkit.ManicTime.Shared.Database;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.BlacklistItems;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Entry;

@@ -1,4 +1,4 @@
-using Oblatix.ManicTime.Shared.TimeSheet;
+using Finkit.ManicTime.Shared.TimeSheet;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
 {

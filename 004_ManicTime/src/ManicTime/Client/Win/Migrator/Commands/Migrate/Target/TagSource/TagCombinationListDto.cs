@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
 
     /// <summary>
     /// A tag combination list as stored in the document database, keyed by its list id together

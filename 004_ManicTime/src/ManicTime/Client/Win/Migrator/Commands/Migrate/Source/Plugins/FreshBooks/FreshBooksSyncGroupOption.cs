@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.FreshBooks
 {
     [XmlType(TypeName = "FreshBooksSyncGroupOption")]
     public enum FreshBooksSyncGroupOption

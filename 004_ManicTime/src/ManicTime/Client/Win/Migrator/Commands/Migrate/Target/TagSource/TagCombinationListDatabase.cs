@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
     using System.Threading;
     using System.Threading.Tasks;
     using global::Shared.Storage.DocumentDb;

@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
 
     /// <summary>
     /// One combination of tags with its notes; neither array nor notes is copied or checked for

@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.AutoTagTimeline.Dto
 {
     [XmlType(TypeName = "ATTPTimelineParsingResultType")]
     public enum AutoTagType

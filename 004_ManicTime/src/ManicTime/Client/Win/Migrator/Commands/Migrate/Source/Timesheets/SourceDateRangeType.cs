@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
 {
     /// <summary>
     /// Numbers are fixed explicitly because stored settings may hold them; never renumber or reuse

@@ -3,13 +3,13 @@ using System.Linq;
 using System.Resources;
 using System.Threading;
 using System.Threading.Tasks;
-using CyveTor.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Databases.Sql.Timelines.Dto;
 using Shared.Storage.DocumentDb;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.Core
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
 {
     public partial class TargetCoreDatabase
     {

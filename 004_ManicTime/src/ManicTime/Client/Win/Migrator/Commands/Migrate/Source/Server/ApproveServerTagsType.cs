@@ -1,6 +1,6 @@
 using System.ComponentModel;
 
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Source.Server
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
 {
     /// <summary>
     /// No XML attributes here, so serialized settings use member names; renaming a member breaks

@@ -1,4 +1,4 @@
-namespace CyveTor.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
+namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
 
     /// <summary>
     /// Carries the server id for a tag source into the new storage; the value is stored exactly as
