@@ -189,6 +189,7 @@ namespace Plugins.CustomTitle
                 this.DeWatcher();
                 this.watcher = new CustomTitleFileWatcher(this.CommonRulesFilePath);
                 this.watcher.Changed += new EventHandler(watcher_Changed);
+                this.watcher.Start();
             }
             catch (Exception e)
             {
@@ -202,7 +203,7 @@ namespace Plugins.CustomTitle
             if (watcher != null)
             {
                 this.watcher.Changed -= new EventHandler(this.watcher_Changed);
-                this.watcher.Dispose();
+                this.watcher.Stop();
                 this.watcher = null;
             }
         }

@@ -26,7 +26,7 @@ namespace Plugins.CustomTitle
             // Moves a settings file from the older location into the per-user rules path before
             // the starter file is created, so migrated content takes precedence over the starter
             // text.
-            CopyFile(Path.Combine(appSettingsSnapshot.GetLocalAppDataDir(), @"Plugins\CustomTitle.config"), this.customTitleRetreiver.GetLocalRulesFilePath());
+            CopyFile(Path.Combine(appSettingsSnapshot.GetLocalAppDataDir(), "Plugins", "CustomTitle.config"), this.customTitleRetreiver.GetLocalRulesFilePath());
             CreateRulesFileIfMissing(this.customTitleRetreiver.GetLocalRulesFilePath());
             serviceRegistry.RegisterInstance<IDocumentRetreiver>(this.customTitleRetreiver);
         }

@@ -27,7 +27,8 @@ namespace ExampleHost
             }
             catch (TargetInvocationException e)
             {
-                Console.WriteLine("error: " + e.InnerException);
+                for (var error = e.InnerException; error != null; error = error.InnerException)
+                    Console.WriteLine("error: " + error.GetType().Name + ": " + error.Message);
                 return 1;
             }
         }
