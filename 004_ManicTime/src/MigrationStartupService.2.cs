@@ -4,6 +4,7 @@ using Finkit.ManicTime.Shared.StartupServices;
 
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timing;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.Moves;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Server;
@@ -25,7 +26,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// nothing.
 	/// </summary>
 	private void UpdateSettingsVersion(ref DynamicSettings settings, CancellationToken cancellationToken) {
-		using (TimeLogger.Instance.StartDebug("GetDayFavoritesCountFromSourceDatabase")) {
+		using (Operation.Time("GetDayFavoritesCountFromSourceDatabase")) {
 			var dayFavoritesCount = sourceDatabaseReader.GetDayFavoritesCountFromSourceDatabase(cancellationToken);
 			if (dayFavoritesCount == null || dayFavoritesCount == 0)
 				return;
@@ -39,7 +40,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// apart from the others. If the source has no servers, the settings are left unchanged.
 	/// </summary>
 	private void MigrateSettings(MigrationInfo migrationInfo, ref DynamicSettings settings, CancellationToken cancellationToken) {
-		using (TimeLogger.Instance.StartDebug("ReadSettingsServers")) {
+		using (Operation.Time("ReadSettingsServers")) {
 			var result = sourceDatabaseReader.ReadSettingsServers(sourceSnapshotCache, migrationInfo, cancellationToken);
 			var appUsageDefaultCategoryRuleId = result.Item1;
 			var settingsServers = result.Item2;
@@ -48,7 +49,7 @@ internal partial class MigrationStartupService : IStartupService
 
 			// Done before the settings are written, so the target server id is updated even if the
 			// Apps lookup below throws.
-			migrationInfo.UpdateTargetServerId(appUsageDefaultCategoryRuleId);
+			migrationInfo.SetPrimaryServer(appUsageDefaultCategoryRuleId);
 
 			// First throws when the list is non-empty but has no Apps entry, so a source without
 			// one stops the migration here.
@@ -68,16 +69,16 @@ internal partial class MigrationStartupService : IStartupService
 		Dictionary<string, int> primaryFolderIdsByKeys,
 		CancellationToken cancellationToken) {
 
-		using (TimeLogger.Instance.StartDebug("GetDocumentFoldersFromSourceDatabase")) {
+		using (Operation.Time("GetDocumentFoldersFromSourceDatabase")) {
 			// Dispatches on the schema name. Only the document and computer-usage change logs have
 			// groups to import, and every other schema yields an empty array.
 			if (primaryKeyHash == ChangeLogSchemas.Document.Definition.Name) {
-				var keys = new[] { DocumentFolderKeys.WebSites.KeyHash, DocumentFolderKeys.Files.KeyHash };
-				var folders = sourceDatabaseReader.GetDocumentFoldersFromSourceDatabase(keys, cancellationToken).ToDictionary(x => x.Id);
+				var keys = new[] { DocumentFolderKeys.WebSites, DocumentFolderKeys.Files };
+				var folders = sourceDatabaseReader.GetFolders(keys, cancellationToken).ToDictionary(x => x.FolderId);
 
 				// Every expected key must exist in the source. Reporting all absent keys at once
 				// names each one in a single error instead of failing one by one.
-				var missingKeys = keys.Where(x => folders.Values.Any(f => f.KeyHash == x) == false).Select(DocumentFolderKeys.GetDisplayKeyFromKeyHash).ToArray();
+				var missingKeys = keys.Where(x => folders.Values.Any(f => f.Key == x) == false).Select(DocumentFolderKeys.GetDisplayKeyFromKeyHash).ToArray();
 				if (missingKeys.Any())
 					throw new InvalidOperationException($"Could not find keys: {string.Join(", ", missingKeys)} in source database");
 
@@ -89,8 +90,8 @@ internal partial class MigrationStartupService : IStartupService
 
 				// Iterates in the order of keys, not in dictionary order, so the output groups
 				// keep a fixed order, for example WebSites before Files.
-				foreach (var folder in keys.Select(x => folders.Values.First(f => f.KeyHash == x))) {
-					TryImportFolder(primaryKeyHash, folder.Id, primaryGroupIdMappings, folders, dstGroups, ref sequence, ref idAllocFromSequence);
+				foreach (var folder in keys.Select(x => folders.Values.First(f => f.Key == x))) {
+					TryImportFolder(primaryKeyHash, folder.FolderId, primaryGroupIdMappings, folders, dstGroups, ref sequence, ref idAllocFromSequence);
 				}
 
 				return dstGroups.ToArray();
@@ -98,14 +99,14 @@ internal partial class MigrationStartupService : IStartupService
 
 			if (primaryKeyHash == ChangeLogSchemas.ComputerUsage.Definition.Name) {
 				var keys = new[] {
-					ComputerUsageKeys.Active.KeyHash,
-					ComputerUsageKeys.Away.KeyHash,
-					ComputerUsageKeys.SessionLocked.KeyHash,
-					ComputerUsageKeys.PowerOff.KeyHash
+					ComputerUsageKeys.Active,
+					ComputerUsageKeys.Away,
+					ComputerUsageKeys.SessionLocked,
+					ComputerUsageKeys.PowerOff
 				};
-				var groups = sourceDatabaseReader.GetComputerUsageGroupsFromSourceDatabase(keys, cancellationToken).ToDictionary(x => x.Id);
+				var groups = sourceDatabaseReader.GetGroups(keys, cancellationToken).ToDictionary(x => x.GroupId);
 
-				var missingKeys = keys.Where(x => groups.Values.Any(g => g.KeyHash == x) == false).Select(ComputerUsageKeys.GetDisplayKeyFromKeyHash).ToArray();
+				var missingKeys = keys.Where(x => groups.Values.Any(g => g.Key == x) == false).Select(ComputerUsageKeys.GetDisplayKeyFromKeyHash).ToArray();
 				if (missingKeys.Any())
 					throw new InvalidOperationException($"Could not find keys: {string.Join(", ", missingKeys)} in source database");
 
@@ -116,8 +117,8 @@ internal partial class MigrationStartupService : IStartupService
 				// Only groups with a key hash that are not yet mapped are candidates, so groups
 				// imported earlier are not fetched again.
 				var additionalGroupIds = groups.Values
-					.Where(x => x.KeyHash != null)
-					.Select(x => x.Id)
+					.Where(x => x.Key != null)
+					.Select(x => x.GroupId)
 					.Distinct()
 					.Where(x => primaryGroupIdMappings.ContainsKey(x) == false)
 					.ToArray();
@@ -125,13 +126,14 @@ internal partial class MigrationStartupService : IStartupService
 				var additionalSourceFolders = new Dictionary<int, SourceFolder>();
 				if (additionalGroupIds.Any()) {
 
-					var results = sourceDatabaseReader.GetComputerUsageFoldersFromSourceDatabase(additionalGroupIds, cancellationToken);
+					var results = sourceDatabaseReader.GetFolders(additionalGroupIds, cancellationToken);
 
-					additionalSourceFolders.AddRange(results.ToDictionary(x => x.Id));
+					foreach (var result in results)
+						additionalSourceFolders.Add(result.FolderId, result);
 				}
 
-				foreach (var group in keys.Select(x => groups.Values.First(g => g.KeyHash == x))) {
-					ReadComputerUsageGroup(primaryKeyHash, primarySchema, group.Id,
+				foreach (var group in keys.Select(x => groups.Values.First(g => g.Key == x))) {
+					TryImportSingleGroup(primaryKeyHash, primarySchema, group.GroupId,
 						primaryGroupIdMappings, primaryFolderIdMappings, primaryFolderKeys,
 						groups, additionalSourceFolders, dstGroups, primaryFolderIdsByKeys,
 						ref sequence, ref idAllocFromSequence);
@@ -155,11 +157,11 @@ internal partial class MigrationStartupService : IStartupService
 		int idAllocFromSequence,
 		CancellationToken cancellationToken) {
 
-		using (TimeLogger.Instance.StartDebug("GetFoldersFromSourceDatabase")) {
-			var folders = sourceDatabaseReader.GetFoldersFromSourceDatabase(groupId, cancellationToken).ToArray();
+		using (Operation.Time("GetFoldersFromSourceDatabase")) {
+			var folders = sourceDatabaseReader.GetFolders(groupId, cancellationToken).ToArray();
 
 			var folderIds = folders
-				.Select(x => x.Id)
+				.Select(x => x.FolderId)
 				.Distinct()
 				.Where(x => primaryGroupIdMappings.ContainsKey(x) == false)
 				.ToArray();
@@ -172,8 +174,8 @@ internal partial class MigrationStartupService : IStartupService
 			var dstGroups = new List<Change>();
 
 			foreach (var folder in folders) {
-				TryImportFolder(primaryKeyHash, folder.Id, primaryGroupIdMappings,
-					folders.Where(x => folderIds.Contains(x.Id)).ToDictionary(x => x.Id),
+				TryImportFolder(primaryKeyHash, folder.FolderId, primaryGroupIdMappings,
+					folders.Where(x => folderIds.Contains(x.FolderId)).ToDictionary(x => x.FolderId),
 					dstGroups, ref sequence, ref idAllocFromSequence);
 			}
 

@@ -6,6 +6,7 @@ using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.Logging;
 using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
@@ -33,10 +34,10 @@ internal partial class MigrationStartupService : IStartupService
         var groupLists = new Dictionary<int, SourceGroupList>();
         if(groupListIdsToLoad.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetGroupLists(groupListIdsToLoad, cancellationToken), groupList => groupLists.Add(groupList.Id, groupList));
+            EnumerableHelper.Each(sourceDatabaseReader.GetGroupLists(groupListIdsToLoad, cancellationToken), groupList => groupLists.Add(groupList.GroupListId, groupList));
             var missingGroupListIds = groupListIdsToLoad.Where(id => !groupLists.ContainsKey(id)).ToArray();
             if(missingGroupListIds.Any())
-                Logger.Warn(ResourceStrings.Get(26673) + string.Join(ResourceStrings.Get(26744), missingGroupListIds) + ResourceStrings.Get(26749));
+                MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(26673) + string.Join(ResourceStrings.GetString(26744), missingGroupListIds) + ResourceStrings.GetString(26749)));
         }
 
         cancellationToken.ThrowIfCancellationRequested();
@@ -53,10 +54,10 @@ internal partial class MigrationStartupService : IStartupService
         var groups = new Dictionary<int, SourceGroup>();
         if(groupIdsToLoad.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetGroups(groupIdsToLoad, cancellationToken), group => groups.Add(group.Id, group));
+            EnumerableHelper.Each(sourceDatabaseReader.GetGroups(groupIdsToLoad, cancellationToken), group => groups.Add(group.GroupId, group));
             var missingGroupIds = groupIdsToLoad.Where(id => !groups.ContainsKey(id)).ToArray();
             if(missingGroupIds.Any())
-                Logger.Warn(ResourceStrings.Get(26697) + string.Join(ResourceStrings.Get(26744), missingGroupIds) + ResourceStrings.Get(26749));
+                MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(26697) + string.Join(ResourceStrings.GetString(26744), missingGroupIds) + ResourceStrings.GetString(26749)));
         }
 
         cancellationToken.ThrowIfCancellationRequested();
@@ -72,10 +73,10 @@ internal partial class MigrationStartupService : IStartupService
         var folders = new Dictionary<int, SourceFolder>();
         if(folderIdsToLoad.Any())
         {
-            EnumerableHelper.Each(sourceDatabaseReader.GetFolders(folderIdsToLoad, cancellationToken), folder => folders.Add(folder.Id, folder));
+            EnumerableHelper.Each(sourceDatabaseReader.GetFolders(folderIdsToLoad, cancellationToken), folder => folders.Add(folder.FolderId, folder));
             var missingFolderIds = folderIdsToLoad.Where(id => !folders.ContainsKey(id)).ToArray();
             if(missingFolderIds.Any())
-                Logger.Warn(ResourceStrings.Get(26737) + string.Join(ResourceStrings.Get(26744), missingFolderIds) + ResourceStrings.Get(26749));
+                MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(26737) + string.Join(ResourceStrings.GetString(26744), missingFolderIds) + ResourceStrings.GetString(26749)));
         }
 
         var changes = new List<Change>();
@@ -110,7 +111,7 @@ internal partial class MigrationStartupService : IStartupService
             changes.Add(change);
             // Source activity ids are recorded only for the application schema.
             if(schemaType.Key.Name == ChangeLogSchemas.Application.Key.Name)
-                activityIds.Add(activity.Id, change.EntityId);
+                activityIds.Add(activity.ActivityId, change.EntityId);
         }
 
         return changes.ToArray();
@@ -136,14 +137,14 @@ internal partial class MigrationStartupService : IStartupService
         var values = CreateGroupListValues(sourceGroupList, groupIds);
         // The group list's key value is its new group ids joined into one string, so two source
         // lists with the same groups in the same order map to one new entity.
-        var groupIdesString = string.Join(ResourceStrings.Get(26684), values.GetValue<int[]>(schemaType.Entities[EntityTypes.GroupList].KeyPropertyName));
+        var groupIdesString = string.Join(ResourceStrings.GetString(26684), values.GetValue<int[]>(schemaType.Entities[EntityTypes.GroupList].KeyPropertyName));
         if(groupListsByHashCode.ContainsKey(groupIdesString))
         {
             var currentItemId = groupListsByHashCode[groupIdesString];
             // Removing the list from the pending set makes the next activity with the same list
             // take the mapped path above instead of importing it again.
-            groupLists.Remove(sourceGroupList.Id);
-            groupListIds.Add(sourceGroupList.Id, currentItemId);
+            groupLists.Remove(sourceGroupList.GroupListId);
+            groupListIds.Add(sourceGroupList.GroupListId, currentItemId);
             return true;
         }
 
@@ -152,8 +153,8 @@ internal partial class MigrationStartupService : IStartupService
         var change = new Change(randomSequence, EntityTypes.GroupList, maxId, values);
         changes.Add(change);
         groupListsByHashCode.Add(groupIdesString, change.EntityId);
-        groupLists.Remove(sourceGroupList.Id);
-        groupListIds.Add(sourceGroupList.Id, change.EntityId);
+        groupLists.Remove(sourceGroupList.GroupListId);
+        groupListIds.Add(sourceGroupList.GroupListId, change.EntityId);
         return true;
     }
 
@@ -170,8 +171,8 @@ internal partial class MigrationStartupService : IStartupService
         var change = new Change(randomSequence, EntityTypes.Folder, maxId, CreateFolderValues(databaseName, sourceFolder));
         changes.Add(change);
         // Removed from the pending set so that a folder shared by several groups is written once.
-        folders.Remove(sourceFolder.Id);
-        folderIds.Add(sourceFolder.Id, change.EntityId);
+        folders.Remove(sourceFolder.FolderId);
+        folderIds.Add(sourceFolder.FolderId, change.EntityId);
         return true;
     }
 

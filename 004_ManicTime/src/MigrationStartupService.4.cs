@@ -15,7 +15,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Logging;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timing;
 
 internal partial class MigrationStartupService : IStartupService
 {
@@ -27,14 +27,14 @@ internal partial class MigrationStartupService : IStartupService
     {
         var migrationInfo = new MigrationInfo();
         await this.InitializeAsync(cancellationToken).ConfigureAwait(false);
-        await this.MigrateAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+        await this.Migrate(migrationInfo, cancellationToken).ConfigureAwait(false);
         await this.LoadTimelinesAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
         await this.ImportStatisticsForMigrationAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
         await this.FinalizeMigrationAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
 
         // This is reached only if every step completed. An exception or cancellation leaves the
         // migrated flag unset.
-        MigrationInfo.SetMigrated(true);
+        MigrationResult.Completed = true;
         return StartupServiceStartResult.Success;
     }
 
@@ -44,9 +44,9 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private async Task InitializeAsync(CancellationToken cancellationToken)
     {
-        using (DbTransactions.Begin(ResourceStrings.dar(26626), null))
+        using (Operation.Time(ResourceStrings.GetString(26626)))
         {
-            var sourceSettings = this.sourceDatabaseReader.ReadSettings(cancellationToken);
+            var sourceSettings = this.sourceDatabaseReader.GetDatabaseSettings(cancellationToken);
             // No saved settings means no source files get recorded. StartAsync still runs the
             // remaining steps.
             if (sourceSettings == null)
@@ -67,7 +67,7 @@ internal partial class MigrationStartupService : IStartupService
                     // transaction fails, this setting stays saved.
                     using (var settingsUpdater = await this.globalAppSettings.BeginUpdateAsync(cancellationToken).ConfigureAwait(false))
                     {
-                        settingsUpdater.Set(ResourceStrings.dar(26868), sourceSettings.ViewPath);
+                        settingsUpdater.Set(ResourceStrings.GetString(26868), sourceSettings.ViewPath);
                         await settingsUpdater.SaveAsync(cancellationToken).ConfigureAwait(false);
                     }
                 }
@@ -112,7 +112,7 @@ internal partial class MigrationStartupService : IStartupService
         {
             // Each call queries the source database. OrderBy computes a key once per element, so
             // this is one read per timeline.
-            return owner.sourceDatabaseReader.ReadTimelineOrder(timeline.Id, cancellationToken);
+            return owner.sourceDatabaseReader.ReadTimelineOrder(timeline.TimelineId, cancellationToken);
         }
     }
 
@@ -123,7 +123,7 @@ internal partial class MigrationStartupService : IStartupService
         internal bool MatchesTimeline(ChangeLogSchema schema)
         {
             // Ordinal comparison. Two null keys match.
-            return string.Equals(schema.Timeline.Key, timeline.Key);
+            return string.Equals(schema.Timeline.Key, timeline.TypeName);
         }
     }
 
@@ -176,22 +176,22 @@ internal partial class MigrationStartupService : IStartupService
 
         internal int GetViewTimelineOrder(Tuple<SourceTimeline, Timeline, ViewTimeline> item)
         {
-            return item.Item3.Order;
+            return item.Item3.DisplayOrder;
         }
 
         internal int GetChangeOrder(Change change)
         {
-            return change.Id;
+            return change.EntityId;
         }
 
         internal int GetChangeOrderB(Change change)
         {
-            return change.Id;
+            return change.EntityId;
         }
 
         internal int GetChangeOrderC(Change change)
         {
-            return change.Id;
+            return change.EntityId;
         }
 
         internal bool IsMissingServer(SettingsServerDto settings)
@@ -202,25 +202,25 @@ internal partial class MigrationStartupService : IStartupService
 
         internal int GetFolderOrder(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int GetGroupOrder(SourceGroup group)
         {
-            return group.Id;
+            return group.GroupId;
         }
 
         internal bool IsGroupKnown(SourceGroup group)
         {
             // A group with no parent fails this check. Callers filter on it before using
             // GetGroupIdOrder.
-            int? parentId = group.ParentId;
+            int? parentId = group.FolderId;
             return parentId.HasValue;
         }
 
         internal int GetGroupIdOrder(SourceGroup group)
         {
-            int? parentId = group.ParentId;
+            int? parentId = group.FolderId;
             // Throws InvalidOperationException when ParentId is null, so only pass groups that
             // passed IsGroupKnown.
             return parentId.Value;
@@ -228,12 +228,12 @@ internal partial class MigrationStartupService : IStartupService
 
         internal int GetFolderOrderB(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
 
         internal int GetFolderOrderC(SourceFolder folder)
         {
-            return folder.Id;
+            return folder.FolderId;
         }
     }
 }

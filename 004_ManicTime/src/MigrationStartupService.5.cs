@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -6,6 +7,7 @@ using System.Threading.Tasks;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timing;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Timelines;
@@ -18,7 +20,7 @@ internal partial class MigrationStartupService : IStartupService
         CancellationToken cancellationToken, int sourceCount, int totalCount, SourceTimeline sourceTimeline,
         Dictionary<int, int> idMap)
     {
-        using (Metricis.BeginScope("Moves timeline migrationTimelineName:{0}, ItemsCount:{1}", null))
+        using (Operation.Time("Moves timeline migrationTimelineName:{0}, ItemsCount:{1}"))
         {
             _log.DebugFormat("Applying changes to Moves timeline", dbTimeline.TimelineKey);
             // With nothing to migrate, this returns null before a change log is loaded, so callers
@@ -28,16 +30,16 @@ internal partial class MigrationStartupService : IStartupService
 
             // This timeline's share of the progress is proportional to its item count. For
             // example, 250 of 1000 items gets a quarter of the configured weight.
-            var progress = progressReport.CreateChild(sourceCount,
-                DataTables.GetDouble(3) * sourceCount / totalCount);
-            var changeLog = await targetCoreDatabase.GetChangeLogAsync(dbTran, dbTimeline.Id, cancellationToken)
+            var progress = progressReport.GetReporter(sourceCount,
+                ConstantTable.GetDouble(3) * sourceCount / totalCount);
+            var changeLog = await targetCoreDatabase.GetChangeLogAsync(dbTran, dbTimeline.TimelineKey, cancellationToken)
                 .ConfigureAwait(false);
 
             var activityIds = new Dictionary<int, int>();
             var groupIds = new Dictionary<int, int>();
             var tagIds = new Dictionary<int, int>();
             var names = new Dictionary<int, string>();
-            var pendingChanges = new List<Change>();
+            var pendingChanges = new ConcurrentQueue<Change>();
             var keys = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
             var lookup = new Dictionary<string, int>();
             var lastId = 0;
@@ -48,30 +50,31 @@ internal partial class MigrationStartupService : IStartupService
             Action<Change> changeHandler =
                 change => AddChange(change, pendingChanges, entityKeys, ref changeCount, progress);
 
-            var sourceChanges = ReadDefinitionChanges(sourceTimeline.TimelineInfo, dbTimeline.TimelineKey,
+            var schema = changeLogSchema = ChangeLogSchemas.All.First(new ChangeLogMatchContext { timeline = sourceTimeline }.MatchesTimeline);
+            var sourceChanges = ReadChangeLogs(schema.Definition.Name, schema,
                 activityIds, groupIds, names, keys, cancellationToken);
 
-            var firstSequence = sourceChanges.FirstOrDefault()?.Sequence;
-            var lastSequence = sourceChanges.LastOrDefault()?.Sequence;
-            var maxSequence = sourceChanges.Any() ? sourceChanges.Max(x => x.ChangeLogId) : 0;
+            var firstSequence = sourceChanges.FirstOrDefault()?.RandomSequence;
+            var lastSequence = sourceChanges.LastOrDefault()?.RandomSequence;
+            var maxSequence = sourceChanges.Any() ? sourceChanges.Max(x => x.EntityId) : 0;
             EnumerableHelper.Each(sourceChanges, changeHandler);
 
             // Passing lastSequence and maxSequence lets activity changes continue on from the
             // definition changes.
-            var activityChanges = ReadActivityChanges(sourceTimeline.TimelineInfo, sourceTimeline.Id, activityIds,
+            var activityChanges = ReadFolderChanges(schema.Definition.Name, sourceTimeline.TimelineId, activityIds,
                 lastSequence, maxSequence, cancellationToken);
-            firstSequence = firstSequence ?? activityChanges.FirstOrDefault()?.Sequence;
-            lastSequence = activityChanges.LastOrDefault()?.Sequence ?? lastSequence;
-            maxSequence = activityChanges.Any() ? activityChanges.Max(x => x.ChangeLogId) : maxSequence;
+            firstSequence = firstSequence ?? activityChanges.FirstOrDefault()?.RandomSequence;
+            lastSequence = activityChanges.LastOrDefault()?.RandomSequence ?? lastSequence;
+            maxSequence = activityChanges.Any() ? activityChanges.Max(x => x.EntityId) : maxSequence;
             EnumerableHelper.Each(activityChanges, changeHandler);
 
-            var migrationBatchSize = DataTables.GetInt(17);
-            var readScope = Metricis.BeginScope("Moves timelines loop {0}", null);
+            var migrationBatchSize = ConstantTable.GetInt(17);
+            var readScope = Operation.Time("Moves timelines loop {0}");
             Task saveTask = null;
             try
             {
                 foreach (var batch in EnumerableHelper.Batch(
-                    sourceDatabaseReader.ReadActivities(sourceTimeline.Id, cancellationToken), migrationBatchSize))
+                    sourceDatabaseReader.GetActivities(sourceTimeline.TimelineId, cancellationToken), migrationBatchSize))
                 {
                     // The read scope only times the wait for the next source batch. It is closed
                     // once a batch arrives and reopened after the save is queued, and the finally
@@ -79,20 +82,20 @@ internal partial class MigrationStartupService : IStartupService
                     readScope.Dispose();
                     readScope = null;
 
-                    using (Metricis.BeginScope(ResourceStrings.Get(27587), null))
+                    using (Operation.Time(ResourceStrings.GetString(27587)))
                     {
-                        var batchChanges = CreateActivityChanges(sourceTimeline.TimelineInfo, dbTimeline.TimelineKey,
+                        var batchChanges = ImportChanges(schema.Definition.Name, schema,
                             batch, activityIds, groupIds, tagIds, names, keys, lookup, idMap, lastSequence,
                             maxSequence, cancellationToken);
                         // firstSequence is set only by the first source that yields changes.
                         // lastSequence and maxSequence follow the latest batch.
-                        firstSequence = firstSequence ?? batchChanges.First().Sequence;
-                        lastSequence = batchChanges.Last().Sequence;
-                        maxSequence = batchChanges.Max(x => x.ChangeLogId);
+                        firstSequence = firstSequence ?? batchChanges.First().RandomSequence;
+                        lastSequence = batchChanges.Last().RandomSequence;
+                        maxSequence = batchChanges.Max(x => x.EntityId);
                         EnumerableHelper.Each(batchChanges, changeHandler);
                     }
 
-                    using (Metricis.BeginScope(ResourceStrings.Get(27597), null))
+                    using (Operation.Time(ResourceStrings.GetString(27597)))
                     {
                         // Waiting for the previous save here keeps at most one save running, so
                         // saving one batch overlaps with reading and converting the next.
@@ -102,13 +105,13 @@ internal partial class MigrationStartupService : IStartupService
 
                     saveTask = Task.Run(async () =>
                     {
-                        var saved = await SaveChangesAsync(dbTran, pendingChanges, lastId, changeLog.Id,
-                            changeLog.ChangeLog.TableName, false, cancellationToken).ConfigureAwait(false);
+                        var saved = await DbInsertAsync(pendingChanges, dbTran, changeLog.ChangeLog.Key, lastId,
+                            false, migrationBatchSize, cancellationToken).ConfigureAwait(false);
                         // Each save returns the last id it wrote, and the next save starts from
                         // that id.
                         lastId = saved.Item1;
                     }, cancellationToken);
-                    readScope = Metricis.BeginScope("Moves timelines loop {0}", null);
+                    readScope = Operation.Time("Moves timelines loop {0}");
                 }
             }
             finally
@@ -118,23 +121,23 @@ internal partial class MigrationStartupService : IStartupService
 
             // The last background save has to finish before the final save, because both use
             // pendingChanges and the final save starts from the lastId it sets.
-            using (Metricis.BeginScope(ResourceStrings.Get(27597), null))
+            using (Operation.Time(ResourceStrings.GetString(27597)))
             {
                 if (saveTask != null)
                     await saveTask.ConfigureAwait(false);
             }
 
-            using (Metricis.BeginScope(ResourceStrings.Get(27398), null))
+            using (Operation.Time(ResourceStrings.GetString(27398)))
             {
                 // Passing true marks this as the final save and takes whatever changes are still
                 // pending after the loop.
-                var saved = await SaveChangesAsync(dbTran, pendingChanges, lastId, changeLog.Id,
-                    changeLog.ChangeLog.TableName, true, cancellationToken).ConfigureAwait(false);
+                var saved = await DbInsertAsync(pendingChanges, dbTran, changeLog.ChangeLog.Key, lastId,
+                    true, migrationBatchSize, cancellationToken).ConfigureAwait(false);
                 lastId = saved.Item1;
             }
 
             // Progress is reported as complete no matter how many changes the handler counted.
-            progress.Report(sourceCount);
+            progress(sourceCount);
 
             // The change log's sequence range is updated only when at least one change was
             // produced.
@@ -143,7 +146,7 @@ internal partial class MigrationStartupService : IStartupService
                 var updatedChangeLog = new SqlChangeLog(
                     changeLog.ChangeLog.WithSequences(firstSequence, lastSequence, null).WithMaxSequence(maxSequence),
                     changeLog.Id);
-                changeLog = await targetCoreDatabase.SaveChangeLogAsync(dbTran, updatedChangeLog, cancellationToken)
+                changeLog = await targetCoreDatabase.UpdateChangeLogAsync(dbTran, updatedChangeLog, cancellationToken)
                     .ConfigureAwait(false);
             }
 
@@ -152,7 +155,7 @@ internal partial class MigrationStartupService : IStartupService
             if (lastId > 0)
             {
                 await targetCoreDatabase.ExecuteAsync(dbTran,
-                    ResourceStrings.Get(27612) + changeLog.ChangeLog.TableName + ResourceStrings.Get(27570),
+                    ResourceStrings.GetString(27612) + changeLog.ChangeLog.TableName + ResourceStrings.GetString(27570),
                     lastId, cancellationToken).ConfigureAwait(false);
             }
 

@@ -1,5 +1,7 @@
 using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timing;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -12,13 +14,15 @@ internal partial class MigrationStartupService : IStartupService
 	/// </summary>
 	private async Task Migrate(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		await MigrationRunner.Run(this, migrationInfo, cancellationToken).ConfigureAwait(false);
+		await MigrateDynamicSettingsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+		await MigrateTagsAsync(migrationInfo, cancellationToken).ConfigureAwait(false);
+		await MigrateQuickBooksSettingsAsync(cancellationToken).ConfigureAwait(false);
 
-		await StatisticsGroupRunner.Run(this, cancellationToken).ConfigureAwait(false);
+		await ImportStatisticsGroups(cancellationToken).ConfigureAwait(false);
 
-		await ActiveTagRunner.Run(this, cancellationToken).ConfigureAwait(false);
+		await ImportActiveTag(cancellationToken).ConfigureAwait(false);
 
-		await MigrationTimesheetRunner.Run(this, migrationInfo, cancellationToken).ConfigureAwait(false);
+		await ImportTimesheets(migrationInfo, cancellationToken).ConfigureAwait(false);
 
 		await MigrationCleanupRunner.Run(this, cancellationToken).ConfigureAwait(false);
 	}
@@ -29,27 +33,27 @@ internal partial class MigrationStartupService : IStartupService
 	/// </summary>
 	private async Task ImportStatisticsGroups(CancellationToken cancellationToken)
 	{
-		using (DbTransactions.Begin(ResourceStrings.Get(27574), null))
+		using (Operation.Time(ResourceStrings.GetString(27574)))
 		{
-			// ResourceStrings.Get(27527) supplies the log text through a numeric key.
-			Logger.Info(MessageFactory.Create(ResourceStrings.Get(27527)));
+			// ResourceStrings.GetString(27527) supplies the log text through a numeric key.
+			MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(27527)));
 			var statisticsGroups = StatisticsLoader.Load(sourceDatabaseReader, cancellationToken);
 			foreach (var statisticsGroup in statisticsGroups)
 			{
-				await StatisticsGroupSaver.Save(statisticsDatabase, statisticsGroup, cancellationToken).ConfigureAwait(false);
+				await statisticsDatabase.SaveAsync(statisticsGroup, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}
 
 	private async Task ImportTimesheets(MigrationInfo migrationInfo, CancellationToken cancellationToken)
 	{
-		using (DbTransactions.Begin(ResourceStrings.Get(27551), null))
+		using (Operation.Time(ResourceStrings.GetString(27551)))
 		{
-			Logger.Info(MessageFactory.Create(ResourceStrings.Get(27241)));
+			MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(27241)));
 			var timesheets = TimesheetLoader.Load(sourceDatabaseReader, migrationInfo, cancellationToken);
 			foreach (var timesheet in timesheets)
 			{
-				await TimesheetSaver.Save(timesheetDatabase, timesheet, cancellationToken).ConfigureAwait(false);
+				await timesheetDatabase.SaveAsync(timesheet, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}
@@ -61,32 +65,32 @@ internal partial class MigrationStartupService : IStartupService
 	/// </summary>
 	private async Task ImportActiveTag(CancellationToken cancellationToken)
 	{
-		using (DbTransactions.Begin(ResourceStrings.Get(27201), null))
+		using (Operation.Time(ResourceStrings.GetString(27201)))
 		{
-			Logger.Info(MessageFactory.Create(ResourceStrings.Get(27218)));
+			MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(27218)));
 
 			var lastActiveTagController = ActiveTagLoader.Load(sourceDatabaseReader, cancellationToken);
 			if (lastActiveTagController != null)
 			{
-				await ActiveTagSaver.Save(lastActiveTagDatabase, lastActiveTagController, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(lastActiveTagController, cancellationToken).ConfigureAwait(false);
 			}
 
 			var lastStopwatchTag = ActiveTagLoaderStep.Load(sourceDatabaseReader, cancellationToken);
 			if (lastStopwatchTag != null)
 			{
-				await ActiveTagSaverStep.Save(lastActiveTagDatabase, lastStopwatchTag, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(lastStopwatchTag, cancellationToken).ConfigureAwait(false);
 			}
 
 			var lastTimerDurations = ActiveTagTimerLoader.Load(sourceDatabaseReader, cancellationToken);
 			if (lastTimerDurations != null)
 			{
-				await ActiveTagTimerSaver.Save(lastActiveTagDatabase, lastTimerDurations, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastTimerDurationsAsync(lastTimerDurations, cancellationToken).ConfigureAwait(false);
 			}
 
 			var lastPomodoroTag = ActiveTagPomodoroLoader.Load(sourceDatabaseReader, cancellationToken);
 			if (lastPomodoroTag != null)
 			{
-				await ActiveTagPomodoroSaver.Save(lastActiveTagDatabase, lastPomodoroTag, cancellationToken).ConfigureAwait(false);
+				await lastActiveTagDatabase.UpdateLastPomodoroTagAsync(lastPomodoroTag, cancellationToken).ConfigureAwait(false);
 			}
 		}
 	}

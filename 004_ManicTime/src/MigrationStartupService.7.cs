@@ -4,15 +4,17 @@ using System.Threading.Tasks;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timing;
+using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 
 internal partial class MigrationStartupService : IStartupService
 {
     private async Task MigrateRecentSearchesAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        using var operation = DbTransactions.Begin(ResourceStrings.Get(27177), null);
+        using var operation = Operation.Time(ResourceStrings.GetString(27177));
 
         {
-            Logger.Info(MessageFactory.Create(ResourceStrings.Get(27198)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(27198)));
             var recentSearchesDocument = sourceDatabaseReader.ReadRecentSearches(migrationInfo, cancellationToken);
             // A null result means there is nothing to migrate, so this step returns early without
             // writing anything. The transaction scope is still disposed.
@@ -25,11 +27,11 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateQuickBooksSettingsAsync(CancellationToken cancellationToken)
     {
-        using var operation = DbTransactions.Begin(ResourceStrings.Get(27161), null);
+        using var operation = Operation.Time(ResourceStrings.GetString(27161));
 
         {
-            Logger.Info(MessageFactory.Create(ResourceStrings.Get(27378)));
-            var quickBooksSettings = sourceDatabaseReader.ReadQuickBooksSettings(cancellationToken);
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(27378)));
+            var quickBooksSettings = QuickBooksSettingsMapper.MapSettings(sourceDatabaseReader, cancellationToken);
             if (quickBooksSettings == null)
                 return;
 
@@ -39,18 +41,18 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateDynamicSettingsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        using var operation = DbTransactions.Begin(ResourceStrings.Get(27345), null);
+        using var operation = Operation.Time(ResourceStrings.GetString(27345));
 
         {
-            Logger.Info(MessageFactory.Create(ResourceStrings.Get(27356)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(27356)));
             // The settings are built in several steps on one shared instance, passed by ref, and
             // saved once at the end, so a later Add call can overwrite a value set by an earlier
             // one.
             var sourceDynamicSettings = new DynamicSettings();
-            AddMigrationSettings(migrationInfo, ref sourceDynamicSettings, cancellationToken);
-            AddSourceSettings(ref sourceDynamicSettings, cancellationToken);
-            AddTagSettings(ref sourceDynamicSettings, cancellationToken);
-            AddTimelineSettings(ref sourceDynamicSettings, cancellationToken);
+            MigrateSettings(migrationInfo, ref sourceDynamicSettings, cancellationToken);
+            UpdateSettingsVersion(ref sourceDynamicSettings, cancellationToken);
+            ApplyShortcutSettings(ref sourceDynamicSettings, cancellationToken);
+            ApplyPinnedTagSettings(ref sourceDynamicSettings, cancellationToken);
 
             await settingsDatabase.SaveAsync(sourceDynamicSettings, cancellationToken).ConfigureAwait(false);
         }
@@ -58,10 +60,10 @@ internal partial class MigrationStartupService : IStartupService
 
     private async Task MigrateTagsAsync(MigrationInfo migrationInfo, CancellationToken cancellationToken)
     {
-        using var operation = DbTransactions.Begin(ResourceStrings.Get(27318), null);
+        using var operation = Operation.Time(ResourceStrings.GetString(27318));
 
         {
-            Logger.Info(MessageFactory.Create(ResourceStrings.Get(27271)));
+            MigratorConsoleWriter.Write(new ConsoleEntry.Info(ResourceStrings.GetString(27271)));
             // All tag source instances are saved before any combination list is read, because
             // ReadTagCombinationLists needs the finished map from old tag ids to the ids given by
             // the new storage.
@@ -81,7 +83,7 @@ internal partial class MigrationStartupService : IStartupService
 
             var tagCombinationLists = sourceDatabaseReader.ReadTagCombinationLists(tagIdMap, cancellationToken);
             foreach (var tagCombinationList in tagCombinationLists)
-                await tagCombinationListDatabase.SaveAsync(tagCombinationList, cancellationToken).ConfigureAwait(false);
+                await tagCombinationListDatabase.SaveTagCombinationListAsync(tagCombinationList, cancellationToken).ConfigureAwait(false);
         }
     }
 }

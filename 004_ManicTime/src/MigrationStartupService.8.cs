@@ -47,14 +47,14 @@ internal partial class MigrationStartupService : IStartupService
 		foreach (var chunk in insertedChunks)
 		{
 			// Batch ids follow on from maxId, so the first batch written is maxId + 1.
-			await this.targetCoreDatabase.InsertChunkAsync(t, guid, ++inserted, chunk.chunkData, ct).ConfigureAwait(false);
+			await this.targetCoreDatabase.CreateContentRowAsync(t, guid, ++inserted, chunk.chunkData, ct).ConfigureAwait(false);
 
 			var lastChunk = chunk.chunk.Last();
 			// Each batch's last change is also recorded against that batch's id.
-			await this.targetCoreDatabase.InsertUncompressedChangeAsync(t, guid, lastChunk.Record.Id, inserted, ct).ConfigureAwait(false);
+			await this.targetCoreDatabase.CreateChangeRowAsync(t, guid, lastChunk.RandomSequence.Value, inserted, ct).ConfigureAwait(false);
 
 			// Counts only the changes that are change-log entries, not every change in the batch.
-			inserted2 += chunk.chunk.Count(x => !TargetCoreDatabase.IsNotChangeLog(x.Type));
+			inserted2 += chunk.chunk.Count(x => !TargetCoreDatabase.IsNotChangeLog(x.EntityType));
 		}
 
 		return Tuple.Create(inserted, inserted2);
@@ -83,7 +83,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal bool Matches(SourceGroup group)
 		{
-			return group.Name == this.Name;
+			return group.DisplayName == this.Name;
 		}
 	}
 
@@ -93,7 +93,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal bool MatchesTitle(SourceGroup group)
 		{
-			return string.Equals(group.Name, this.Title);
+			return string.Equals(group.DisplayName, this.Title);
 		}
 	}
 
@@ -114,7 +114,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal bool MatchesFolder(SourceFolder folder)
 		{
-			return this.FolderIds.Contains(folder.Id);
+			return this.FolderIds.Contains(folder.FolderId);
 		}
 	}
 
@@ -137,7 +137,7 @@ internal partial class MigrationStartupService : IStartupService
 		internal void AddGroupList(SourceGroupList groupList)
 		{
 			// Dictionary.Add throws on a duplicate id.
-			this.GroupListsById.Add(groupList.Id, groupList);
+			this.GroupListsById.Add(groupList.GroupListId, groupList);
 		}
 
 		internal bool HasGroupList(int id)
@@ -152,7 +152,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal void AddGroup(SourceGroup group)
 		{
-			this.GroupsById.Add(group.Id, group);
+			this.GroupsById.Add(group.GroupId, group);
 		}
 
 		internal bool HasGroup(int id)
@@ -167,7 +167,7 @@ internal partial class MigrationStartupService : IStartupService
 
 		internal void AddFolder(SourceFolder folder)
 		{
-			this.FoldersById.Add(folder.Id, folder);
+			this.FoldersById.Add(folder.FolderId, folder);
 		}
 
 		internal bool HasFolder(int id)

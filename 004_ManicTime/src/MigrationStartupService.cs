@@ -7,6 +7,7 @@ using Finkit.ManicTime.Shared.DeviceInformation;
 using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timing;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags;
@@ -81,19 +82,16 @@ internal partial class MigrationStartupService : IStartupService
         this.tagCombinationListDatabase = tagCombinationListDatabase;
         this.sourceSnapshotCache = sourceSnapshotCache;
 
-        // Opens the target database at a path built from a value in the global settings snapshot
-        // and from options mapped from the migrate configuration. This runs during construction,
+        // Opens the target database named by a value in the global settings snapshot. This runs
+        // during construction,
         // so a failure here stops the service from being created.
-        this.sqlDatabase = SqlDatabaseOpener.Open(
-            provider,
-            DatabasePathResolver.Resolve(
-                GlobalAppSettingsSnapshotExtensions.Get<string>(SettingsSnapshotProvider.GetSnapshot(globalAppSettings), ResourceStrings.Get(26963)),
-                MigrationOptionsMapper.Map(config)));
+        this.sqlDatabase = provider.Create(
+                (string)globalAppSettings.GetSnapshot().GetValue(ResourceStrings.GetString(26963)));
         // The source reader is built from the same configuration and is shared by every load step
         // in this class.
-        this.sourceDatabaseReader = SourceReaderFactory.Create(
-            MigrationConfigReader.Read(config),
-            MigrationOptionsMapper.Map(config));
+        this.sourceDatabaseReader = new SourceDatabaseReader(
+            config.SourceDatabasePath,
+            config.DatabasePassword);
     }
 
     /// <summary>
@@ -105,7 +103,7 @@ internal partial class MigrationStartupService : IStartupService
     {
         // The scope must be released even if loading fails or is cancelled, which is why the
         // release sits in the finally block.
-        IDisposable scope = DbTransactions.Start(ResourceStrings.Get(26921), null);
+        IDisposable scope = Operation.Time(ResourceStrings.GetString(26921));
         try
         {
             TagShortcut[] tagShortcuts = TagShortcutLoader.Load(this.sourceDatabaseReader, cancellationToken);
@@ -113,14 +111,14 @@ internal partial class MigrationStartupService : IStartupService
             // under this key is kept rather than replaced with an empty array.
             if (tagShortcuts.Any())
             {
-                settings = DynamicSettingsUpdater.WithValueAssigned(settings, ResourceStrings.Get(26936), tagShortcuts);
+                settings = settings.Set(ResourceStrings.GetString(26936), tagShortcuts);
             }
         }
         finally
         {
             if (scope != null)
             {
-                ResourceReleaser.Release(scope);
+                scope.Dispose();
             }
         }
     }
@@ -131,7 +129,7 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private void ApplyPinnedTagSettings(ref DynamicSettings settings, CancellationToken cancellationToken)
     {
-        IDisposable scope = DbTransactions.Start(ResourceStrings.Get(26899), null);
+        IDisposable scope = Operation.Time(ResourceStrings.GetString(26899));
         try
         {
             PinnedTag[] pinnedTags = PinnedTagLoader.Load(this.sourceDatabaseReader, cancellationToken);
@@ -139,14 +137,14 @@ internal partial class MigrationStartupService : IStartupService
             // an empty one, so an empty source list clears any pinned tags already set.
             if (pinnedTags != null)
             {
-                settings = DynamicSettingsUpdater.WithValueAssigned(settings, ResourceStrings.Get(26908), pinnedTags);
+                settings = settings.Set(ResourceStrings.GetString(26908), pinnedTags);
             }
         }
         finally
         {
             if (scope != null)
             {
-                ResourceReleaser.Release(scope);
+                scope.Dispose();
             }
         }
     }
