@@ -30,7 +30,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
       // Both bounds are inclusive day numbers; each pass covers [day, day + 1), so a range of 3 to
       // 5 fetches days 5, 4 and 3.
       for (var day = endDate; day >= startDate; day--)
-        foreach (var activity in _googleCalendarImporter.FetchActivities(googleCalendarTimeline.CalendarId, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), googleCalendarTimeline.AccountId, DateHelper.FromDayNumber(day), DateHelper.FromDayNumber(day + 1)))
+        foreach (var activity in _googleCalendarImporter.GetEvents(googleCalendarTimeline.CredentialKey, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), googleCalendarTimeline.CalendarsToShow, DateHelper.FromDayNumber(day), DateHelper.FromDayNumber(day + 1)))
           yield return activity;
     }
   }

@@ -39,7 +39,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
               onLoadComplete(new[]
               {
                 (Timeline) timeline
-              }.ToDictionary(v => v, v => new DayViewLoadResult(_googleCalendarImporter.FetchActivities(((GoogleCalendarTimeline)v).CalendarId, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)v).AccountId, fromLocalTime, toLocalTime), new Folder[0], null)), null);
+              }.ToDictionary(v => v, v => new DayViewLoadResult(_googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)v).CredentialKey, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)v).CalendarsToShow, fromLocalTime, toLocalTime), new Folder[0], null)), null);
             }
             catch (Exception e)
             {

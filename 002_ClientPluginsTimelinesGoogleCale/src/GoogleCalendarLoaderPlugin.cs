@@ -51,15 +51,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType, TimelineTypeName, "Google Calendar", t => $"{nameof(GoogleCalendarTimeline)}.{t.SourceKey}"));
             timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName, () => new SingleGroupActivity());
 
-            // Built before the service is registered; it only reaches the provider registry below.
-            var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
-
             var service = new GoogleCalendarService(pluginContext);
 
             // The service and importer must be registered before anything resolves
             // GoogleCalendarImporter, since the importer takes the service in its constructor.
             serviceRegistry.RegisterInstance(service);
             serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
+
+            var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
 
             sourceTypeRegistry.RegisterProvider(TimelineTypeName, dayViewLoader);
             // Passed as a factory, so a new wizard view model is resolved each time the wizard

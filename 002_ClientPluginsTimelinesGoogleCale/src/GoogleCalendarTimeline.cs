@@ -18,6 +18,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     /// </summary>
     public string[] CalendarsToShow{get{return this.GetPropertyValueOrDefault<string[]>("Fs8uc3UHK08dI4RwYy");}set{this.SetPropertyValue("Fs8uc3UHK08dI4RwYy", value);}}
 
+    /// <summary>
+    /// Key under which the Google sign-in of this timeline is stored.
+    /// </summary>
+    public string CredentialKey{get{return this.GetPropertyValueOrDefault<string>("CredentialKey");}set{this.SetPropertyValue("CredentialKey", value);}}
+
     public GoogleCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName, Func<Timeline, string> getDefaultDisplayName) : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
     {
     }

@@ -150,9 +150,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					return false;
 				}
 
-				timeline = (GoogleCalendarTimeline)this.timelineFactory.CreateTimeline(GoogleCalendarTimeline.TypeName, GoogleCalendarTimeline.SchemaName);
+				timeline = (GoogleCalendarTimeline)this.timelineFactory.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, GoogleCalendarLoaderPlugin.TimelineTypeName);
 				timeline.Title = string.Empty;
-				timeline.TimelineTypeName = GoogleCalendarTimeline.TypeName;
+				timeline.TimelineTypeName = GoogleCalendarLoaderPlugin.TimelineTypeName;
 				timeline.CredentialKey = this.credentialKey;
 			}
 			else
@@ -162,7 +162,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 			timeline.DisplayName = string.IsNullOrEmpty(this.Title) ? Resources.ResourceManager.GetString(nameof(Resources.WizardAddGoogleCalendarActivityPageTitle)) : this.Title;
 			// The update interval is set again on every save, for both new and edited timelines.
-			timeline.UpdateInterval = TimeSpan.FromMinutes(DataTables.DoubleAt(0));
+			timeline.UpdateInterval = TimeSpan.FromMinutes(ConstantTable.GetDouble(0));
 
 			// This expects the list to have been loaded already. It would throw if CalendarList
 			// were still null.
@@ -176,7 +176,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 			// Stores only the selected ids. An existing timeline's earlier selection is replaced,
 			// not merged.
-			timeline.CalendarIds = calendarListItems.Select(calendarListItem => calendarListItem.CalendarId).ToArray();
+			timeline.CalendarsToShow = calendarListItems.Select(calendarListItem => calendarListItem.CalendarId).ToArray();
 
 			if (this.State.Timeline == null)
 			{
@@ -330,14 +330,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				this.CalendarList = await this.googleCalendarService.FetchCalendarListAsync(timeline.CredentialKey);
 
 				// For: existing and there are calendar ids
-				if (timeline.CalendarIds != null)
+				if (timeline.CalendarsToShow != null)
 				{
 					// Preselects the calendars that are already synced. Ids that are not in the
 					// fetched list are skipped.
 					this.CalendarList.Each(
 						google =>
 						{
-							if (timeline.CalendarIds.Contains(google.CalendarId))
+							if (timeline.CalendarsToShow.Contains(google.CalendarId))
 							{
 								google.Selected = true;
 							}
