@@ -67,7 +67,7 @@ namespace Finkit.ManicTime.Shared.AppSettings
     }
 
     /// <summary>The host's settings as read once at start.</summary>
-    public class GlobalAppSettingsSnapshot : IGlobalAppSettingsSnapshot
+    public partial class GlobalAppSettingsSnapshot : IGlobalAppSettingsSnapshot
     {
         private readonly string localAppDataDir;
 
