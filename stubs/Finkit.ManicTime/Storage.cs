@@ -495,3 +495,111 @@ namespace Shared.Storage.DocumentDb
         };
     }
 }
+
+namespace Shared.Storage.Databases
+{
+    /// <summary>Names a measured piece of database work; measures nothing here.</summary>
+    public sealed class TimeTrackingProfiler : IDisposable
+    {
+        public static TimeTrackingProfiler Create(string name) => new TimeTrackingProfiler();
+
+        public void Dispose()
+        {
+        }
+    }
+}
+
+namespace Shared.Storage.DocumentDb
+{
+    /// <summary>The environment (device) a database belongs to.</summary>
+    public class EnvironmentDocument
+    {
+        public string Id { get; set; }
+    }
+}
+
+namespace Shared.Storage.AppSettings
+{
+    public interface ISettingsDatabase
+    {
+        Task<DynamicSettings> SaveAsync(DynamicSettings settings, CancellationToken cancellationToken);
+    }
+
+    /// <summary>The dynamic settings as one document.</summary>
+    public class SettingsDatabase : ISettingsDatabase
+    {
+        private readonly DocumentDatabase db;
+
+        public SettingsDatabase(DocumentDatabase db)
+        {
+            this.db = db;
+            db.Configure(DocumentConfiguration.Create<DynamicSettings>());
+        }
+
+        public Task<DynamicSettings> SaveAsync(DynamicSettings settings, CancellationToken cancellationToken) => db.CreateAsync(settings, cancellationToken);
+    }
+}
+
+namespace Shared.Storage.Timesheets
+{
+    public interface ITimesheetDatabase
+    {
+        Task<T> SaveAsync<T>(T timesheet, CancellationToken cancellationToken);
+    }
+
+    /// <summary>Each timesheet as a document.</summary>
+    public class TimesheetDatabase : ITimesheetDatabase
+    {
+        private readonly DocumentDatabase db;
+
+        public TimesheetDatabase(DocumentDatabase db)
+        {
+            this.db = db;
+        }
+
+        public Task<T> SaveAsync<T>(T timesheet, CancellationToken cancellationToken)
+        {
+            db.Configure(DocumentConfiguration.Create<T>().WithName("Timesheet"));
+            return db.CreateAsync(timesheet, cancellationToken);
+        }
+    }
+}
+
+namespace Shared.Storage.QuickBooksSettings
+{
+    /// <summary>The accounting-export field mappings.</summary>
+    public class QuickBooksSettings
+    {
+        public string JobItem { get; set; }
+        public string JobText { get; set; }
+        public string EmployeeItem { get; set; }
+        public string EmployeeText { get; set; }
+        public string ServiceItemItem { get; set; }
+        public string ServiceItemText { get; set; }
+        public bool IsItemUnderJob { get; set; }
+        public string PayrollItemItem { get; set; }
+        public string PayrollItemText { get; set; }
+        public string NotesItem { get; set; }
+        public string NotesText { get; set; }
+        public string BillableItem { get; set; }
+        public int Billable { get; set; }
+    }
+
+    public interface IQuickBooksSettingsDatabase
+    {
+        Task<QuickBooksSettings> SaveAsync(QuickBooksSettings settings, CancellationToken cancellationToken);
+    }
+
+    public class QuickBooksSettingsDatabase : IQuickBooksSettingsDatabase
+    {
+        private readonly DocumentDatabase db;
+
+        public QuickBooksSettingsDatabase(DocumentDatabase db)
+        {
+            this.db = db;
+            db.Configure(DocumentConfiguration.Create<QuickBooksSettings>());
+        }
+
+        public Task<QuickBooksSettings> SaveAsync(QuickBooksSettings settings, CancellationToken cancellationToken) => db.CreateAsync(settings, cancellationToken);
+    }
+}

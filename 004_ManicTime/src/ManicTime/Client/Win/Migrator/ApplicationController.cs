@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using ManicTime.Client.Win.Migrator.CommandLineParsing;
+using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Processes;
 using ManicTime.Client.Win.Migrator.Utils;
 using Finkit.ManicTime.Shared;
@@ -33,7 +34,7 @@ namespace ManicTime.Client.Win.Migrator
 			// before anything is started, so the stop step never runs for it.
 			if (commandLineParserResult.Action == "AddStartupServices")
 			{
-				startupServiceRegistry.Add();
+				startupServiceRegistry.AddMigrateCommandStartupServices();
 			}
 			else
 			{
@@ -52,7 +53,7 @@ namespace ManicTime.Client.Win.Migrator
 				// only logged, so it cannot replace the start result or exception.
 				try
 				{
-					await startupServiceController.StopAsync(TimeSpan.FromSeconds(DataTables.GetDouble(0)), cancellationToken).ConfigureAwait(false);
+					await startupServiceController.StopAsync(TimeSpan.FromSeconds(ConstantTable.GetDouble(0)), cancellationToken).ConfigureAwait(false);
 				}
 				catch (Exception ex)
 				{

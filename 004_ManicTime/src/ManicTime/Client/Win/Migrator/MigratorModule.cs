@@ -35,49 +35,50 @@ namespace ManicTime.Client.Win.Migrator
             // Each resolve takes a fresh snapshot of the global settings, so consumers see values
             // as of the moment they are created.
             builder
-                .Register(x => x.Resolve<GlobalAppSettings>().ToSnapshot());
+                .Register(x => x.Resolve<GlobalAppSettings>().GetSnapshot());
             
             // The document database is built by the provider around the resolved sequence, so it
             // can only be resolved once both the provider and SqliteSequence are registered.
             builder
                 .Register(x => x.Resolve<SqliteDocumentDatabaseProvider>().Create(x.Resolve<SqliteSequence>()))
-                .As<SqlDocumentDatabase>();
+                .As<SqlDocumentDatabase>()
+                .As<DocumentDatabase>();
             builder
                 .RegisterType<SettingsDatabase>()
-                .As<ISettingsDatabase>()
+                .AsSelf().As<ISettingsDatabase>()
                 ;
             builder
                 .RegisterType<TimesheetDatabase>()
-                .As<ITimesheetDatabase>()
+                .AsSelf().As<ITimesheetDatabase>()
                 ;
             
             builder
                 .RegisterType<RecentSearchesDatabase>()
-                .As<IRecentSearchesDatabase>()
+                .AsSelf().As<IRecentSearchesDatabase>()
                 ;
             builder
                 .RegisterType<TargetCoreDatabase>()
-                .As<ITargetCoreDatabase>()
+                .AsSelf()
                 ;
             builder
                 .RegisterType<TagCombinationListDatabase>()
-                .As<ITagCombinationListDatabase>()
+                .AsSelf()
                 ;
             builder
                 .RegisterType<TagSourceInstanceDatabase>()
-                .As<ITagSourceInstanceDatabase>()
+                .AsSelf().As<ITagSourceInstanceDatabase>()
                 ;
             builder
                 .RegisterType<LastActiveTagDatabase>()
-                .As<ILastActiveTagDatabase>()
+                .AsSelf()
                 ;
             builder
                 .RegisterType<QuickBooksSettingsDatabase>()
-                .As<IQuickBooksSettingsDatabase>()
+                .AsSelf().As<IQuickBooksSettingsDatabase>()
                 ;
             builder
                 .RegisterType<StatisticsDatabase>()
-                .As<IStatisticsDatabase>()
+                .AsSelf()
                 ;
             // Registered as its own concrete type only, so it must be resolved as ProgressReport,
             // not through an interface.

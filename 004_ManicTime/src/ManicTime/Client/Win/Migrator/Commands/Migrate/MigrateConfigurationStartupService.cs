@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.StartupServices;
+using ManicTime.Client.Win.Migrator.Infrastructure;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using Shared.Storage;
@@ -74,14 +75,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
             using (TimedOperation.Start("Copying source database", null))
             {
-                Action<long> progress = _progressReport.CreateProgress(new FileInfo(_sourceDatabasePath).Length, 0.5);
+                Action<long> progress = _progressReport.GetReporter(new FileInfo(_sourceDatabasePath).Length, 0.5);
 
                 if (!Directory.Exists(appSettings.WorkingDirectory))
                 {
                     Directory.CreateDirectory(appSettings.WorkingDirectory);
                 }
 
-                await FileCopier.CopyAsync(_sourceDatabasePath, _tempSourceDatabasePath, true, progress, cancellationToken).ConfigureAwait(false);
+                await FileHelper.CopyAsync(_sourceDatabasePath, _tempSourceDatabasePath, true, progress, cancellationToken).ConfigureAwait(false);
             }
 
             cancellationToken.ThrowIfCancellationRequested();
@@ -105,15 +106,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
 
         private void VerifySourceDatabase(MigrateConfiguration migrateConfiguration, CancellationToken cancellationToken)
         {
-            SourceDatabaseVerifier.Verify(
-                SourceDatabaseVerifier.CreateConnectionString(migrateConfiguration.SourceDatabasePath, migrateConfiguration.DatabasePassword),
-                cancellationToken);
+            new SourceDatabaseReader(migrateConfiguration.SourceDatabasePath, migrateConfiguration.DatabasePassword)
+                .AssertPassword(cancellationToken);
         }
 
         public Task StopAsync(
             CancellationToken cancellationToken)
         {
-            if (MigrationResult.IsSuccessful)
+            if (MigrationResult.Completed)
             {
                 var appSettings = _appSettings.GetSnapshot();
                 MigratorConsoleWriter.Write(new ConsoleEntry.Info("Moving migrated database into place"));
@@ -128,7 +128,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate
                 MigratorConsoleWriter.Write(new ConsoleEntry.Info("Migration finished"));
             }
 
-            ProgressReport.DeleteFolder(_progressReport);
+            _progressReport.ReportCompleted();
             return Task.FromResult(true);
         }
 

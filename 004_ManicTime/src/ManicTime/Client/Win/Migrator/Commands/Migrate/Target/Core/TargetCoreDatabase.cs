@@ -68,14 +68,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             using (var profiler = TimeTrackingProfiler.Create("Migrator.TargetCoreDatabase.CreateViewTimeline"))
             {
                 var viewTimeline = new ViewTimeline();
-                viewTimeline.TimelineType = sourceTimeline.Entity.Type;
+                viewTimeline.TimelineType = sourceTimeline.TypeName;
                 viewTimeline.SourceKey = sourceKey;
                 viewTimeline.TargetKey = targetKey;
-                viewTimeline.Name = sourceTimeline.Timeline.Name;
+                viewTimeline.Name = sourceTimeline.DisplayName;
                 // An empty plugin key is stored as null, so "no plugin" has a single
                 // representation.
                 viewTimeline.ClientPlugin = string.IsNullOrEmpty(sourceTimeline.PluginKey) ? null : sourceTimeline.PluginKey;
-                viewTimeline.EntityData = sourceTimeline.Timeline.Data;
+                viewTimeline.EntityData = sourceTimeline.TextData;
                 viewTimeline.AccessLog = sourceTimeline.Timeline.AccessLog;
                 viewTimeline.DataTableKey = dataTableKey;
                 viewTimeline.SyncChangesEnabled = sourceTimeline.SyncChangesEnabled;

@@ -27,6 +27,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
         public string Timestamp { get; set; }
         public DateTime UpdatedUtcTime { get; set; }
         public Dictionary<string, object> Properties { get; set; }
+        public string TimelineType { get; set; }
+        public string SourceKey { get; set; }
+        public string TargetKey { get; set; }
+        public string Name { get; set; }
+        public string ClientPlugin { get; set; }
+        public string EntityData { get; set; }
+        public string AccessLog { get; set; }
+        public string DataTableKey { get; set; }
+        public bool SyncChangesEnabled { get; set; }
+        public string CustomData { get; set; }
     }
 }
 
@@ -50,13 +60,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins
             // Defaults come first so schemas with no case here still return true with the passed
             // key, the base schema, the old address and null properties.
             viewTimelineKey = timelineKey;
-            schemaName = sourceTimeline.BaseSchemaName;
+            schemaName = sourceTimeline.GenericTypeName;
             properties = null;
-            sourceAddress = sourceTimeline.Address;
+            sourceAddress = sourceTimeline.SourceAddress;
 
             // Each case overwrites only its own out values and keeps the defaults for the rest, so
             // Skype calls keep the key and address but change the schema.
-            switch (sourceTimeline.SchemaName)
+            switch (sourceTimeline.TypeName)
             {
                 case HistoryEntities.GoogleCalendarCom:
                     return GoogleCalendarHelper.MigrateTargetValues(sourceTimeline.TextData, out viewTimelineKey, out properties);

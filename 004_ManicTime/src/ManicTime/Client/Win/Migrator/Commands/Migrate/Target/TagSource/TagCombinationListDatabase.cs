@@ -14,19 +14,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagSource {
             this.documentDatabase = documentDatabase;
             // The mapping must be configured here, before any save, so the database knows the key
             // and timestamp for this document type.
-            DocumentConfiguration<TagCombinationListDto> configuration = Sentinel143.fmp(
-                DocumentConfiguration.Create<TagCombinationListDto>(), ResourceStrings.dar(25904));
-            configuration = Sentinel145.fmt(
-                Sentinel144.fmr(configuration, x => x.TagCombinationListId, false));
-            configuration = Sentinel146.fmv(
-                configuration,
-                x => Sentinel150.fnd(x),
-                key => adv.fap(qh.dzo(adu.fan(key))));
-            configuration = Sentinel147.fmx(configuration, x => x.Timestamp);
+            DocumentConfiguration<TagCombinationListDto> configuration = DocumentConfiguration.Create<TagCombinationListDto>()
+                .WithName(ResourceStrings.GetString(25904));
+            configuration = configuration.WithId(x => x.TagCombinationListId, false);
+            configuration = configuration.WithKey(
+                x => x.TagCombinationListId,
+                key => key.ToString(System.Globalization.CultureInfo.InvariantCulture));
+            configuration = configuration.WithIndex(x => x.Timestamp);
             this.documentDatabase.Configure<TagCombinationListDto>(
-                Sentinel148.fmz(configuration, (x, md) => {
-                    Sentinel151.fnf(x, adx.fat(adw.far(md)));
-                    Sentinel152.fnh(x, ady.fav(md));
+                configuration.WithDocumentMetadata((x, md) => {
+                    x.TagCombinationListId = System.Convert.ToInt32(md.Id);
+                    x.CacheTimestamp = md.Timestamp;
                     return x;
                 })
             );

@@ -13,7 +13,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTi
         public static bool MigrateTargetValues(SourceTimeline sourceTimeline, out string timelineKey, out string sourceAddress, MigrationInfo migrationInfo)
         {
             timelineKey = null;
-            sourceAddress = sourceTimeline.Address;
+            sourceAddress = sourceTimeline.SourceAddress;
             var sourceArray = sourceAddress.Split('?');
             int timelineId;
             string timelineKeyValue = null;
@@ -22,7 +22,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTi
                 return false;
             if (!int.TryParse(sourceArray[0], out timelineId))
                 return false;
-            if (!TimelineSummaryHelper.GetTimelineKeyFromId(migrationInfo, timelineId, out timelineKeyValue))
+            if (!migrationInfo.SourceServerIdToTargetServerIdMap.TryGetValue(timelineId, out timelineKeyValue))
                 return false;
 
             // The part after '?' becomes the new timeline key, set even when the timeline is then
@@ -30,7 +30,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Plugins.ServerTi
             var timelineKeyq = sourceArray[1];
             timelineKey = timelineKeyq;
             // Skip if the new store already holds this key, so no duplicate timeline is created.
-            if (migrationInfo.TargetCoreDatabase.Timelines.Any(x => x.TimelineKey == timelineKeyq))
+            if (migrationInfo.SourceTimelineIdToTargetTimelineMap.Values.Any(x => x.TimelineKey == timelineKeyq))
                 return false;
 
             sourceAddress = $"{timelineKeyValue}?{timelineKey}";

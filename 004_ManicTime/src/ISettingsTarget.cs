@@ -1,0 +1,10 @@
+/// <summary>Protects the secrets kept in settings.</summary>
+internal interface ISettingsTarget
+{
+    string Protect(string password);
+
+    string Unprotect(string password);
+
+    /// <summary>Null when the value cannot be unprotected.</summary>
+    string TryUnprotect(string password);
+}
