@@ -85,10 +85,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 			// StringTable.
 			ComputerUsageKeys.KeyByKeyHash = new Dictionary<string, string>
 			{
-				{ ACTIVE_TAG, StringTable.dar(25025) },
-				{ AWAY_TAG, StringTable.dar(25034) },
-				{ SESSION_LOCKED_TAG, StringTable.dar(25037) },
-				{ POWER_OFF_TAG, StringTable.dar(25005) }
+				{ ACTIVE_TAG, ResourceStrings.GetString(25025) },
+				{ AWAY_TAG, ResourceStrings.GetString(25034) },
+				{ SESSION_LOCKED_TAG, ResourceStrings.GetString(25037) },
+				{ POWER_OFF_TAG, ResourceStrings.GetString(25005) }
 			};
 			// Copy of the hash-to-tag-name map. Lookups by hash go through this copy.
 			ComputerUsageKeys.KeyHashByKey = ComputerUsageKeys.ExternalKeyByInternalKey.ToDictionary(pair => pair.Key, pair => pair.Value);

@@ -89,5 +89,27 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 			this.endTime = endTime;
 			this.textData = textData;
 		}
+
+		public const string TableName = "Activity";
+
+		public const string Sql = "SELECT [Id], [DisplayName], [GroupId], [GroupListId], [StartTime], [EndTime], [TextData], [ActivityTypeId] FROM [" + TableName + "]";
+
+		/// <summary>The tags of the activity, in the order the source holds them.</summary>
+		public string[] Tags { get; }
+
+		public Entry.SourceActivityType ActivityType { get; }
+
+		public SourceActivity(int activityId, string displayName, int? groupId, int? groupListId, DateTimeOffset startTime, DateTimeOffset endTime, string textData, string[] tags, Entry.SourceActivityType activityType)
+			: this(activityId, displayName, groupId, groupListId, startTime, endTime, textData)
+		{
+			this.Tags = tags;
+			this.ActivityType = activityType;
+		}
+
+		/// <summary>A fixed-list row (SourceDatabaseReader.5.cs): remark as name, list type as text data.</summary>
+		public SourceActivity(long id, string listType, string remark, long tagHeapId, string lastTime)
+			: this((int)id, remark, null, (int)tagHeapId, DateTimeOffset.Parse(lastTime), DateTimeOffset.Parse(lastTime), listType)
+		{
+		}
 	}
 }

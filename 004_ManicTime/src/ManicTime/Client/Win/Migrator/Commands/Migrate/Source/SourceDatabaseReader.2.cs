@@ -241,7 +241,7 @@ FROM [dbo].[TagSourceInstanceDocument_Cache]
                         {
                             Uid = (int)item[0],
                             Server = item[1] != null ? (int?)item[1] : null,
-                            TimelineId = item[2] != null ? (int?)item[2] : null,
+                            TimelineId = item[2] != null ? (int)item[2] : 0,
                             Unique = item[3] != null ? (string)item[3] : null,
                             Settings = item[4] != null ? (string)item[4] : null,
                             Data = item[5] != null ? Encoding.Default.GetString((byte[])item[5]) : null
@@ -251,7 +251,7 @@ FROM [dbo].[TagSourceInstanceDocument_Cache]
             }
         }
 
-        public IEnumerable<SourceTimeline> GetTimelines(CancellationToken cancellationToken)
+        public IEnumerable<SourceTimeline> GetTimelineRecords(CancellationToken cancellationToken)
         {
             using (var l = Logger.BeginApiCall())
             {
@@ -334,6 +334,7 @@ FROM [dbo].[TagSourceInstanceDocument_Cache]
 
                 var connection = new SqlCeConnection(connectionString);
                 connection.OpenAndWait();
+                Connection = connection;
 
                 return connection;
             }

@@ -22,7 +22,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// </summary>
         public IEnumerable<SourceGroup> GetSources(CancellationToken cancellationToken, params string[] columnNames)
         {
-            using (SqlCeConnection conn = SourceDatabase.OpenConnection(Path, cancellationToken))
+            using (SqlCeConnection conn = OpenConnection(cancellationToken))
             {
                 // One parameter per requested name, numbered from zero, e.g. two names give
                 // "@name0" and "@name1", which the IN list below is built from.

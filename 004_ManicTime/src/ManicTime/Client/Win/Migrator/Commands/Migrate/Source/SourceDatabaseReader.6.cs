@@ -27,8 +27,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         case 0:
                             state = -1;
                             cancelToken.ThrowIfCancellationRequested();
-                            var sql = ResourceStrings.dar(31524);
-                            disposable = DbTransactions.duk(ResourceStrings.dar(31563), null);
+                            var sql = ResourceStrings.GetString(31524);
+                            disposable = DbTransactions.duk(ResourceStrings.GetString(31563), null);
                             state = -3;
                             connection = Sentinel487.gnd(Reader, cancelToken);
                             state = -4;
@@ -48,10 +48,10 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         var row = rows.Current;
                         cancelToken.ThrowIfCancellationRequested();
                         var group = GroupFactory.gvl();
-                        GroupNameWriter.gvn(group, Sentinel518.gpn(row[DataTables.GetInt(0)]));
-                        GroupValueWriter.gvp(group, Sentinel518.gpn(row[DataTables.GetInt(4)]));
-                        GroupDateWriter.gvr(group, Sentinel549.grx(row[DataTables.GetInt(3)]));
-                        GroupTimeWriter.gvt(group, Sentinel549.grx(row[DataTables.GetInt(6)]));
+                        GroupNameWriter.gvn(group, Sentinel518.gpn(row[ConstantTable.GetInt(0)]));
+                        GroupValueWriter.gvp(group, Sentinel518.gpn(row[ConstantTable.GetInt(4)]));
+                        GroupDateWriter.gvr(group, Sentinel549.grx(row[ConstantTable.GetInt(3)]));
+                        GroupTimeWriter.gvt(group, Sentinel549.grx(row[ConstantTable.GetInt(6)]));
                         current = group;
                         state = 1;
                         finished = true;
@@ -232,8 +232,8 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             // Dispose with nothing to release.
                             state = -1;
                             cancelToken.ThrowIfCancellationRequested();
-                            var sql = ResourceStrings.dar(31705);
-                            scope = DbTransactions.duk(ResourceStrings.dar(31686), null);
+                            var sql = ResourceStrings.GetString(31705);
+                            scope = DbTransactions.duk(ResourceStrings.GetString(31686), null);
                             // Each state value is stored only after its resource has been
                             // assigned. If the next step throws, Dispose releases exactly the
                             // resources opened so far.
@@ -263,16 +263,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         // stops between rows rather than only before the query.
                         cancelToken.ThrowIfCancellationRequested();
                         var statistics = StatisticsFactory.gwf();
-                        StatisticsNameWriter.gwh(statistics, Sentinel518.gpn(row[DataTables.GetInt(0)]));
+                        StatisticsNameWriter.gwh(statistics, Sentinel518.gpn(row[ConstantTable.GetInt(0)]));
                         // Some columns pass through gpp with a null second argument, while others
                         // use gpn, grz or grx. Keep each column index paired with its converter
                         // when changing the query.
-                        StatisticsValueWriter.gwj(statistics, Sentinel519.gpp(row[DataTables.GetInt(4)], null));
-                        StatisticsDateWriter.gwl(statistics, Sentinel518.gpn(row[DataTables.GetInt(3)]));
-                        StatisticsTimeWriter.gwn(statistics, Sentinel550.grz(row[DataTables.GetInt(6)]));
-                        StatisticsCountWriter.gwp(statistics, Sentinel519.gpp(row[DataTables.GetInt(15)], null));
-                        StatisticsDurationWriter.gwr(statistics, Sentinel518.gpn(row[DataTables.GetInt(14)]));
-                        StatisticsTextWriter.gwt(statistics, Sentinel549.grx(row[DataTables.GetInt(16)]));
+                        StatisticsValueWriter.gwj(statistics, Sentinel519.gpp(row[ConstantTable.GetInt(4)], null));
+                        StatisticsDateWriter.gwl(statistics, Sentinel518.gpn(row[ConstantTable.GetInt(3)]));
+                        StatisticsTimeWriter.gwn(statistics, Sentinel550.grz(row[ConstantTable.GetInt(6)]));
+                        StatisticsCountWriter.gwp(statistics, Sentinel519.gpp(row[ConstantTable.GetInt(15)], null));
+                        StatisticsDurationWriter.gwr(statistics, Sentinel518.gpn(row[ConstantTable.GetInt(14)]));
+                        StatisticsTextWriter.gwt(statistics, Sentinel549.grx(row[ConstantTable.GetInt(16)]));
                         currentStatistics = statistics;
                         state = 1;
                         finished = true;

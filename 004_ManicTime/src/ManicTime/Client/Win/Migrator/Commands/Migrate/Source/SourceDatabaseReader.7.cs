@@ -20,7 +20,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             token.ThrowIfCancellationRequested();
             string query = SourceStatisticsQueries.GetGroupStatistics;
             using (CommandFactory.BeginScope(nameof(ReadStatistics), null))
-            using (var db = SqlCeConnectionFactory.Create(Path, token))
+            using (var db = OpenConnection(token))
             foreach (var columns in db.GetResultsList(query))
             {
                 // Indexes follow the column order of GetGroupStatistics, not property order; Note
@@ -48,7 +48,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             const string query = SourceTimesheetQueries.Get;
 
             using (CommandFactory.BeginScope(nameof(ReadTimeSheets), null))
-            using (var db = SqlCeConnectionFactory.Create(Path, token))
+            using (var db = OpenConnection(token))
             foreach (object[] columns in db.GetResultsList(query))
             {
                 // Each row holds one timesheet serialized as JSON in its first column.
@@ -65,7 +65,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             const string query = SourceShortcutQueries.Get;
 
             using (CommandFactory.BeginScope(nameof(ReadTagShortcuts), null))
-            using (var db = SqlCeConnectionFactory.Create(Path, token))
+            using (var db = OpenConnection(token))
             foreach (var columns in db.GetResultsList(query))
             {
                 // The first column holds the shortcut as JSON, read with the same settings as

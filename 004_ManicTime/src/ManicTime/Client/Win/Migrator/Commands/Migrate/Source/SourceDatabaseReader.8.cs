@@ -17,7 +17,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
     /// starts enumerating. The connection and any transaction scope stay open until enumeration
     /// finishes or the enumerator is disposed.
     /// </summary>
-    public class SourceDatabaseReader
+    public partial class SourceDatabaseReader
     {
         public IEnumerable<SourceServer> GetAllServers(CancellationToken cancellationToken)
         {

@@ -42,5 +42,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 			this.instanceName = instanceName;
 			this.isDefaultInstanceName = isDefaultInstanceName;
 		}
+
+		public string ViewPath { get; set; }
+
+		public bool? IsServerView { get; set; }
+
+		/// <summary>The database files the old storage used.</summary>
+		public string[] Files { get; set; }
 	}
 }

@@ -28,6 +28,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public bool SkipColor { get; }
 
+        [Newtonsoft.Json.JsonConstructor]
         public SourceGroup(int groupId, string displayName, int color, byte[] icon16, byte[] icon32, int? folderId, string textData, string key, bool deleteWhenNotUsed, bool skipColor)
         {
             this.GroupId = groupId;
@@ -49,6 +50,21 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         public SourceGroup WithoutFolder()
         {
             return new SourceGroup(this.GroupId, this.DisplayName, this.Color, this.Icon16, this.Icon32, null, this.TextData, this.Key, this.DeleteWhenNotUsed, this.SkipColor);
+        }
+
+        public const string Sql = "SELECT [Id], [DisplayName], [Color], [Icon16], [Icon32], [FolderId], [TextData], [Key], [DeleteWhenNotUsed], [SkipColor] FROM [Group] ";
+
+        /// <summary>A group known by its name only (SourceDatabaseReader.5.cs).</summary>
+        public SourceGroup(string displayName)
+            : this(0, displayName, 0, null, null, null, null, displayName, false, false)
+        {
+        }
+
+        /// <summary>A server group row (SourceDatabaseReader.4.cs): its server values have no counterpart here.</summary>
+        public SourceGroup(int groupId, string displayName, int serverId, string serverDisplayName, System.DateTime? serverTokenCreated, string serverTokenValue,
+            string lastSynchronizationTimestamp, string lastSynchronizationUtcTimestamp, bool initialSynchronizationDone, string whereToSaveActivities)
+            : this(groupId, displayName, 0, null, null, null, null, serverDisplayName, false, false)
+        {
         }
     }
 }

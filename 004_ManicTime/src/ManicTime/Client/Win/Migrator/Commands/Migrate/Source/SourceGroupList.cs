@@ -23,5 +23,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             Color = color;
             GroupIds = groupIds;
         }
+
+        public const string Sql = "SELECT [Id], [DeleteWhenNotUsed], [Color], [GroupIds] FROM [GroupList] ";
     }
 }

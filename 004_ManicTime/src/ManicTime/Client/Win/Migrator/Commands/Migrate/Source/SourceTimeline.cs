@@ -15,6 +15,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 		public int UpdateInterval { get; }
 		public string TextData { get; }
 
+		[Newtonsoft.Json.JsonConstructor]
 		public SourceTimeline(int timelineId, string typeName, string displayName, int displayOrder, string genericTypeName, string sourceTypeName, string sourceAddress, int updateInterval, string textData)
 		{
 			TimelineId = timelineId;
@@ -26,6 +27,22 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 			SourceAddress = sourceAddress;
 			UpdateInterval = updateInterval;
 			TextData = textData;
+		}
+
+		public const string Sql = "SELECT [Id], [TypeName], [DisplayName], [DisplayOrder], [GenericTypeName], [SourceTypeName], [SourceAddress], [UpdateInterval], [TextData] FROM [Timeline]";
+
+		// The server-side timeline record columns (SourceDatabaseReader.2.cs GetTimelineRecords).
+		public int Uid { get; set; }
+		public System.DateTime CreatedAt { get; set; }
+		public int? CreatedBy { get; set; }
+		public System.DateTime? UpdatedAt { get; set; }
+		public int? UpdatedBy { get; set; }
+		public int? DesignId { get; set; }
+		public int? Type { get; set; }
+		public int? ConnectedCookie { get; set; }
+
+		public SourceTimeline()
+		{
 		}
 	}
 }

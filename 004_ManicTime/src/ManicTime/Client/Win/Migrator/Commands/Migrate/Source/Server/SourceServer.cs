@@ -29,5 +29,33 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         /// Gets or sets the type of where server tags are approved
         /// </summary>
         public ApproveServerTagsType ApproveServerTagsType { get; set; }
+
+        // The server record columns (SourceDatabaseReader.2.cs GetServers).
+        public int Uid { get; set; }
+        public System.DateTime CreatedAt { get; set; }
+        public int User { get; set; }
+        public string ConfigurationUrl { get; set; }
+        public string ConfigurationToken { get; set; }
+        public int? ConfigurationCertificateWarnings { get; set; }
+        public int Type { get; set; }
+        public System.DateTime? MaxCompletedUploadTime { get; set; }
+        public int? Timeline { get; set; }
+        public System.DateTime? LastSynchronized { get; set; }
+        public bool? HasUnsynchronizedActivities { get; set; }
+
+        // The server sync columns (SourceDatabaseReader.9.cs GetSourceServers).
+        public string Guid { get; set; }
+        public string UserGuid { get; set; }
+        public string ApiLevel { get; set; }
+        public ApproveServerTagsType ApproveServerTags { get => ApproveServerTagsType; set => ApproveServerTagsType = value; }
+
+        public SourceServer()
+        {
+        }
+
+        public SourceServer(SourceServerDocument document)
+        {
+            ServerId = document.ServerId;
+        }
     }
 }

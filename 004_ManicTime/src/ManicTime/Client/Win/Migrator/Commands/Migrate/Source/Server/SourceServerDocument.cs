@@ -13,5 +13,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         /// Gets or sets the Id of the server
         /// </summary>
         public int ServerId { get; set; }
+
+        // The server document columns (SourceDatabaseReader.2.cs, .9.cs).
+        public int Uid { get; set; }
+        public int? ServerConnectedId { get; set; }
+        public string Data { get; set; }
+        public bool ShouldRead { get; set; }
     }
 }

@@ -26,5 +26,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         /// Gets or sets the key indicating when the timeline has been updated
         /// </summary>
         public string UpdateStateKey { get; set; }
+
+        // The share columns (SourceDatabaseReader.2.cs GetTimelineShares, .9.cs GetSourceTimelineShares).
+        public int Uid { get => TimelineShareId; set => TimelineShareId = value; }
+        public int? Server { get => ServerId; set => ServerId = value ?? 0; }
+        public string Unique { get; set; }
+        public string Settings { get; set; }
+        public string Data { get; set; }
+        public string ServerSyncGuid { get; set; }
+        public string DocumentGuid { get; set; }
+        public int Id { get => TimelineShareId; set => TimelineShareId = value; }
+        public string User { get; set; }
+        public string Pass { get; set; }
     }
 }

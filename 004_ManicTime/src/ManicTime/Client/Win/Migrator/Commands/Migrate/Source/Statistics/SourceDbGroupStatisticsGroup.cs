@@ -9,5 +9,19 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         public int GroupStatisticsId { get; set; }
         public int? GroupId { get; set; }
         public int? FolderId { get; set; }
+
+        public const string Sql = "SELECT [GroupStatisticsGroupId], [GroupStatisticsId], [GroupId], [FolderId] FROM [GroupStatisticsGroup]";
+
+        public SourceDbGroupStatisticsGroup()
+        {
+        }
+
+        public SourceDbGroupStatisticsGroup(object[] row)
+        {
+            GroupStatisticsGroupId = (int)row[0];
+            GroupStatisticsId = (int)row[1];
+            GroupId = (int?)row[2];
+            FolderId = (int?)row[3];
+        }
     }
 }

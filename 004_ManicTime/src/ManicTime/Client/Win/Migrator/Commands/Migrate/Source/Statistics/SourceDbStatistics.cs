@@ -12,5 +12,22 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
         public string StatisticsType { get; set; }
         public int StatisticsGroupId { get; set; }
         public int? TimelineId { get; set; }
+
+        public const string Sql = "SELECT [StatisticsId], [Name], [Color], [IsVisible], [StatisticsType], [StatisticsGroupId], [TimelineId] FROM [Statistics]";
+
+        public SourceDbStatistics()
+        {
+        }
+
+        public SourceDbStatistics(object[] row)
+        {
+            StatisticsId = (int)row[0];
+            Name = (string)row[1];
+            Color = (int)row[2];
+            IsVisible = (bool)row[3];
+            StatisticsType = (string)row[4];
+            StatisticsGroupId = (int)row[5];
+            TimelineId = (int?)row[6];
+        }
     }
 }

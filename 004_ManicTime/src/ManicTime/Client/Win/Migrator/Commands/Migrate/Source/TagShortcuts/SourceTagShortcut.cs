@@ -18,5 +18,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagShortcuts
         /// Gets or sets the key of the shortcut
         /// </summary>
         public char Key { get; set; }
+
+        public const string Sql = "SELECT [Data] FROM [TagShortcut]";
+
+        public SourceTagShortcut()
+        {
+        }
+
+        /// <summary>A row holds the shortcut as JSON in its first column.</summary>
+        public SourceTagShortcut(object[] row)
+        {
+            Newtonsoft.Json.JsonConvert.PopulateObject((string)row[0], this, JsonSettingsProvider.GetSettings());
+        }
     }
 }

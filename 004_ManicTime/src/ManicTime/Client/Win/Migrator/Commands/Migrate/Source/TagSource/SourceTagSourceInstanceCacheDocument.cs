@@ -17,5 +17,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         /// Gets or sets the id of the document
         /// </summary>
         public int TagSourceInstanceId { get; set; }
+
+        // The document columns (SourceDatabaseReader.2.cs).
+        public int Uid { get; set; }
+        public System.DateTime? LastRefreshTime { get; set; }
+        public int? RetrievedLogEntriesCount { get; set; }
+        public bool? RetrievedTimeline { get; set; }
+        public int? LogEntriesCountAtLastLoad { get; set; }
+        public string LastException { get; set; }
     }
 }

@@ -29,5 +29,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         /// id of the document
         /// </summary>
         public int DocumentId { get; set; }
+
+        // The document columns (SourceDatabaseReader.2.cs).
+        public int Uid { get; set; }
+        public System.DateTime? LastRefreshTime { get; set; }
+        public int? RetrievedLogEntriesCount { get; set; }
+        public bool? RetrievedTimeline { get; set; }
+        public int? LogEntriesCountAtLastLoad { get; set; }
+        public string LastException { get; set; }
+        public int Id { get => DocumentId; set => DocumentId = value; }
     }
 }

@@ -20,5 +20,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets
         public bool UseTimeFormat { get; set; }
         public string Name { get; set; }
         public string NameTranslationKey { get; set; }
+
+        public const string Sql = "SELECT [Data] FROM [Timesheet]";
+
+        public SourceTimeSheet()
+        {
+        }
+
+        /// <summary>A row holds the timesheet as JSON in its first column.</summary>
+        public SourceTimeSheet(object[] row)
+        {
+            Newtonsoft.Json.JsonConvert.PopulateObject((string)row[0], this, JsonSettingsProvider.GetSettings());
+        }
     }
 }

@@ -14,6 +14,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Plugins.OutlookC
         /// Nullable, so a missing value can be told apart from false.
         /// </summary>
         public bool? UseCategories { get; set; }
+
+        public string EventCategories { get; set; }
+        public string SimpleClassifications { get; set; }
+
+        public static OutlookCalendarTextData Deserialize(string textData) => SourceTextData.Deserialize<OutlookCalendarTextData>(textData);
     }
     [Serializable]
     public class OutlookCalendar
