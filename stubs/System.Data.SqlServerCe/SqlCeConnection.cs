@@ -38,7 +38,7 @@ namespace System.Data.SqlServerCe
             var password = builder.TryGetValue("Password", out var given) ? (string)given : string.Empty;
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 throw new SqlCeException($"The database file cannot be found. Check the path to the database. [ Data Source = {path} ]");
-            inner.ConnectionString = new SqliteConnectionStringBuilder { DataSource = path, Mode = SqliteOpenMode.ReadWrite }.ToString();
+            inner.ConnectionString = new SqliteConnectionStringBuilder { DataSource = path, Mode = SqliteOpenMode.ReadWrite, Pooling = false }.ToString();
             inner.Open();
             using (var command = inner.CreateCommand())
             {
