@@ -1,5 +1,6 @@
 using Autofac;
 using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.StartupServices;
 
 using ManicTime.Client.Win.Migrator.Commands.Migrate;

@@ -49,7 +49,7 @@ internal partial class MigrationStartupService : IStartupService
 
     public MigrationStartupService(
         MigrateConfiguration config,
-        SqliteSqlDatabaseProvider provider,
+        SqliteDatabaseProvider provider,
         TargetCoreDatabase targetCoreDatabase,
         IDeviceInfoReader deviceInfoReader,
         ITimelineService timelineService,

@@ -191,6 +191,23 @@ namespace Finkit.ManicTime.Shared.Helpers
             foreach (var item in source)
                 action(item);
         }
+
+        /// <summary>Lazily cuts the source into arrays of the given size; the last may be shorter.</summary>
+        public static IEnumerable<T[]> Batch<T>(IEnumerable<T> source, int size)
+        {
+            var batch = new List<T>(size);
+            foreach (var item in source)
+            {
+                batch.Add(item);
+                if (batch.Count == size)
+                {
+                    yield return batch.ToArray();
+                    batch.Clear();
+                }
+            }
+            if (batch.Count > 0)
+                yield return batch.ToArray();
+        }
     }
 }
 
