@@ -1,5 +1,5 @@
 /// <summary>Protects the secrets kept in settings.</summary>
-internal interface ISettingsTarget
+public interface ISettingsTarget
 {
     string Protect(string password);
 

@@ -603,3 +603,40 @@ namespace Shared.Storage.QuickBooksSettings
         public Task<QuickBooksSettings> SaveAsync(QuickBooksSettings settings, CancellationToken cancellationToken) => db.CreateAsync(settings, cancellationToken);
     }
 }
+
+namespace Shared.Storage.Databases.Sql.Timelines
+{
+    /// <summary>A change log with the id of the document that stores it.</summary>
+    public class SqlChangeLog
+    {
+        public Shared.Storage.Timelines.ChangeLogs.ChangeLog ChangeLog { get; }
+        public int Id { get; }
+
+        public SqlChangeLog(Shared.Storage.Timelines.ChangeLogs.ChangeLog changeLog, int id)
+        {
+            ChangeLog = changeLog;
+            Id = id;
+        }
+    }
+}
+
+namespace Shared.Storage.Databases.Sql.Timelines.Dto
+{
+    /// <summary>The stored form of a change log, keyed by the change log's key.</summary>
+    public class ChangeLogDto
+    {
+        public int Id { get; set; }
+        public string Key { get; set; }
+        public Shared.Storage.Timelines.ChangeLogs.ChangeLog ChangeLog { get; set; }
+    }
+
+    public static class ChangeLogDtoExtensions
+    {
+        public static ChangeLogDto ToDto(this SqlChangeLog changeLog) =>
+            new ChangeLogDto { Id = changeLog.Id, Key = changeLog.ChangeLog.Key, ChangeLog = changeLog.ChangeLog };
+
+        /// <summary>Null for no document.</summary>
+        public static SqlChangeLog ToSqlChangeLog(this ChangeLogDto dto) =>
+            dto == null ? null : new SqlChangeLog(dto.ChangeLog, dto.Id);
+    }
+}

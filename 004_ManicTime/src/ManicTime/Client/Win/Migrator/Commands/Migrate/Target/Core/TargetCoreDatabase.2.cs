@@ -8,6 +8,7 @@ using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Databases.Sql.Timelines.Dto;
 using Shared.Storage.DocumentDb;
+using Shared.Storage.Timelines.ChangeLogs;
 
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
 {
@@ -65,6 +66,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
         {
             return transaction.ExecuteCommandAsync(sql, new[] { DbQueryParameter.Create("@value", value) }, cancellationToken);
         }
+
+        /// <summary>True for an entity type that the change log does not hold.</summary>
+        public static bool IsNotChangeLog(EntityType entityType) => !System.Enum.IsDefined(typeof(EntityType), entityType);
 
         public class SourceDatabaseFiles
         {
