@@ -58,6 +58,8 @@ namespace Shared.Storage
             builder.RegisterType<StartupServiceRegistry>().As<IStartupServiceRegistry>().SingleInstance();
             builder.RegisterType<StartupServiceController>().SingleInstance();
             builder.RegisterType<SqliteConnectionStringFactory>().As<ISqliteConnectionStringFactory>();
+            // One provider: the storage configuration sets the database that every later user opens.
+            builder.RegisterType<SqliteDatabaseProvider>().AsSelf().As<ISqliteDatabaseProvider>().SingleInstance();
             builder.RegisterType<StorageConfigurationService>();
             builder.RegisterType<DatabaseInitializationService>();
             builder.RegisterType<SqliteDocumentDatabaseProvider>();

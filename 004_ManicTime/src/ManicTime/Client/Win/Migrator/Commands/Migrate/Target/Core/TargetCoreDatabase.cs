@@ -76,7 +76,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
                 // representation.
                 viewTimeline.ClientPlugin = string.IsNullOrEmpty(sourceTimeline.PluginKey) ? null : sourceTimeline.PluginKey;
                 viewTimeline.EntityData = sourceTimeline.TextData;
-                viewTimeline.AccessLog = sourceTimeline.AccessLog;
+                viewTimeline.AccessLog = sourceTimeline.Timeline.AccessLog;
                 viewTimeline.DataTableKey = dataTableKey;
                 viewTimeline.SyncChangesEnabled = sourceTimeline.SyncChangesEnabled;
                 viewTimeline.CustomData = json;
