@@ -33,6 +33,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             }
         }
 
+        /// <summary>The display order of one timeline (MigrationStartupService orders the timelines by it).</summary>
+        public int ReadTimelineOrder(int timelineId, CancellationToken cancellationToken)
+        {
+            using (Operation.Time($"{nameof(SourceDatabaseReader)}.{nameof(ReadTimelineOrder)}"))
+            using (var connection = OpenConnection(cancellationToken))
+                return connection.ExecuteScalar<int>("SELECT [DisplayOrder] FROM [Timeline] WHERE [Id] = @timelineId", new { timelineId });
+        }
+
         private SqlCeConnection OpenSourceConnection(CancellationToken cancellationToken) => OpenConnection(cancellationToken);
 
         private SqlCeConnection CreateOpenedSourceDatabaseConnection(CancellationToken cancellationToken) => OpenConnection(cancellationToken);

@@ -44,5 +44,16 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 		public SourceTimeline()
 		{
 		}
+
+		// Read by TargetCoreDatabase; the source keeps no value for them, so they stay empty.
+		public string PluginKey { get; set; }
+		public bool SyncChangesEnabled { get; set; }
+		public SourceTimelineEntity Timeline { get; } = new SourceTimelineEntity();
+	}
+
+	/// <summary>The timeline entity values the new storage keeps beside the timeline.</summary>
+	public class SourceTimelineEntity
+	{
+		public string AccessLog { get; set; }
 	}
 }
