@@ -12,6 +12,7 @@ using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
 using Shared.Storage.Timelines;
 using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Schema;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 
 internal partial class MigrationStartupService : IStartupService

@@ -279,4 +279,79 @@ internal partial class MigrationStartupService : IStartupService
                 .ToArray();
         }
     }
+
+    /// <summary>
+    /// The tag shortcuts; an empty array when there are none.
+    /// </summary>
+    private static class TagShortcutLoader
+    {
+        public static TagShortcut[] Load(SourceDatabaseReader reader, CancellationToken cancellationToken)
+        {
+            return reader.GetTagShortcuts(cancellationToken).Select(x => new TagShortcut { Tags = x.TagGroups, Notes = x.Notes, Key = x.Key }).ToArray();
+        }
+    }
+
+    /// <summary>
+    /// The pinned tags; null when they were never saved.
+    /// </summary>
+    private static class PinnedTagLoader
+    {
+        public static PinnedTag[] Load(SourceDatabaseReader reader, CancellationToken cancellationToken)
+        {
+            return reader.GetPinnedTags(cancellationToken)?.Select(x => new PinnedTag { Tags = x.Tags, Notes = x.Notes }).ToArray();
+        }
+    }
+
+    /// <summary>
+    /// The timesheets, each saved as the document it is.
+    /// </summary>
+    private static class TimesheetLoader
+    {
+        public static IEnumerable<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets.SourceTimeSheet> Load(SourceDatabaseReader reader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
+        {
+            return reader.GetTimesheets(cancellationToken);
+        }
+    }
+
+    /// <summary>
+    /// The saved active tag, stopwatch, timer durations and pomodoro; null when one was never
+    /// saved.
+    /// </summary>
+    private static class ActiveTagLoader
+    {
+        public static LastActiveTagController Load(SourceDatabaseReader reader, CancellationToken cancellationToken)
+        {
+            var source = reader.GetLastActiveTagController(cancellationToken);
+            return source == null ? null : new LastActiveTagController(source.ActiveController);
+        }
+    }
+
+    private static class ActiveTagLoaderStep
+    {
+        public static LastStopwatchTag Load(SourceDatabaseReader reader, CancellationToken cancellationToken)
+        {
+            var source = reader.GetLastStopwatchTag(cancellationToken);
+            return source == null ? null : new LastStopwatchTag(source.Tags, source.Notes);
+        }
+    }
+
+    private static class ActiveTagTimerLoader
+    {
+        public static LastTimerDurations Load(SourceDatabaseReader reader, CancellationToken cancellationToken)
+        {
+            var source = reader.GetLastTimerDurations(cancellationToken);
+            return source == null ? null : new LastTimerDurations(source.DurationList.Select(x => new LastDurationKeyValuePair(x.Key, x.Value)).ToList());
+        }
+    }
+
+    private static class ActiveTagPomodoroLoader
+    {
+        public static LastPomodoroTag Load(SourceDatabaseReader reader, CancellationToken cancellationToken)
+        {
+            var source = reader.GetLastPomodoroTag(cancellationToken);
+            return source == null ? null : new LastPomodoroTag(
+                new TagNoteCombination(source.WorkTag.Tags, source.WorkTag.Notes),
+                new TagNoteCombination(source.BreakTag.Tags, source.BreakTag.Notes));
+        }
+    }
 }

@@ -110,6 +110,14 @@ namespace Finkit.ManicTime.Shared.AppSettings
         public string WorkingDirectory => GetValue(ConfigurationKeys.WorkingDirectory) as string ?? AppConfigProvider.Current.WorkingDirectory;
     }
 
+    /// <summary>The names of the settings the migrator sets.</summary>
+    public static class Settings
+    {
+        public const string DayFavoritesCount = "DayFavoritesCount";
+        public const string ServerSettingsServers = "ServerSettingsServers";
+        public const string AppsSettingsServer = "AppsSettingsServer";
+    }
+
     /// <summary>Settings that change while the application runs, by name; Set gives a new instance.</summary>
     public class DynamicSettings
     {
@@ -156,6 +164,22 @@ namespace Finkit.ManicTime.Utils
 
 namespace Finkit.ManicTime.Shared
 {
+    /// <summary>The files of this machine's space: the local database in the database folder.</summary>
+    public static class LocalSharedSpace
+    {
+        public static LocalFile LocalDatabaseFile => new LocalFile(Path.Combine(AppConfigProvider.Current.DatabaseDirectory, "ManicTime.sdf"));
+    }
+
+    public class LocalFile
+    {
+        public string Path { get; }
+
+        public LocalFile(string path)
+        {
+            Path = path;
+        }
+    }
+
     /// <summary>Temporary file names that no other run uses.</summary>
     public class TempFileHandler
     {
