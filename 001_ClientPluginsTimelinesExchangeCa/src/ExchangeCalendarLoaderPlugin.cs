@@ -33,7 +33,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             // The display name is a lambda so the translation is looked up each time it is shown,
             // not frozen at registration.
-            var timelineType = new TimelineType(pluginContext.Plugin, timelineTypeName, () => this.translator.Translate(nameTranslationKey)).WithSyncing(true);
+            var timelineType = new TimelineType(pluginContext.PluginId, timelineTypeName, () => this.translator.Translate(nameTranslationKey)).WithSyncing(true);
             timelineTypeRegistry.RegisterTimelineType(timelineType);
             // Each new timeline defaults its display name to the owner's display name with
             // surrounding whitespace trimmed.
@@ -46,9 +46,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             sourceTypeRegistry.RegisterDayViewLoader(timelineTypeName, dayViewLoader);
             // The method group is passed, not an instance, so each add-source view gets a view
             // model from the service locator when requested.
-            sourceTypeRegistry.RegisterAddSourceViewFactory(timelineTypeName, serviceLocator.GetInstance<AddExchangeCalendarSourceTimelineViewModel>);
-            sourceTypeRegistry.RegisterSourceTypeDetails(new SourceType(timelineTypeName, () => this.translator.Translate(nameTranslationKey), 4)
-                .WithExternalHelpUrl(WebTopics.HelpAddExchangeTimeline)
+            sourceTypeRegistry.RegisterWizardFactory(timelineTypeName, serviceLocator.Resolve<AddExchangeCalendarSourceTimelineViewModel>);
+            sourceTypeRegistry.RegisterSourceType(new SourceType(timelineTypeName, () => this.translator.Translate(nameTranslationKey), 4)
+                .WithHelpTopic(WebTopics.HelpAddExchangeTimeline)
                 .WithExternalHelpDisplayName(nameof(Resources.Exchange365_HelpLinkDisplayName))
                 .WithSupportIndicator(() => this.translator.Translate(nameof(Resources.ExternalSupport_Disclaimer_Help))));
             sourceTypeRegistry.RegisterActivityFetcher(timelineTypeName, objectBuilder.Build<ExchangeCalendarActivityFetcher>());

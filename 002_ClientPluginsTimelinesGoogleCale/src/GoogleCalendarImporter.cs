@@ -46,9 +46,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             // One group is created per calendar and shared by all its activities, so every event
             // of a calendar points at the same group instance.
             var group = createGroup();
-            group.ExternalGroupId = calendarGroup.Id;
+            group.EntityId = calendarGroup.Id;
 
-            group.Name = calendarGroup.Title;
+            group.DisplayName = calendarGroup.Title;
             group.Color = calendarGroup.Color;
             group.Description = $"Google calendar '{calendarGroup.Title}'";
 
@@ -61,20 +61,20 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             return calendarEvents.Select(evt =>
             {
                 var activity = createActivity();
-                activity.ExternalActivityId = evt.Id;
+                activity.EntityId = evt.Id;
 
-                activity.Name = evt.Summary;
+                activity.Title = evt.Summary;
 
                 // Tooltip is empty whenever Location is blank, even if a description exists.
-                activity.Tooltip = string.IsNullOrWhiteSpace(evt.Location) ? "" : $"{evt.Location} - {evt.Description}";
+                activity.Notes = string.IsNullOrWhiteSpace(evt.Location) ? "" : $"{evt.Location} - {evt.Description}";
 
                 activity.Group = group;
 
                 // Clip to the requested range, e.g. an event 08:00-10:00 with from 09:00 and to
                 // 09:30 becomes 09:00-09:30.
-                activity.StartTime = evt.StartTime < from ? from : evt.StartTime;
+                activity.StartDate = evt.StartTime < from ? from : evt.StartTime;
 
-                activity.EndTime = evt.EndTime > to ? to : evt.EndTime;
+                activity.EndDate = evt.EndTime > to ? to : evt.EndTime;
 
                 return activity;
             });

@@ -60,16 +60,16 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             var dayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
 
-            sourceTypeRegistry.RegisterProvider(TimelineTypeName, dayViewLoader);
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, dayViewLoader);
             // Passed as a factory, so a new wizard view model is resolved each time the wizard
             // opens rather than once at load.
-            sourceTypeRegistry.RegisterSourceEditorWizard(TimelineTypeName, serviceLocator.GetInstance<AddGoogleCalendarTimelineViewModel>);
+            sourceTypeRegistry.RegisterWizardFactory(TimelineTypeName, serviceLocator.Resolve<AddGoogleCalendarTimelineViewModel>);
             // The same translation key as the timeline type name, so both show one display name.
-            sourceTypeRegistry.RegisterSourceEditorWizardPreview(new SourceType(TimelineTypeName, () => translator.Translate("Data.Timeline.GoogleCalendar.Name"), 5,
+            sourceTypeRegistry.RegisterSourceType(new SourceType(TimelineTypeName, () => translator.Translate("Data.Timeline.GoogleCalendar.Name"), 5,
                     WebTopics.HelpAddGoogleTimeline, "/ActivityTimelines/GoogleCalendar/Help", new Version(1, 0), () => translator.Translate("Data.Timeline.GoogleCalendar.Description")));
 
             // Registers the fetcher that supplies activities for this timeline type.
-            sourceTypeRegistry.RegisterActivityFetchers(TimelineTypeName, objectBuilder.Build<GoogleCalendarActivityFetcher>());
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, objectBuilder.Build<GoogleCalendarActivityFetcher>());
         }
     }
 }

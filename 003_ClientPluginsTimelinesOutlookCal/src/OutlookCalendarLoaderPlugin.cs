@@ -51,14 +51,14 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             timelineTypeRegistry.RegisterTimelineEntityFactory(TimelineTypeName,
                 () => new SingleGroupActivity(null));
                         
-            sourceTypeRegistry.RegisterDayViewDataLoader(TimelineTypeName, dayViewLoader);
-            sourceTypeRegistry.RegisterWizardFactory(TimelineTypeName, serviceLocator.GetInstance<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>);
+            sourceTypeRegistry.RegisterDayViewLoader(TimelineTypeName, dayViewLoader);
+            sourceTypeRegistry.RegisterWizardFactory(TimelineTypeName, serviceLocator.Resolve<ClientPlugins.Timelines.OutlookCalendar.Wizard.AddOutlookCalendarSourceTimelineViewModel>);
             sourceTypeRegistry.RegisterSourceType(
                 new SourceType(TimelineTypeName, () => this.translator.Translate(TimelineDisplayName), 4)
                     .WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
                     .WithRibbonToolTipFile("OutlookRibbonToolTipInfo.html")
                     .WithAddSourceTimelineHelpTitle(() => translator.Translate("" + TimelineDisplayName)));
-            sourceTypeRegistry.RegisterFetcher(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
+            sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
         }
     }
 }

@@ -14,6 +14,8 @@ namespace Finkit.ManicTime.Shared.Plugins
     public interface IServiceRegistry
     {
         void RegisterInstance<T>(T instance);
+        /// <summary>Registers T to be built by constructor injection from the registered services.</summary>
+        void RegisterInstance<T>();
     }
 }
 
@@ -27,6 +29,12 @@ namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders
         public void RegisterInstance<T>(T instance)
         {
             instances.Add(new KeyValuePair<Type, object>(typeof(T), instance));
+        }
+
+        /// <summary>Builds T now, its constructor's parameters taken from what is registered.</summary>
+        public void RegisterInstance<T>()
+        {
+            RegisterInstance(new ObjectBuilding.ServiceContainer(instances.ConvertAll(pair => pair.Value).ToArray()).Build<T>());
         }
 
         public IEnumerable<T> GetAll<T>()

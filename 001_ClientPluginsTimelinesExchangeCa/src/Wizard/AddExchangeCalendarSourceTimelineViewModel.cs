@@ -100,7 +100,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             this.passwordEncryptor = iPasswordEncryptor;
             this.timelineFactory = timelineFactory;
             this.timelineEntityFactory = timelineEntityFactory;
-            this.Header = Resources.ManicTime_Plugin_ExchangeCalendar_Name;
+            this.DisplayName = Resources.ManicTime_Plugin_ExchangeCalendar_Name;
             this.Title = Resources.ManicTime_Plugin_ExchangeCalendar_Name;
             // Interval is held as text in minutes for binding; "10" is the default.
             this.UpdateInterval = "10";

@@ -109,7 +109,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 			// ConnectionSuccessful has no setter and depends on credential and Error, so the view
 			// is told to read it again once both are final.
-			this.SetPropertyValue(nameof(this.ConnectionSuccessful));
+			this.OnPropertyChanged(nameof(this.ConnectionSuccessful));
 			this.ShowError = true;
 		}
 
@@ -152,7 +152,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 				timeline = (GoogleCalendarTimeline)this.timelineFactory.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, GoogleCalendarLoaderPlugin.TimelineTypeName);
 				timeline.Title = string.Empty;
-				timeline.TimelineTypeName = GoogleCalendarLoaderPlugin.TimelineTypeName;
+				timeline.SourceTypeName = GoogleCalendarLoaderPlugin.TimelineTypeName;
 				timeline.CredentialKey = this.credentialKey;
 			}
 			else
@@ -231,7 +231,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				}
 
 				this.title = value;
-				this.SetPropertyValue();
+				this.OnPropertyChanged();
 			}
 		}
 
@@ -251,8 +251,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				}
 
 				this.isConnectionStatusVisible = value;
-				this.SetPropertyValue(nameof(this.ConnectionSuccessful));
-				this.SetPropertyValue();
+				this.OnPropertyChanged(nameof(this.ConnectionSuccessful));
+				this.OnPropertyChanged();
 			}
 		}
 
@@ -271,7 +271,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				}
 
 				this.error = value;
-				this.SetPropertyValue();
+				this.OnPropertyChanged();
 				// Each distinct error is passed to the error handler as soon as it is set. Setting
 				// the same instance again is ignored.
 				this.ErrorHandler.Handle(this.error, null);
@@ -294,7 +294,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				}
 
 				this.googleCalendarListItems = value;
-				this.SetPropertyValue();
+				this.OnPropertyChanged();
 			}
 		}
 
@@ -314,7 +314,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 				}
 
 				this.isCalendarListVisible = value;
-				this.SetPropertyValue();
+				this.OnPropertyChanged();
 			}
 		}
 

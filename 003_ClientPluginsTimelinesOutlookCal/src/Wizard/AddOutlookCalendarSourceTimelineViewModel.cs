@@ -190,7 +190,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             ErrorNotificationText = ClientResources.ResourceManager.GetString("OutlookCalendarError_Action_AddTimelineSource");
             Title = ClientResources.ResourceManager.GetString("OutlookCalendarError_Action_AddTimelineSource");
             UpdateInterval = OutlookCalendarTimeline.DefaultUpdateInterval;
-            WizardFooterHelp = WebTopics.HelpAddOutlookTimeline;
+            HelpUrl = WebTopics.HelpAddOutlookTimeline;
             UseCategories = true;
         }
 
