@@ -28,6 +28,10 @@ internal partial class MigrationStartupService : IStartupService
             // must handle a null result.
             if (sourceCount == 0)
                 return null;
+            // A timeline of a kind with no change-log schema has no changes to copy.
+            var schema = changeLogSchema = ChangeLogSchemas.All.FirstOrDefault(new ChangeLogMatchContext { timeline = sourceTimeline }.MatchesTimeline);
+            if (schema == null)
+                return null;
 
             // This timeline's share of the progress is proportional to its item count. For
             // example, 250 of 1000 items gets a quarter of the configured weight.
@@ -51,7 +55,6 @@ internal partial class MigrationStartupService : IStartupService
             Action<Change> changeHandler =
                 change => AddChange(change, pendingChanges, entityKeys, ref changeCount, progress);
 
-            var schema = changeLogSchema = ChangeLogSchemas.All.First(new ChangeLogMatchContext { timeline = sourceTimeline }.MatchesTimeline);
             var sourceChanges = ReadChangeLogs(schema.Definition.Name, schema,
                 activityIds, groupIds, names, keys, cancellationToken);
 

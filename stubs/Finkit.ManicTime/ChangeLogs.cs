@@ -11,6 +11,8 @@ using Autofac;
 using Newtonsoft.Json;
 using Shared.Storage.Databases;
 using Shared.Storage.Databases.Sql.Timelines;
+using Shared.Storage.Databases.Sql.Timelines.Dto;
+using Shared.Storage.DocumentDb;
 using Shared.Storage.Timelines.ChangeLogs;
 using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
@@ -61,12 +63,28 @@ namespace Shared.Storage.Timelines
     public class TimelineService : ITimelineService
     {
         private readonly SqlTimelineDatabaseProvider provider = new SqlTimelineDatabaseProvider();
+        private readonly SqlDocumentDatabase db;
         private int lastId;
+
+        public TimelineService(SqlDocumentDatabase db)
+        {
+            this.db = db;
+            db.Configure(DocumentConfiguration.Create<ChangeLogDto>()
+                .WithId(x => x.Id)
+                .WithKey(x => x.Key)
+                .WithDocumentMetadata((x, metadata) =>
+                {
+                    x.Id = Convert.ToInt32(metadata.Id);
+                    return x;
+                }));
+        }
 
         public async Task<Timeline> CreateTimelineAsync(IDatabaseTransaction transaction, string schemaName, CancellationToken cancellationToken)
         {
             var timeline = new Timeline { Id = Interlocked.Increment(ref lastId), TimelineKey = Guid.NewGuid().ToString("N"), SchemaName = schemaName };
             await transaction.ExecuteCommandAsync(provider.GetCreateChangeLogTablesSql(timeline.TimelineKey), new DbQueryParameter[0], cancellationToken).ConfigureAwait(false);
+            var changeLog = new ChangeLog(timeline.TimelineKey, provider.GetChangeLogDataTable(timeline.TimelineKey).Name);
+            await db.CreateAsync(transaction, new ChangeLogDto { Key = changeLog.Key, ChangeLog = changeLog }, cancellationToken).ConfigureAwait(false);
             return timeline;
         }
     }
