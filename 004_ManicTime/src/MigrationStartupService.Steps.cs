@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
@@ -9,15 +10,15 @@ using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator.Commands.Migrate;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
-using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timing;
+using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.ActiveTag;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.PinnedTags;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Statistics;
 using ManicTime.Client.Win.Migrator.Commands.Migrate.Target.TagShortcuts;
 using ManicTime.Client.Win.Migrator.Infrastructure.ConsoleWriting;
 using Shared.Storage.Timelines.ChangeLogs;
+using Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey;
 using Shared.Storage.Timelines.ChangeLogs.Schema;
-using Shared.Storage.Timesheets;
 
 /// <summary>
 /// The steps of the migration that the other parts of this class call: the timelines with their
@@ -95,7 +96,7 @@ internal partial class MigrationStartupService : IStartupService
     /// <summary>
     /// Queues one change for saving, records its entity key and reports the count as progress.
     /// </summary>
-    private void AddChange(Change change, System.Collections.Concurrent.ConcurrentQueue<Change> queue, List<Shared.Storage.Timelines.ChangeLogs.Indexes.EntityKey.EntityKeyItem> entityKeys, ref int count, Action<long> progress)
+    private void AddChange(Change change, ConcurrentQueue<Change> queue, List<EntityKeyItem> entityKeys, ref int count, Action<long> progress)
     {
         queue.Enqueue(change);
         var entityKey = CreateEntityKey(change, changeLogSchema);
@@ -307,7 +308,7 @@ internal partial class MigrationStartupService : IStartupService
     /// </summary>
     private static class TimesheetLoader
     {
-        public static IEnumerable<ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Timesheets.SourceTimeSheet> Load(SourceDatabaseReader reader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
+        public static IEnumerable<SourceTimeSheet> Load(SourceDatabaseReader reader, MigrationInfo migrationInfo, CancellationToken cancellationToken)
         {
             return reader.GetTimesheets(cancellationToken);
         }
