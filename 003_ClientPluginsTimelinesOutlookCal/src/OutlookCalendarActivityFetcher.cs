@@ -32,7 +32,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 OutlookCalendarTimeline outlookCalendarTimeline = (OutlookCalendarTimeline)timeline;
                 // Each day spans from the OLE Automation date to the next whole day, so a day
                 // number of 45000 covers 45000.0 up to 45001.0.
-                var items = AppointmentItemsUtils.GetItems(outlookCalendarTimeline.GetListOfCalendarFolders(), outlookCalendarTimeline.IncludeSubfolders, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), DateTime.FromOADate(date), DateTime.FromOADate(date + 1));
+                var items = OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), DateTime.FromOADate(date), DateTime.FromOADate(date + 1));
 
                 foreach (Activity activity in items)
                 {

@@ -43,7 +43,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                           {
                               OutlookCalendarTimeline outlookCalendarTimeline = (OutlookCalendarTimeline)timeline;
 
-                              var activities = AppointmentItemsUtils.GetItems(outlookCalendarTimeline.GetListOfCalendarFolders(), outlookCalendarTimeline.IncludeSubfolders, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), fromLocalTime, toLocalTime);
+                              var activities = OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(timeline), () => timelineEntityFactory.Create<Activity>(timeline), fromLocalTime, toLocalTime);
                               // The callback fires once per timeline, each time with a one-entry
                               // dictionary, not once for the whole set.
                               onLoadComplete(new Timeline[] { timeline }.ToDictionary(t => t, t => new DayViewLoadResult(activities, new Folder[0], null)), null);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using Microsoft.VisualBasic;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 
@@ -37,10 +38,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         outlook = Marshal.GetActiveObject("Outlook.Application");
                     }
                 }
-                catch (COMException e)
+                catch (Exception e) when (e is COMException || e is NotImplementedException)
                 {
                     // No running instance was found, so a new one is started.
-                    outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                    outlook = Interaction.CreateObject("Outlook.Application");
                 }
 
                 var session = InvokeMember(outlook, "Session", BindingFlags.GetProperty);
@@ -57,11 +58,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         var group = getNewGroup();
                         group.DisplayName = Convert.ToString(InvokeMember(category, "Name", BindingFlags.GetProperty));
                         group.DisplayKey = group.DisplayName;
-                        group.Color = OutlookGroups.GetCategoryColor((int)InvokeMember(category, "Color", BindingFlags.GetProperty));
+                        group.Color = OutlookGroups.MapOutlookColorToColor((int)InvokeMember(category, "Color", BindingFlags.GetProperty));
                         group.EntityId = group.DisplayName;
                         outlookGroups.Add(group);
                     }
-                    Marshal.ReleaseComObject(categories);
+                    Release(categories);
                 }
                 catch (COMException)
                 {
@@ -165,22 +166,22 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                         // Released before GetNext so only one item's COM reference is held at a
                         // time.
-                        Marshal.ReleaseComObject(appointments);
+                        Release(appointments);
                         appointments = InvokeMember(tmpAppointments, "GetNext", BindingFlags.InvokeMethod, null);
                     }
-                    Marshal.ReleaseComObject(calendarItems);
-                    Marshal.ReleaseComObject(folder);
+                    Release(calendarItems);
+                    Release(folder);
                 }
 
-                Marshal.ReleaseComObject(ns);
-                Marshal.ReleaseComObject(session);
+                Release(ns);
+                Release(session);
                 return events.ToArray();
             }
             finally
             {
                 if (outlook != null)
                 {
-                    Marshal.ReleaseComObject(outlook);
+                    Release(outlook);
                 }
             }
         }
@@ -194,21 +195,21 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             object outlook = null;
             try
             {
-                outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+                outlook = Interaction.CreateObject("Outlook.Application");
                 var session = InvokeMember(outlook, "Session", BindingFlags.GetProperty);
                 var folders = InvokeMember(session, "Folders", BindingFlags.GetProperty);
 
                 var outlookCalendars = new List<OutlookCalendarFolder>();
                 AddFolders(outlookCalendars, "", folders, 0);
-                Marshal.ReleaseComObject(session);
-                Marshal.ReleaseComObject(folders);
+                Release(session);
+                Release(folders);
                 return outlookCalendars;
             }
             finally
             {
                 if (outlook != null)
                 {
-                    Marshal.ReleaseComObject(outlook);
+                    Release(outlook);
                 }
             }
         }
@@ -237,7 +238,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             new OutlookCalendarFolder
                             {
                                 Name = folderName,
-                                OutlookCalendarId = Convert.ToString(entryId)
+                                Id = Convert.ToString(entryId)
                             });
                     }
 
@@ -248,7 +249,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     {
                         AddFolders(outlookCalendars, folderName, subFolders, level + 1);
                     }
-                    Marshal.ReleaseComObject(subFolders);
+                    Release(subFolders);
                 }
                 catch (Exception exception)
                 {
@@ -256,12 +257,20 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 }
                 finally
                 {
-                    Marshal.ReleaseComObject(subFolder);
+                    Release(subFolder);
                     // Runs in finally so that a folder which throws does not stop the walk over
                     // its siblings.
                     subFolder = InvokeMember(folders, "GetNext", BindingFlags.InvokeMethod, null);
                 }
             }
+        }
+
+        /// <summary>
+        /// Releases a COM object; a managed object (the stand-in under Mono) has nothing to release.
+        /// </summary>
+        private static void Release(object o)
+        {
+            if (o != null && Marshal.IsComObject(o)) Marshal.ReleaseComObject(o);
         }
 
         /// <summary>

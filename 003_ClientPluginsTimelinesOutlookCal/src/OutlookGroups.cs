@@ -109,7 +109,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
             // Names match exactly and case-sensitively; with duplicate names the earliest group in
             // the list wins.
-            return this.FirstOrDefault(g => g.GetName() == firstCategoriesItem) ?? DefaultGroup;
+            return this.FirstOrDefault(g => g.DisplayName == firstCategoriesItem) ?? DefaultGroup;
         }
     }
 }

@@ -200,7 +200,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
             // The folder list is rebuilt each time the view loads, so checks made before a reload
             // are lost and then restored from the saved timeline.
-            var items = OutlookCalendarFolders.GetAllOutlookCalendarFolders().Select(folder => new OutlookCalendarModelItem { OutlookCalendarFolder = folder }).ToList();
+            var items = OutlookCalendarImporter.GetAllCalendarFolders().Select(folder => new OutlookCalendarModelItem { OutlookCalendarFolder = folder }).ToList();
 
             OutlookCalendars = items;
 
@@ -246,7 +246,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             {
                 // Colors are matched by calendar name, so renaming a folder loses its saved color.
                 // SingleOrDefault throws if two saved calendars share a name.
-                var calendar = ((OutlookCalendarTimeline)State.Timeline).Calendars.SingleOrDefault(c => c.Name == name);
+                var calendar = ((OutlookCalendarTimeline)State.Timeline).OutlookCalendars.SingleOrDefault(c => c.Name == name);
                 if (calendar != null)
                 {
                     return calendar.Color;
@@ -255,7 +255,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
             // Used for folders that are new to this timeline, so calendars that were already saved
             // keep their color.
-            return ColorHelper.FromRgb((byte)ResourceData.LoadInt(3), (byte)ResourceData.LoadInt(4), (byte)ResourceData.LoadInt(5));
+            return ColorHelper.FromRgb((byte)ConstantTable.GetInt(3), (byte)ConstantTable.GetInt(4), (byte)ConstantTable.GetInt(5));
         }
 
         private bool SaveTimeline()
@@ -274,8 +274,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 OutlookCalendarTimeline timeline;
                 if (State.Timeline == null)
                 {
-                    timeline = (OutlookCalendarTimeline)timelineFactory.CreateTimeline(OutlookCalendarTimeline.TimelineTypeName, OutlookCalendarTimeline.TimelineTypeName);
-                    timeline.SourceTypeName = OutlookCalendarTimeline.TimelineTypeName;
+                    timeline = (OutlookCalendarTimeline)timelineFactory.CreateTimeline(OutlookCalendarLoaderPlugin.TimelineTypeName, OutlookCalendarLoaderPlugin.TimelineTypeName);
+                    timeline.SourceTypeName = OutlookCalendarLoaderPlugin.TimelineTypeName;
                 }
                 else
                 {
@@ -286,21 +286,21 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
                 // UpdateInterval is in seconds: "900" becomes a 15-minute interval. A value that
                 // is not a whole number makes int.Parse throw, and the catch below turns that into
                 // a failed save with Error set.
-                timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? ResourceData.LoadInt(77) : int.Parse(UpdateInterval));
-                timeline.Calendars = calendars;
+                timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(UpdateInterval) ? ConstantTable.GetInt(77) : int.Parse(UpdateInterval));
+                timeline.OutlookCalendars = calendars;
                 timeline.UseCategories = UseCategories;
                 timeline.CategoriesColorScheme = "";
 
                 // Loads entries from now up to a fixed number of days ahead through the timeline's
                 // entity factory, so a folder that cannot be read fails here, before the timeline
                 // is added to the wizard state.
-                OutlookCalendarHelper.GetItems(
+                OutlookCalendarImporter.GetEvents(
                     calendars,
                     UseCategories,
                     () => timelineEntityFactory.Create<Group>(timeline),
                     () => timelineEntityFactory.Create<Activity>(timeline),
                     new DateTimeOffset(Clock.Now).DateTime,
-                    new DateTimeOffset(Clock.Now).AddDays(ResourceData.LoadDouble(0)).DateTime);
+                    new DateTimeOffset(Clock.Now).AddDays(ConstantTable.GetDouble(0)).DateTime);
 
                 // New timelines and edited ones go to separate lists in the wizard state, so the
                 // same null check must decide both creation and registration.
@@ -334,7 +334,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
         private bool IsInTimeline(OutlookCalendarModelItem item)
         {
-            return ((OutlookCalendarTimeline)State.Timeline).Calendars.Any(c => c.Name == item.OutlookCalendarFolder.Name);
+            return ((OutlookCalendarTimeline)State.Timeline).OutlookCalendars.Any(c => c.Name == item.OutlookCalendarFolder.Name);
         }
 
         private bool ValidateAndSaveTimeline()
@@ -365,7 +365,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         private OutlookCalendar CreateCalendar(OutlookCalendarModelItem item)
         {
             var calendar = new OutlookCalendar();
-            calendar.EntryId = item.OutlookCalendarFolder.EntryId;
+            calendar.OutlookCalendarId = item.OutlookCalendarFolder.Id;
             calendar.Name = item.OutlookCalendarFolder.Name;
             calendar.Color = GetCalendarColor(item.OutlookCalendarFolder.Name);
             return calendar;
