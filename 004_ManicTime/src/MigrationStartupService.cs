@@ -83,8 +83,7 @@ internal partial class MigrationStartupService : IStartupService
         this.sourceSnapshotCache = sourceSnapshotCache;
 
         // Opens the target database named by a value in the global settings snapshot. This runs
-        // during construction,
-        // so a failure here stops the service from being created.
+        // during construction, so a failure here stops the service from being created.
         this.sqlDatabase = provider.Create(
                 (string)globalAppSettings.GetSnapshot().GetValue(ResourceStrings.GetString(26963)));
         // The source reader is built from the same configuration and is shared by every load step
