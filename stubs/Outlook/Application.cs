@@ -20,15 +20,21 @@ namespace Outlook
     {
         public const string StoreVariable = "OUTLOOK_STORE";
 
-        public Application()
-        {
-            var path = Environment.GetEnvironmentVariable(StoreVariable);
-            if (string.IsNullOrEmpty(path))
-                throw new InvalidOperationException("Set " + StoreVariable + " to the Outlook store file.");
-            Session = JsonConvert.DeserializeObject<NameSpace>(File.ReadAllText(path));
-        }
+        private NameSpace session;
 
-        public NameSpace Session { get; }
+        /// <summary>The store, read when first asked for (an error in the constructor would only show as "cannot create").</summary>
+        public NameSpace Session
+        {
+            get
+            {
+                if (session != null)
+                    return session;
+                var path = Environment.GetEnvironmentVariable(StoreVariable);
+                if (string.IsNullOrEmpty(path))
+                    throw new InvalidOperationException("Set " + StoreVariable + " to the Outlook store file.");
+                return session = JsonConvert.DeserializeObject<NameSpace>(File.ReadAllText(path));
+            }
+        }
 
         public NameSpace GetNamespace(string type) => Session;
     }
