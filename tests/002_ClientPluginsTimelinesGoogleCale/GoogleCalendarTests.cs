@@ -77,7 +77,7 @@ namespace Tests.P002
             container.Resolve<GoogleCalendarImporter>().GetEvents("key", () => new Group(), () => new SingleGroupActivity(), calendarIds, Day, Day.AddDays(1));
 
         [Fact]
-        public void Start_RegistersTimelineTypeWizardAndSource()
+        public void StartRegistersTimelineTypeWizardAndSource()
         {
             Assert.NotNull(timelines.GetTimelineType(GoogleCalendarLoaderPlugin.TimelineTypeName));
             Assert.NotNull(sources.GetWizardFactory(GoogleCalendarLoaderPlugin.SourceTypeName));
@@ -85,7 +85,7 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void DayView_LoadsTheTimelinesCalendars()
+        public void DayViewLoadsTheTimelinesCalendars()
         {
             var result = LoadDay(Timeline("key"));
             Assert.Null(result.Value);
@@ -93,7 +93,7 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void DayView_TimelineWithoutStoredToken_ReportsTheError()
+        public void DayViewTimelineWithoutStoredTokenReportsTheError()
         {
             var result = LoadDay(Timeline("missing"));
             Assert.Null(result.Key);
@@ -101,7 +101,7 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void Fetch_GoesDayByDayNewestFirst()
+        public void FetchGoesDayByDayNewestFirst()
         {
             var activities = sources.GetActivityFetcher(GoogleCalendarLoaderPlugin.SourceTypeName)
                 .Enumerate(Timeline("key"), (int)Day.ToOADate(), (int)Day.ToOADate() + 1, null, false).ToList();
@@ -110,7 +110,7 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void Import_LeavesOutAllDayEventsAndClipsToTheRange()
+        public void ImportLeavesOutAllDayEventsAndClipsToTheRange()
         {
             var activities = Import("a");
             Assert.Equal(new[] { "early", "inside", "late" }, activities.Select(a => a.Title));
@@ -120,7 +120,7 @@ namespace Tests.P002
         }
 
         [Fact]
-        public void Import_OneGroupPerCalendar_NotesOnlyWithALocation()
+        public void ImportOneGroupPerCalendarNotesOnlyWithALocation()
         {
             var activities = Import("a", "b");
             var groups = activities.Select(a => a.Group).Distinct().ToList();

@@ -69,7 +69,7 @@ namespace Tests.P003
         }
 
         [Fact]
-        public void Start_registers_the_read_only_type_factories_loader_wizard_source_type_and_fetcher()
+        public void StartRegistersTheReadOnlyTypeFactoriesLoaderWizardSourceTypeAndFetcher()
         {
             Assert.True(timelines.GetTimelineType(TypeName).IsReadOnly);
             var timeline = timelines.CreateTimeline(TypeName, TypeName);
@@ -83,7 +83,7 @@ namespace Tests.P003
         }
 
         [Fact]
-        public void Day_view_reports_each_timeline_once_and_a_failing_one_as_null_with_its_error()
+        public void DayViewReportsEachTimelineOnceAndAFailingOneAsNullWithItsError()
         {
             var good = Timeline("C2");
             var bad = Timeline("missing");
@@ -103,21 +103,21 @@ namespace Tests.P003
         }
 
         [Fact]
-        public void Fetch_yields_day_by_day_newest_first()
+        public void FetchYieldsDayByDayNewestFirst()
         {
             var fetched = sources.GetActivityFetcher(TypeName).Enumerate(Timeline("C1"), (int)Day.ToOADate(), (int)Day.ToOADate() + 1, null, false);
             Assert.Equal(new[] { "a4", "a1", "a2", "a3" }, fetched.Select(a => a.EntityId));
         }
 
         [Fact]
-        public void Folder_list_holds_the_calendar_folders_as_parent_and_name()
+        public void FolderListHoldsTheCalendarFoldersAsParentAndName()
         {
             var folders = OutlookCalendarImporter.GetAllCalendarFolders();
             Assert.Equal(new[] { @"Mailbox\Calendar:C1", @"Mailbox\Calendar\Team:C2" }, folders.Select(f => f.Name + ":" + f.Id));
         }
 
         [Fact]
-        public void Import_groups_by_first_category_else_the_calendars_group_and_keeps_the_range()
+        public void ImportGroupsByFirstCategoryElseTheCalendarsGroupAndKeepsTheRange()
         {
             var activities = Import(true, "C1");
             Assert.Equal(new[] { "a1", "a2", "a3" }, activities.Select(a => a.EntityId));
@@ -128,7 +128,7 @@ namespace Tests.P003
         }
 
         [Fact]
-        public void Import_without_categories_makes_one_group_per_subject_ignoring_case()
+        public void ImportWithoutCategoriesMakesOneGroupPerSubjectIgnoringCase()
         {
             var activities = Import(false, "C1");
             Assert.Same(activities[0].Group, activities[2].Group);
@@ -136,7 +136,7 @@ namespace Tests.P003
         }
 
         [Fact]
-        public void Groups_need_a_default_group_and_map_only_the_26_outlook_colours()
+        public void GroupsNeedADefaultGroupAndMapOnlyThe26OutlookColours()
         {
             Assert.Equal(ColorHelper.FromRgb(133, 207, 232), OutlookGroups.MapOutlookColorToColor(7));
             var strings = new ResourceManager("ClientPlugins.Timelines.OutlookCalendar.Strings", typeof(OutlookGroups).Assembly);

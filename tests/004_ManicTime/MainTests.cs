@@ -43,7 +43,7 @@ namespace Tests.P004
         }
 
         [Fact]
-        public void Migrate_CopiesSourceAndCreatesTargetSchema_ThenStopsAtHiddenValue()
+        public void MigrateCopiesSourceAndCreatesTargetSchemaThenStopsAtHiddenValue()
         {
             var databases = Directory.CreateDirectory(Path.Combine(folder, "db")).FullName;
             var work = Path.Combine(folder, "work");
@@ -69,7 +69,7 @@ namespace Tests.P004
         }
 
         [Fact]
-        public void Migrate_MissingSource_FailsBeforeStorageStarts()
+        public void MigrateMissingSourceFailsBeforeStorageStarts()
         {
             var work = Path.Combine(folder, "work");
 
@@ -85,13 +85,13 @@ namespace Tests.P004
         [InlineData(1, "export")]
         [InlineData(1, "migrate", "--unknown")]
         [InlineData(1)]
-        public void BadArguments_ExitCode(int expected, params string[] args)
+        public void BadArgumentsExitCode(int expected, params string[] args)
         {
             Assert.Equal(expected, RunProgram(args));
         }
 
         [Fact]
-        public async Task Controller_StartsInOrder_StopsAtFail_StopsStartedInReverse()
+        public async Task ControllerStartsInOrderStopsAtFailStopsStartedInReverse()
         {
             var log = new List<string>();
             var builder = new ContainerBuilder();

@@ -44,7 +44,7 @@ namespace Tests.P004
                 .Invoke(null, new object[] { args });
 
         [Fact]
-        public void Info_PrintsStorageSettingsAndEachTimelineWithItsActivities_AndFailsOnAWrongPassword()
+        public void InfoPrintsStorageSettingsAndEachTimelineWithItsActivitiesAndFailsOnAWrongPassword()
         {
             var output = new StringWriter();
             var error = new StringWriter();
@@ -69,7 +69,7 @@ namespace Tests.P004
         }
 
         [Fact]
-        public void AssertPassword_OpensOnlyWithTheDatabasePassword_AndNotAMissingFile()
+        public void AssertPasswordOpensOnlyWithTheDatabasePasswordAndNotAMissingFile()
         {
             new SourceDatabaseReader(source, "secret").AssertPassword(CancellationToken.None);
 
@@ -81,7 +81,7 @@ namespace Tests.P004
         }
 
         [Fact]
-        public void GetActivities_GivesEachActivityItsOwnTags_WhateverOrderTheTagRowsAreStoredIn()
+        public void GetActivitiesGivesEachActivityItsOwnTagsWhateverOrderTheTagRowsAreStoredIn()
         {
             // Timeline 3: activity 8 starts last; 6 and 7 start together. Tag rows are stored out of order.
             Execute(@"INSERT INTO [Timeline] VALUES (3, 'ManicTime/Tags', 'More tags', 3, NULL, NULL, NULL, 0, NULL);
