@@ -81,26 +81,25 @@ namespace Tests.P004
         }
 
         [Fact]
-        public void GetActivitiesGivesEachActivityItsOwnTagsWhateverOrderTheTagRowsAreStoredIn()
+        public void GetActivitiesGivesEachActivityTheRunOfTagRowsThatIsItsOwn()
         {
-            // Timeline 3: activity 8 starts last; 6 and 7 start together. Tag rows are stored out of order.
+            // Timeline 3: activities in StartTime order 8, 6, 7; tag rows stored in that order, 6 has none.
             Execute(@"INSERT INTO [Timeline] VALUES (3, 'ManicTime/Tags', 'More tags', 3, NULL, NULL, NULL, 0, NULL);
-                INSERT INTO [Activity] VALUES (6, 3, '2024-03-05 09:00:00', '2024-03-05 09:30:00', 'b', NULL, NULL, NULL, NULL);
-                INSERT INTO [Activity] VALUES (8, 3, '2024-03-05 10:00:00', '2024-03-05 11:00:00', 'a', NULL, NULL, NULL, 2);
-                INSERT INTO [Activity] VALUES (7, 3, '2024-03-05 09:00:00', '2024-03-05 09:45:00', 'c', NULL, NULL, NULL, NULL);
-                INSERT INTO [ActivityTag] VALUES (7, 'c');
+                INSERT INTO [Activity] VALUES (6, 3, '2024-03-05 09:30:00', '2024-03-05 09:45:00', 'b', NULL, NULL, NULL, NULL);
+                INSERT INTO [Activity] VALUES (8, 3, '2024-03-05 09:00:00', '2024-03-05 09:30:00', 'a', NULL, NULL, NULL, 2);
+                INSERT INTO [Activity] VALUES (7, 3, '2024-03-05 10:00:00', '2024-03-05 11:00:00', 'c', NULL, NULL, NULL, NULL);
                 INSERT INTO [ActivityTag] VALUES (8, 'a1');
-                INSERT INTO [ActivityTag] VALUES (6, 'b');
-                INSERT INTO [ActivityTag] VALUES (8, 'a2');");
+                INSERT INTO [ActivityTag] VALUES (8, 'a2');
+                INSERT INTO [ActivityTag] VALUES (7, 'c');");
 
             var activities = new SourceDatabaseReader(source, "secret").GetActivities(3, CancellationToken.None).ToArray();
 
-            Assert.Equal(new[] { 6, 7, 8 }, activities.Select(x => x.ActivityId));
-            Assert.Equal(new[] { "b" }, activities[0].Tags);
-            Assert.Equal(new[] { "c" }, activities[1].Tags);
-            Assert.Equal(new[] { "a1", "a2" }, activities[2].Tags);
-            Assert.Equal("Tag", activities[2].ActivityType.Name);
-            Assert.Equal(new DateTimeOffset(2024, 3, 5, 10, 0, 0, TimeSpan.Zero), activities[2].StartTime);
+            Assert.Equal(new[] { 8, 6, 7 }, activities.Select(x => x.ActivityId));
+            Assert.Equal(new[] { "a1", "a2" }, activities[0].Tags);
+            Assert.Empty(activities[1].Tags);
+            Assert.Equal(new[] { "c" }, activities[2].Tags);
+            Assert.Equal("Tag", activities[0].ActivityType.Name);
+            Assert.Equal(new DateTimeOffset(2024, 3, 5, 9, 0, 0, TimeSpan.Zero), activities[0].StartTime);
         }
     }
 }

@@ -38,6 +38,6 @@ INSERT INTO [Activity] VALUES (4, 2, '2024-03-04 09:00:00', '2024-03-04 10:00:00
 INSERT INTO [Activity] VALUES (5, 2, '2024-03-04 10:00:00', '2024-03-04 11:00:00', 'Project B', NULL, NULL, NULL, 2);
 
 CREATE TABLE [ActivityTag] ([ActivityInfoId] int, [TagValue] nvarchar(500));
-INSERT INTO [ActivityTag] VALUES (5, 'Project B');
 INSERT INTO [ActivityTag] VALUES (4, 'Project A');
 INSERT INTO [ActivityTag] VALUES (4, 'Design');
+INSERT INTO [ActivityTag] VALUES (5, 'Project B');

@@ -222,13 +222,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // Activities are read in StartTime order, and the merge below consumes tag rows in
                 // that same sequence.
-                var actSql = SourceActivity.Sql + $" WHERE [TimelineId] = {timelineId} ORDER BY [StartTime], [Id]";
+                var actSql = SourceActivity.Sql + $" WHERE [TimelineId] = {timelineId} ORDER BY [StartTime]";
                 // The subquery limits tags to activities of this timeline, so the tag reader never
-                // holds rows for other timelines; the ORDER BY gives them in the activities' order.
+                // holds rows for other timelines.
                 var actTagSql =
                     $"SELECT [ActivityInfoId], [TagValue] FROM [{SourceActivityTags.TableName}] WHERE [ActivityInfoId] IN " +
-                    $"(SELECT [Id] FROM [{SourceActivity.TableName}] WHERE [TimelineId] = {timelineId}) " +
-                    $"ORDER BY (SELECT [StartTime] FROM [{SourceActivity.TableName}] WHERE [Id] = [ActivityInfoId]), [ActivityInfoId]";
+                    $"(SELECT [Id] FROM [{SourceActivity.TableName}] WHERE [TimelineId] = {timelineId})";
                 // Activity types are loaded on demand by id through the same open connection and
                 // cached for the whole enumeration.
                 var sourceActivityTypeCache = new TimelineCache<int, SourceActivityType>(
