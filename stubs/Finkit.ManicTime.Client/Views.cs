@@ -19,9 +19,8 @@ namespace Finkit.ManicTime.Client.Common.Presentation
 
 namespace Finkit.ManicTime.Client.Common.PurchaseModel
 {
-    /// <summary>The host's purchase state. The stand-in answers unpaid; the plug-ins import the namespace and ask nothing.</summary>
+    /// <summary>The host's purchase state; the plug-ins import the namespace and ask nothing.</summary>
     public static class PurchaseState
     {
-        public static bool IsPaid => false;
     }
 }
