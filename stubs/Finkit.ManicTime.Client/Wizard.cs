@@ -22,7 +22,6 @@ namespace Finkit.ManicTime.Client.Views
 
     public enum MessageButtons
     {
-        Ok,
         Cancel
     }
 
