@@ -76,8 +76,5 @@ namespace Google.Apis.Calendar.v3.Data
             get => DateTimeRaw == null ? (DateTimeOffset?)null : DateTimeOffset.Parse(DateTimeRaw, CultureInfo.InvariantCulture);
             set => DateTimeRaw = value?.ToString("yyyy-MM-dd'T'HH:mm:ssK", CultureInfo.InvariantCulture);
         }
-
-        [JsonProperty("timeZone")]
-        public virtual string TimeZone { get; set; }
     }
 }
