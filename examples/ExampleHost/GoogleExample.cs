@@ -1,16 +1,5 @@
-using System;
-using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
-using System.Linq;
-using System.Threading;
 using ClientPlugins.Timelines.GoogleCalendar;
-using Finkit.ManicTime.Client;
-using Finkit.ManicTime.Client.Views.DayView;
-using Finkit.ManicTime.Common;
-using Finkit.ManicTime.Plugins.Activities;
-using Finkit.ManicTime.Plugins.Timelines;
-using Finkit.ManicTime.Shared.ObjectBuilding;
 using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 
 namespace ExampleHost
@@ -26,50 +15,12 @@ namespace ExampleHost
     {
         public static int Run(string[] args)
         {
-            var timelineTypeRegistry = new TimelineTypeRegistry();
-            var sourceTypeRegistry = new SourceTypeRegistry();
-            var translator = new Translator();
-            var pluginContext = new PluginContext("ClientPlugins.Timelines.GoogleCalendar", Path.GetFullPath(args[0]), Path.GetFullPath(args[0]));
-            var container = new ServiceContainer(translator, timelineTypeRegistry, sourceTypeRegistry, pluginContext);
-            Program.BuildPlugin(typeof(GoogleCalendarLoaderPlugin), container, translator, timelineTypeRegistry, sourceTypeRegistry, pluginContext);
+            var host = new CalendarHost(typeof(GoogleCalendarLoaderPlugin), new PluginContext("ClientPlugins.Timelines.GoogleCalendar", Path.GetFullPath(args[0]), Path.GetFullPath(args[0])));
 
-            var timeline = (GoogleCalendarTimeline)timelineTypeRegistry.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, GoogleCalendarLoaderPlugin.TimelineTypeName);
+            var timeline = (GoogleCalendarTimeline)host.Timelines.CreateTimeline(GoogleCalendarLoaderPlugin.TimelineTypeName, GoogleCalendarLoaderPlugin.TimelineTypeName);
             timeline.CredentialKey = args[1];
             timeline.CalendarsToShow = args[2].Split(',');
-            var first = DateTime.ParseExact(args[3], "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            var last = args.Length > 4 ? DateTime.ParseExact(args[4], "yyyy-MM-dd", CultureInfo.InvariantCulture) : first;
-
-            Console.WriteLine("day view " + args[3] + ":");
-            var done = new ManualResetEventSlim();
-            sourceTypeRegistry.GetDayViewLoader(GoogleCalendarLoaderPlugin.SourceTypeName).BeginLoad(
-                new Dictionary<Timeline, object> { { timeline, null } }, first, first.AddDays(1), (results, error) =>
-                {
-                    if (error != null)
-                        Console.WriteLine("  error: " + error.Message);
-                    else
-                        Print(results[timeline].Activities);
-                    done.Set();
-                });
-            done.Wait();
-
-            Console.WriteLine("fetch " + args[3] + " to " + last.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + ":");
-            try
-            {
-                Print(sourceTypeRegistry.GetActivityFetcher(GoogleCalendarLoaderPlugin.SourceTypeName)
-                    .Enumerate(timeline, (int)first.ToOADate(), (int)last.ToOADate(), null, false));
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("  error: " + e.Message);
-                return 1;
-            }
-            return 0;
-        }
-
-        private static void Print(IEnumerable<Activity> activities)
-        {
-            foreach (var activity in activities)
-                Console.WriteLine($"  {activity.StartDate:yyyy-MM-dd HH:mm}-{activity.EndDate:HH:mm}  [{activity.Group.DisplayName} #{activity.Group.Color:x6}] {activity.Title}  '{activity.Notes}'");
+            return host.PrintDayViewAndFetch(GoogleCalendarLoaderPlugin.SourceTypeName, timeline, args[3], args.Length > 4 ? args[4] : null);
         }
     }
 }
