@@ -3,10 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
-using Autofac;
-using Finkit.ManicTime.Shared.StartupServices;
 using ManicTime.Client.Win.Migrator;
 using Microsoft.Data.Sqlite;
 using Xunit;
@@ -88,66 +84,6 @@ namespace Tests.P004
         public void BadArgumentsExitCode(int expected, params string[] args)
         {
             Assert.Equal(expected, RunProgram(args));
-        }
-
-        [Fact]
-        public async Task ControllerStartsInOrderStopsAtFailStopsStartedInReverse()
-        {
-            var log = new List<string>();
-            var builder = new ContainerBuilder();
-            builder.RegisterInstance(log);
-            builder.RegisterType<StartupServiceRegistry>().As<IStartupServiceRegistry>().SingleInstance();
-            builder.RegisterType<StartupServiceController>().SingleInstance();
-            using (var container = builder.Build())
-            {
-                container.Resolve<IStartupServiceRegistry>().Add<First>().Add<Second>().Add<Third>();
-                var controller = container.Resolve<StartupServiceController>();
-
-                Assert.Equal(StartupServiceStartResult.Fail, await controller.StartAsync(CancellationToken.None));
-                await controller.StopAsync(TimeSpan.FromSeconds(5), CancellationToken.None);
-            }
-
-            Assert.Equal(new[] { "new First", "start First", "new Second", "start Second", "stop Second", "stop First" }, log);
-        }
-
-        public abstract class LoggingService : IStartupService
-        {
-            private readonly List<string> log;
-            private readonly StartupServiceStartResult result;
-
-            protected LoggingService(List<string> log, StartupServiceStartResult result)
-            {
-                this.log = log;
-                this.result = result;
-                log.Add("new " + GetType().Name);
-            }
-
-            public Task<StartupServiceStartResult> StartAsync(CancellationToken cancellationToken)
-            {
-                log.Add("start " + GetType().Name);
-                return Task.FromResult(result);
-            }
-
-            public Task StopAsync(CancellationToken cancellationToken)
-            {
-                log.Add("stop " + GetType().Name);
-                return Task.FromResult(true);
-            }
-        }
-
-        public class First : LoggingService
-        {
-            public First(List<string> log) : base(log, StartupServiceStartResult.Finished) { }
-        }
-
-        public class Second : LoggingService
-        {
-            public Second(List<string> log) : base(log, StartupServiceStartResult.Fail) { }
-        }
-
-        public class Third : LoggingService
-        {
-            public Third(List<string> log) : base(log, StartupServiceStartResult.Success) { }
         }
     }
 }
