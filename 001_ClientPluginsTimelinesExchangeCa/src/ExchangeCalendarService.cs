@@ -32,7 +32,19 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 MaxEntriesReturnedSpecified = true
             };
 
-            return service.GetCalendarItems(request);
+            // The client is closed once the items are read, or aborted when the call fails, so no
+            // channel stays open between the periodic updates.
+            try
+            {
+                var items = service.GetCalendarItems(request);
+                service.Close();
+                return items;
+            }
+            catch
+            {
+                service.Abort();
+                throw;
+            }
         }
     }
 }

@@ -139,7 +139,8 @@ namespace Plugins.CustomTitle
                 OnChanged();
                 return;
             }
-            if (!args.OldFullPath.Equals(filePath, StringComparison.OrdinalIgnoreCase))
+            // The file itself was renamed away, or another file was renamed onto its path.
+            if (!args.OldFullPath.Equals(filePath, StringComparison.OrdinalIgnoreCase) && !args.FullPath.Equals(filePath, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }

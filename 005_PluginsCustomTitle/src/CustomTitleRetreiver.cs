@@ -66,6 +66,7 @@ namespace Plugins.CustomTitle
         private TitleRule[] Rules { get { return this.rules = this.rules ?? GetRules(this.CommonRulesFilePath).Union(GetRules(this.LocalRulesFilePath)).ToArray(); } }
         private TitleRule[] rules;
         private CustomTitleFileWatcher watcher;
+        private CustomTitleFileWatcher localWatcher;
 
         private readonly object locker = new object();
         public CustomTitleRetreiver(string commonRulesDir, string localRulesDir)
@@ -178,9 +179,9 @@ namespace Plugins.CustomTitle
         }
 
         /// <summary>
-        /// Any earlier watcher is released before a new one is made, so only one subscription
-        /// exists at a time. Failures are only logged, which leaves rules loaded but never
-        /// reloaded.
+        /// Any earlier watchers are released before new ones are made for the common and the local
+        /// file, so only one subscription per file exists at a time. Failures are only logged,
+        /// which leaves rules loaded but never reloaded.
         /// </summary>
         private void SetWatcher()
         {
@@ -190,6 +191,9 @@ namespace Plugins.CustomTitle
                 this.watcher = new CustomTitleFileWatcher(this.CommonRulesFilePath);
                 this.watcher.Changed += new EventHandler(watcher_Changed);
                 this.watcher.Start();
+                this.localWatcher = new CustomTitleFileWatcher(this.LocalRulesFilePath);
+                this.localWatcher.Changed += new EventHandler(watcher_Changed);
+                this.localWatcher.Start();
             }
             catch (Exception e)
             {
@@ -205,6 +209,12 @@ namespace Plugins.CustomTitle
                 this.watcher.Changed -= new EventHandler(this.watcher_Changed);
                 this.watcher.Stop();
                 this.watcher = null;
+            }
+            if (this.localWatcher != null)
+            {
+                this.localWatcher.Changed -= new EventHandler(this.watcher_Changed);
+                this.localWatcher.Stop();
+                this.localWatcher = null;
             }
         }
         /// <summary>

@@ -55,6 +55,15 @@ namespace Finkit.ManicTime.Client.Exchange365WebService
                 }).ToArray();
         }
 
+        /// <summary>There is no channel to close or abort here.</summary>
+        public void Close()
+        {
+        }
+
+        public void Abort()
+        {
+        }
+
         private class Store
         {
             [JsonProperty("mailboxes")]

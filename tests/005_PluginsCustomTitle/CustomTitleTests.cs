@@ -112,6 +112,15 @@ namespace Tests.P005
             while (Get(retreiver, "calc", "sum") == null && watch.Elapsed < TimeSpan.FromSeconds(15))
                 Thread.Sleep(200);
             Assert.Equal("sum", Get(retreiver, "calc", "sum")?.Path);
+
+            // An editor that saves to a temporary file and renames it onto the rules file.
+            var saved = Path.Combine(folder, "common", "saved.tmp");
+            Write(saved, "vim, (.+)");
+            File.Replace(saved, CommonFile, null);
+            watch.Restart();
+            while (Get(retreiver, "vim", "x.c") == null && watch.Elapsed < TimeSpan.FromSeconds(15))
+                Thread.Sleep(200);
+            Assert.Equal("x.c", Get(retreiver, "vim", "x.c")?.Path);
         }
     }
 }
