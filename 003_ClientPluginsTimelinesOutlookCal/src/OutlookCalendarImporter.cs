@@ -68,10 +68,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 {
                 }
 
-                // Only appointments lying wholly inside the window pass this filter. The dates are
+                // Only appointments that overlap the window pass this filter. The dates are
                 // formatted month-first with literal slashes, e.g. 03/07/2024 14:05:00, whatever
                 // the current culture is.
-                var dateFilter = string.Format("[EndDate] <= \"{0}\" AND [StartDate] >= \"{1}\"", to.ToString(@"MM\/dd\/yyyy HH:mm:ss"), from.ToString(@"MM\/dd\/yyyy HH:mm:ss"));
+                var dateFilter = string.Format("[StartDate] <= \"{0}\" AND [EndDate] >= \"{1}\"", to.ToString(@"MM\/dd\/yyyy HH:mm:ss"), from.ToString(@"MM\/dd\/yyyy HH:mm:ss"));
 
                 foreach (var outlookCalendar in outlookCalendars)
                 {
@@ -103,14 +103,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     {
                         var startDate = (DateTime)InvokeMember(appointments, "Start", BindingFlags.GetProperty, null);
                         var endDate = (DateTime)InvokeMember(appointments, "End", BindingFlags.GetProperty, null);
-                        var isRecurring = (bool)InvokeMember(appointments, "IsRecurring", BindingFlags.GetProperty, null);
 
-                        // A non-recurring item is kept only if it overlaps the window and has a
-                        // positive length; zero-length or inverted items are dropped.
-                        var isInRange = !isRecurring && startDate <= to && endDate >= from && startDate < endDate;
-                        // Recurring items skip the overlap test and are kept whenever they start
-                        // on or before the day of the window start.
-                        if (isInRange || (isRecurring && startDate.Date <= from.Date))
+                        // An item, or an occurrence of a recurring one, is kept only if it overlaps
+                        // the window and has a positive length; zero-length or inverted items are dropped.
+                        var isInRange = startDate <= to && endDate >= from && startDate < endDate;
+                        if (isInRange)
                         {
                             var subject = Convert.ToString(InvokeMember(appointments, "Subject", BindingFlags.GetProperty, null));
                             var location = Convert.ToString(InvokeMember(appointments, "Location", BindingFlags.GetProperty, null));
@@ -146,21 +143,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             }
 
                             evnt.Notes = body;
-                            // A recurring item is stretched across the whole requested window
-                            // instead of using its own times.
-                            if (isRecurring)
-                            {
-                                evnt.StartDate = from;
-                                evnt.EndDate = to;
-                                evnt.PartiallyVisible = false;
-                            }
-                            else
-                            {
-                                // Clamped to the window: an item from 08:00 to 12:00 with a window
-                                // from 09:00 to 17:00 becomes 09:00 to 12:00.
-                                evnt.StartDate = (from > startDate ? from : startDate);
-                                evnt.EndDate = (to < endDate ? to : endDate);
-                            }
+                            // Clamped to the window: an item from 08:00 to 12:00 with a window
+                            // from 09:00 to 17:00 becomes 09:00 to 12:00.
+                            evnt.StartDate = (from > startDate ? from : startDate);
+                            evnt.EndDate = (to < endDate ? to : endDate);
                             events.Add(evnt);
                         }
 
@@ -169,6 +155,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                         Release(appointments);
                         appointments = InvokeMember(tmpAppointments, "GetNext", BindingFlags.InvokeMethod, null);
                     }
+                    Release(tmpAppointments);
                     Release(calendarItems);
                     Release(folder);
                 }

@@ -132,7 +132,7 @@ namespace Outlook
             items = (descending ? items.OrderByDescending(key) : items.OrderBy(key)).ToList();
         }
 
-        /// <summary>The items that meet every condition of a filter such as [End] &lt;= "12/15/2026 00:00:00" AND [Start] &gt;= "12/14/2026 00:00:00".</summary>
+        /// <summary>The items that meet every condition of a filter such as [StartDate] &lt;= "12/15/2026 00:00:00" AND [EndDate] &gt;= "12/14/2026 00:00:00".</summary>
         public Items Restrict(string filter)
         {
             var result = items;

@@ -31,6 +31,9 @@ namespace Tests.P003
       { ""entryId"": ""a2"", ""start"": ""2026-12-14T10:00:00"", ""end"": ""2026-12-14T11:00:00"", ""subject"": ""Review"", ""categories"": ""Customer, Other"" },
       { ""entryId"": ""a3"", ""start"": ""2026-12-14T15:00:00"", ""end"": ""2026-12-14T15:15:00"", ""subject"": ""standup"", ""categories"": ""Unknown"" },
       { ""entryId"": ""a4"", ""start"": ""2026-12-15T14:00:00"", ""end"": ""2026-12-15T15:00:00"", ""subject"": ""Planning"" },
+      { ""entryId"": ""n1"", ""start"": ""2026-12-16T23:00:00"", ""end"": ""2026-12-17T00:30:00"", ""subject"": ""Night"" },
+      { ""entryId"": ""r1"", ""start"": ""2026-12-17T16:00:00"", ""end"": ""2026-12-17T16:30:00"", ""subject"": ""Daily"", ""isRecurring"": true },
+      { ""entryId"": ""r2"", ""start"": ""2026-12-18T16:00:00"", ""end"": ""2026-12-18T16:30:00"", ""subject"": ""Daily"", ""isRecurring"": true },
       { ""entryId"": ""a5"", ""start"": ""2026-12-20T09:00:00"", ""end"": ""2026-12-20T10:00:00"", ""subject"": ""Later"" } ],
       ""folders"": [ { ""name"": ""Team"", ""entryId"": ""C2"", ""defaultItemType"": 1, ""appointments"": [
         { ""entryId"": ""b1"", ""start"": ""2026-12-14T12:00:00"", ""end"": ""2026-12-14T13:00:00"", ""subject"": ""Lunch"" } ] } ] } ] } ] }";
@@ -125,6 +128,16 @@ namespace Tests.P003
             Assert.Equal(new[] { "cal C1", "Customer", "cal C1" }, activities.Select(a => a.Group.DisplayName));
             Assert.Equal(5, activities[0].Group.Color);
             Assert.Equal(OutlookGroups.MapOutlookColorToColor(7), activities[1].Group.Color);
+        }
+
+        [Fact]
+        public void ImportKeepsItemsOverlappingTheWindowClippedAndOccurrencesAtTheirOwnTimes()
+        {
+            var timeline = Timeline("C1");
+            var activities = OutlookCalendarImporter.GetEvents(timeline.OutlookCalendars, false,
+                () => timelines.Create<Group>(timeline), () => timelines.Create<Activity>(timeline), Day.AddDays(3), Day.AddDays(5));
+            Assert.Equal(new[] { "n1 17 00:00-17 00:30", "r1 17 16:00-17 16:30", "r2 18 16:00-18 16:30" },
+                activities.Select(a => a.EntityId + a.StartDate.ToString(" dd HH:mm") + a.EndDate.ToString("-dd HH:mm")));
         }
 
         [Fact]

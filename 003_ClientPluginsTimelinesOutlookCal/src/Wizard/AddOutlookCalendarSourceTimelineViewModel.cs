@@ -240,13 +240,12 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             return Task.Run(() => Application.Current.Dispatcher.Invoke<bool>(ValidateAndSaveTimeline));
         }
 
-        private int GetCalendarColor(string name)
+        private int GetCalendarColor(string id)
         {
             if (State.Timeline != null)
             {
-                // Colors are matched by calendar name, so renaming a folder loses its saved color.
-                // SingleOrDefault throws if two saved calendars share a name.
-                var calendar = ((OutlookCalendarTimeline)State.Timeline).OutlookCalendars.SingleOrDefault(c => c.Name == name);
+                // Colors are matched by folder id, so two calendars with the same name keep their own.
+                var calendar = ((OutlookCalendarTimeline)State.Timeline).OutlookCalendars.SingleOrDefault(c => c.OutlookCalendarId == id);
                 if (calendar != null)
                 {
                     return calendar.Color;
@@ -367,7 +366,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
             var calendar = new OutlookCalendar();
             calendar.OutlookCalendarId = item.OutlookCalendarFolder.Id;
             calendar.Name = item.OutlookCalendarFolder.Name;
-            calendar.Color = GetCalendarColor(item.OutlookCalendarFolder.Name);
+            calendar.Color = GetCalendarColor(item.OutlookCalendarFolder.Id);
             return calendar;
         }
     }
