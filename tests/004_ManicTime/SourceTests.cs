@@ -81,25 +81,39 @@ namespace Tests.P004
         }
 
         [Fact]
-        public void GetActivitiesGivesEachActivityTheRunOfTagRowsThatIsItsOwn()
+        public void GetActivitiesGivesEachActivityItsOwnTagsWhateverOrderTheTagRowsAreStoredIn()
         {
-            // Timeline 3: activities in StartTime order 8, 6, 7; tag rows stored in that order, 6 has none.
+            // Timeline 3: activities in StartTime order 8, 6, then 7 and 9 together; 6 has no tags.
             Execute(@"INSERT INTO [Timeline] VALUES (3, 'ManicTime/Tags', 'More tags', 3, NULL, NULL, NULL, 0, NULL);
+                INSERT INTO [Activity] VALUES (9, 3, '2024-03-05 10:00:00', '2024-03-05 10:30:00', 'd', NULL, NULL, NULL, NULL);
                 INSERT INTO [Activity] VALUES (6, 3, '2024-03-05 09:30:00', '2024-03-05 09:45:00', 'b', NULL, NULL, NULL, NULL);
                 INSERT INTO [Activity] VALUES (8, 3, '2024-03-05 09:00:00', '2024-03-05 09:30:00', 'a', NULL, NULL, NULL, 2);
                 INSERT INTO [Activity] VALUES (7, 3, '2024-03-05 10:00:00', '2024-03-05 11:00:00', 'c', NULL, NULL, NULL, NULL);
+                INSERT INTO [ActivityTag] VALUES (9, 'd');
                 INSERT INTO [ActivityTag] VALUES (8, 'a1');
-                INSERT INTO [ActivityTag] VALUES (8, 'a2');
-                INSERT INTO [ActivityTag] VALUES (7, 'c');");
+                INSERT INTO [ActivityTag] VALUES (7, 'c');
+                INSERT INTO [ActivityTag] VALUES (8, 'a2');");
 
             var activities = new SourceDatabaseReader(source, "secret").GetActivities(3, CancellationToken.None).ToArray();
 
-            Assert.Equal(new[] { 8, 6, 7 }, activities.Select(x => x.ActivityId));
+            Assert.Equal(new[] { 8, 6, 7, 9 }, activities.Select(x => x.ActivityId));
             Assert.Equal(new[] { "a1", "a2" }, activities[0].Tags);
             Assert.Empty(activities[1].Tags);
             Assert.Equal(new[] { "c" }, activities[2].Tags);
+            Assert.Equal(new[] { "d" }, activities[3].Tags);
             Assert.Equal("Tag", activities[0].ActivityType.Name);
             Assert.Equal(new DateTimeOffset(2024, 3, 5, 9, 0, 0, TimeSpan.Zero), activities[0].StartTime);
+        }
+
+        [Fact]
+        public void GetSourceTimelineSharesReadsTheShareRows()
+        {
+            Execute(@"CREATE TABLE [TimelineShare] ([ServerSyncGuid] nvarchar(40), [DocumentGuid] nvarchar(40), [Id] int, [Username] nvarchar(100), [Password] nvarchar(100));
+                INSERT INTO [TimelineShare] VALUES ('s1', 'd1', 1, 'alex', NULL);");
+
+            var share = Assert.Single(new SourceDatabaseReader(source, "secret").GetSourceTimelineShares(CancellationToken.None));
+
+            Assert.Equal(("s1", "d1", 1, "alex", (string)null), (share.ServerSyncGuid, share.DocumentGuid, share.Id, share.User, share.Pass));
         }
     }
 }

@@ -75,11 +75,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
                 string queryString = @"
                                                select SampleTagHeaps.tag_heap_id,FileItemList.fileitemlist as list ,TagHeapTagId.tagheaplist,lasttime_utc from SampleTagHeaps
-                                               left join (select * from (SELECT Samples.sample_block_id,MIN(Samples.id) OVER(PARTITION BY Samples.sample_block_id) AS first_id FROM Samples) Samples where id = first_id) Samples on SampleTagHeaps.sample_block_id = Samples.sample_block_id
+                                               left join (select * from (SELECT Samples.id, Samples.sample_block_id,MIN(Samples.id) OVER(PARTITION BY Samples.sample_block_id) AS first_id FROM Samples) Samples where id = first_id) Samples on SampleTagHeaps.sample_block_id = Samples.sample_block_id
                                                left join
                                                (
                                                select FileItemJoints.tag_heap_id, 
-                                               '[' +STUFF((SELECT ' ' + FileItems.separated_path_and_name_indexes FROM FileItemJoints left join FileItems on FileItems.id = FileItemJoints.file_item_id WHERE (FileItemJoints.tag_heap_id = FileItemJoints.tag_heap_id) for XML PATH('')),1,1,'')++']'AS fileitemlist
+                                               '[' +STUFF((SELECT ' ' + FileItems.separated_path_and_name_indexes FROM FileItemJoints J left join FileItems on FileItems.id = J.file_item_id WHERE (J.tag_heap_id = FileItemJoints.tag_heap_id) for XML PATH('')),1,1,'')++']'AS fileitemlist
                                                from FileItemJoints
                                                group by FileItemJoints.tag_heap_id
                                                )FileItemList on FileItemList.tag_heap_id = SampleTagHeaps.tag_heap_id
@@ -87,13 +87,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                                                left join 
                                                (
                                                select ContainedTags.tag_heap_id, 
-                                               '['+STUFF((SELECT ' , ' + Tags.tagpath FROM ContainedTags left join Tags on Tags.id = ContainedTags.tag_id WHERE(ContainedTags.tag_heap_id = ContainedTags.tag_heap_id)
+                                               '['+STUFF((SELECT ' , ' + Tags.tagpath FROM ContainedTags C left join Tags on Tags.id = C.tag_id WHERE(C.tag_heap_id = ContainedTags.tag_heap_id)
                                                for XML PATH('')),1,1,'')+']'
                                                tagheaplist 
                                                from ContainedTags
                                                group by ContainedTags.tag_heap_id
                                                )TagHeapTagId on TagHeapTagId.tag_heap_id = SampleTagHeaps.tag_heap_id
-                                   where TagHeapTagId.tagheaplist in (" + string.Join(", ", groupIds) + ")";
+                                   where SampleTagHeaps.tag_heap_id in (" + string.Join(", ", groupIds) + ")";
 
                 // Checked again after the lookup query, which may take a while, before the main
                 // query starts.

@@ -92,7 +92,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 cancellationToken.ThrowIfCancellationRequested();
                 using (var db = this.OpenSqlCe(cancellationToken))
                 {
-                    var sql = "select ServerSyncGuid, DocumentGuid, Id, Username, Password";
+                    var sql = "select ServerSyncGuid, DocumentGuid, Id, Username, Password from TimelineShare";
                     foreach (var row in db.ExecuteReader(sql))
                     {
                         yield return new SourceTimelineShare

@@ -63,7 +63,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // reader.
             if (MigrateTimelinesCommand.ImportTimelinesAndFoldersFromJsonFile != null)
             {
-                var container = new ContainerBuilder()
+                using var container = new ContainerBuilder()
                     .RegisterTimelineAndFolderReaders()
                     .Build();
                 var exportReader = container.Resolve<ISourceTimelineAndFolderReader>();
@@ -88,7 +88,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // used to filter them.
             if (MigrateTimelinesCommand.ImportTimelinesAndFoldersFromJsonFile != null)
             {
-                var container = new ContainerBuilder()
+                using var container = new ContainerBuilder()
                     .RegisterTimelineAndFolderReaders()
                     .Build();
                 var exportReader = container.Resolve<ISourceTimelineAndFolderReader>();
@@ -140,7 +140,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // applied.
             if (MigrateGroupsCommand.ImportGroupsJsonFile != null)
             {
-                var container = new ContainerBuilder()
+                using var container = new ContainerBuilder()
                     .RegisterTimelineAndFolderReaders()
                     .Build();
                 var exportReader = container.Resolve<ISourceTimelineAndFolderReader>();
@@ -222,12 +222,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             {
                 // Activities are read in StartTime order, and the merge below consumes tag rows in
                 // that same sequence.
-                var actSql = SourceActivity.Sql + $" WHERE [TimelineId] = {timelineId} ORDER BY [StartTime]";
-                // The subquery limits tags to activities of this timeline, so the tag reader never
-                // holds rows for other timelines.
+                var actSql = SourceActivity.Sql + $" WHERE [TimelineId] = {timelineId} ORDER BY [StartTime], [Id]";
+                // The join limits tags to activities of this timeline, so the tag reader never holds
+                // rows for other timelines, and gives them in the activities' order.
                 var actTagSql =
-                    $"SELECT [ActivityInfoId], [TagValue] FROM [{SourceActivityTags.TableName}] WHERE [ActivityInfoId] IN " +
-                    $"(SELECT [Id] FROM [{SourceActivity.TableName}] WHERE [TimelineId] = {timelineId})";
+                    $"SELECT t.[ActivityInfoId], t.[TagValue] FROM [{SourceActivityTags.TableName}] t JOIN [{SourceActivity.TableName}] a " +
+                    $"ON a.[Id] = t.[ActivityInfoId] WHERE a.[TimelineId] = {timelineId} ORDER BY a.[StartTime], a.[Id]";
                 // Activity types are loaded on demand by id through the same open connection and
                 // cached for the whole enumeration.
                 var sourceActivityTypeCache = new TimelineCache<int, SourceActivityType>(
