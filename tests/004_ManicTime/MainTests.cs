@@ -52,8 +52,10 @@ namespace Tests.P004
                 command.ExecuteNonQuery();
             }
 
+            // The source stays open for writing elsewhere, as the tracker holds it; the copy only reads it.
             // The migration service itself is built from hidden values: the run stops there, exit 1.
-            Assert.Equal(1, RunProgram("migrate", "-d", databases, "-w", work));
+            using (new FileStream(source, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+                Assert.Equal(1, RunProgram("migrate", "-d", databases, "-w", work));
 
             var copy = Assert.Single(Directory.GetFiles(work, "ManicTime_*.sdf.tmp"));
             Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(copy));
