@@ -188,7 +188,7 @@ internal partial class MigrationStartupService : IStartupService
     private static string ToDisplayString(object value)
     {
         // Keys are lower-cased with invariant culture so lookups do not depend on case or on the
-        // current culture.
-        return Convert.ToString(value).ToLowerInvariant();
+        // current culture. A group list's id array is joined as its key string is joined above.
+        return (value is int[] ids ? string.Join(ResourceStrings.GetString(26684), ids) : Convert.ToString(value)).ToLowerInvariant();
     }
 }

@@ -64,7 +64,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
         {
             // A null value throws rather than producing SQL text.
             if (time.HasValue == false) throw new InvalidOperationException("Cannot get sql date string from null.");
-            return string.Format(CultureInfo.InvariantCulture, "CONVERT(datetime, '{0}', 126)", time);
+            return string.Format(CultureInfo.InvariantCulture, "CONVERT(datetime, '{0:yyyy-MM-ddTHH:mm:ss.fff}', 126)", time);
         }
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace ManicTime.Client.Win.Migrator.Infrastructure
         public static string ToSqlString(this DateTimeOffset? time)
         {
             if (time.HasValue == false) throw new InvalidOperationException("Cannot get sql date string from null.");
-            return string.Format(CultureInfo.InvariantCulture, "CONVERT(datetime, '{0}', 126)", time);
+            return string.Format(CultureInfo.InvariantCulture, "CONVERT(datetime, '{0:yyyy-MM-ddTHH:mm:ss.fff}', 126)", time);
         }
 
         /// <summary>

@@ -333,7 +333,15 @@ FROM [dbo].[TagSourceInstanceDocument_Cache]
                 cancellationToken.ThrowIfCancellationRequested();
 
                 var connection = new SqlCeConnection(connectionString);
-                connection.OpenAndWait();
+                try
+                {
+                    connection.OpenAndWait();
+                }
+                catch
+                {
+                    connection.Dispose();
+                    throw;
+                }
                 Connection = connection;
 
                 return connection;
