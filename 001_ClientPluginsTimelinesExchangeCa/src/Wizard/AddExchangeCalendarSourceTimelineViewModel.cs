@@ -95,9 +95,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             }
         }
 
-        public AddExchangeCalendarSourceTimelineViewModel(IPasswordEncryptor iPasswordEncryptor, ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory)
+        public AddExchangeCalendarSourceTimelineViewModel(IPasswordEncryptor passwordEncryptor, ITimelineFactory timelineFactory, ITimelineEntityFactory timelineEntityFactory)
         {
-            this.passwordEncryptor = iPasswordEncryptor;
+            this.passwordEncryptor = passwordEncryptor;
             this.timelineFactory = timelineFactory;
             this.timelineEntityFactory = timelineEntityFactory;
             this.DisplayName = Resources.ManicTime_Plugin_ExchangeCalendar_Name;
