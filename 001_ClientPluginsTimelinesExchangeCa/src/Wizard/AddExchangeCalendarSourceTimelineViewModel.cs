@@ -131,7 +131,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             {
                 // Empty or non-integer input is silently replaced by "10" rather than failing
                 // validation.
-                if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out var interval)) this.UpdateInterval = "10";
+                if (string.IsNullOrEmpty(this.UpdateInterval) || !int.TryParse(this.UpdateInterval, out _)) this.UpdateInterval = "10";
                 if (this.IsValid) return true;
                 // Shows the connection status area only when validation fails, and moving on is
                 // refused.
