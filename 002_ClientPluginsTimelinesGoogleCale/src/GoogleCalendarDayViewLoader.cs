@@ -38,7 +38,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
               // error.
               onLoadComplete(new[]
               {
-                (Timeline) timeline
+                timeline
               }.ToDictionary(v => v, v => new DayViewLoadResult(_googleCalendarImporter.GetEvents(((GoogleCalendarTimeline)v).CredentialKey, () => _timelineEntityFactory.Create<Group>(timeline), () => _timelineEntityFactory.Create<Activity>(timeline), ((GoogleCalendarTimeline)v).CalendarsToShow, fromLocalTime, toLocalTime), new Folder[0], null)), null);
             }
             catch (Exception e)
@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
               // exception.
               onLoadComplete(new[]
               {
-                (Timeline) timeline
+                timeline
               }.ToDictionary(v => v, v => (DayViewLoadResult) null), e);
             }
         }

@@ -10,7 +10,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     public override ValidationResult Validate(object value, CultureInfo cultureInfo)
     {
       // Null counts as empty, and whitespace-only input is trimmed away, so both fail validation.
-      return ((value != null ? value : (object) string.Empty)).ToString().Trim().Length > 0 ? new ValidationResult(true, (object) null) : new ValidationResult(false, "Value is required.");
+      return (value != null ? value : string.Empty).ToString().Trim().Length > 0 ? new ValidationResult(true, null) : new ValidationResult(false, "Value is required.");
     }
   }
 }
