@@ -26,18 +26,18 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         /// Retrieves calendar events between <paramref name="from"/> and <paramref name="to"/> date.
         /// GroupId and ActivityId must have not been set. It is the responsibility of the caller.
         /// </summary>
-        /// <param name="timelineKey">Timeline key this data is imported to.</param>
+        /// <param name="credentialKey">Key under which the Google sign-in is stored.</param>
         /// <param name="createGroup">Used to create new calendar groups. The calendar group must not contain activities.</param>
         /// <param name="createActivity">Used to create new calendar activities.</param>
         /// <param name="calendarIds">Calendar ids of the calendars that need to be imported.</param>
         /// <param name="from">Start date.</param>
         /// <param name="to">End date.</param>
         /// <returns>Calendar activities.</returns>
-        public Activity[] GetEvents(string timelineKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
+        public Activity[] GetEvents(string credentialKey, Func<Group> createGroup, Func<Activity> createActivity, string[] calendarIds, DateTime from, DateTime to)
         {
             // One activity per non-all-day event that overlaps the range, across all requested
             // calendars; empty calendarIds or no matching events give an empty array.
-            return this.googleCalendarService.GetCalendarGroups(timelineKey, from, to, calendarIds)
+            return this.googleCalendarService.GetCalendarGroups(credentialKey, from, to, calendarIds)
                 .SelectMany(calendarGroup => ConvertToActivities(createGroup, createActivity, from, to, calendarGroup)).ToArray();
         }
 
