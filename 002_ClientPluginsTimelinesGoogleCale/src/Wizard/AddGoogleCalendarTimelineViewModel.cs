@@ -117,8 +117,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		/// <param name="taskToken">Task cancellation token.</param>
 		private async Task<bool> FetchCredentialAsync(CancellationToken taskToken)
 		{
-			var userCredential = await this.googleCalendarService.FetchCredentialAsync(this.credentialKey, taskToken);
-			this.credential = userCredential;
+			this.credential = await this.googleCalendarService.FetchCredentialAsync(this.credentialKey, taskToken);
 			return this.credential != null;
 		}
 
