@@ -334,11 +334,11 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 					// Preselects the calendars that are already synced. Ids that are not in the
 					// fetched list are skipped.
 					this.CalendarList.Each(
-						google =>
+						calendar =>
 						{
-							if (timeline.CalendarsToShow.Contains(google.CalendarId))
+							if (timeline.CalendarsToShow.Contains(calendar.CalendarId))
 							{
-								google.Selected = true;
+								calendar.Selected = true;
 							}
 						});
 				}
