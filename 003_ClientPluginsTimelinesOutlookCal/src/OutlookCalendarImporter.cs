@@ -95,29 +95,29 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // occurrences to be expanded in the result.
                     InvokeMember(calendarItems, "Sort", BindingFlags.InvokeMethod, "[Start]", false);
                     InvokeMember(calendarItems, "IncludeRecurrences", BindingFlags.SetProperty, true);
-                    var tmpAppointments = InvokeMember(calendarItems, "Restrict", BindingFlags.InvokeMethod, dateFilter);
+                    var appointments = InvokeMember(calendarItems, "Restrict", BindingFlags.InvokeMethod, dateFilter);
 
-                    var appointments = InvokeMember(tmpAppointments, "GetFirst", BindingFlags.InvokeMethod, null);
+                    var appointment = InvokeMember(appointments, "GetFirst", BindingFlags.InvokeMethod, null);
                     var subjectGroups = new Dictionary<string, Group>();
-                    while (appointments != null)
+                    while (appointment != null)
                     {
-                        var startDate = (DateTime)InvokeMember(appointments, "Start", BindingFlags.GetProperty, null);
-                        var endDate = (DateTime)InvokeMember(appointments, "End", BindingFlags.GetProperty, null);
+                        var startDate = (DateTime)InvokeMember(appointment, "Start", BindingFlags.GetProperty, null);
+                        var endDate = (DateTime)InvokeMember(appointment, "End", BindingFlags.GetProperty, null);
 
                         // An item, or an occurrence of a recurring one, is kept only if it overlaps
                         // the window and has a positive length; zero-length or inverted items are dropped.
                         var isInRange = startDate <= to && endDate >= from && startDate < endDate;
                         if (isInRange)
                         {
-                            var subject = Convert.ToString(InvokeMember(appointments, "Subject", BindingFlags.GetProperty, null));
-                            var location = Convert.ToString(InvokeMember(appointments, "Location", BindingFlags.GetProperty, null));
-                            var itemId = Convert.ToString(InvokeMember(appointments, "EntryID", BindingFlags.GetProperty, null));
-                            var body = Convert.ToString(InvokeMember(appointments, "Body", BindingFlags.GetProperty, null));
+                            var subject = Convert.ToString(InvokeMember(appointment, "Subject", BindingFlags.GetProperty, null));
+                            var location = Convert.ToString(InvokeMember(appointment, "Location", BindingFlags.GetProperty, null));
+                            var itemId = Convert.ToString(InvokeMember(appointment, "EntryID", BindingFlags.GetProperty, null));
+                            var body = Convert.ToString(InvokeMember(appointment, "Body", BindingFlags.GetProperty, null));
 
                             var evnt = getNewActivity();
                             evnt.EntityId = itemId;
                             evnt.Title = subject + (string.IsNullOrEmpty(location) ? "" : " (" + location + ")");
-                            var appointmentCategory = Convert.ToString(InvokeMember(appointments, "Categories", BindingFlags.GetProperty, null));
+                            var appointmentCategory = Convert.ToString(InvokeMember(appointment, "Categories", BindingFlags.GetProperty, null));
 
                             if (useCategories)
                             {
@@ -152,10 +152,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                         // Released before GetNext so only one item's COM reference is held at a
                         // time.
-                        Release(appointments);
-                        appointments = InvokeMember(tmpAppointments, "GetNext", BindingFlags.InvokeMethod, null);
+                        Release(appointment);
+                        appointment = InvokeMember(appointments, "GetNext", BindingFlags.InvokeMethod, null);
                     }
-                    Release(tmpAppointments);
+                    Release(appointments);
                     Release(calendarItems);
                     Release(folder);
                 }
