@@ -125,21 +125,20 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             }
                             else
                             {
-                                var cat = subject;
                                 // Subjects are matched ignoring case, so "Standup" and "standup"
                                 // share one group, named after whichever appears first.
-                                if (!subjectGroups.ContainsKey(cat.ToLower()))
+                                if (!subjectGroups.ContainsKey(subject.ToLower()))
                                 {
                                     var newGroup = getNewGroup();
-                                    newGroup.DisplayName = cat;
+                                    newGroup.DisplayName = subject;
                                     newGroup.DisplayKey = newGroup.DisplayName;
                                     // The color is derived from the subject's hash, so the same
                                     // subject gets the same color within one run.
-                                    newGroup.Color = cat.GetHashCode();
-                                    newGroup.EntityId = cat;
-                                    subjectGroups[cat.ToLower()] = newGroup;
+                                    newGroup.Color = subject.GetHashCode();
+                                    newGroup.EntityId = subject;
+                                    subjectGroups[subject.ToLower()] = newGroup;
                                 }
-                                evnt.Group = subjectGroups[cat.ToLower()];
+                                evnt.Group = subjectGroups[subject.ToLower()];
                             }
 
                             evnt.Notes = body;
