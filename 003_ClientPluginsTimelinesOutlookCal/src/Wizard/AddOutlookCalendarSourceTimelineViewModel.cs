@@ -220,9 +220,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
 
                 // The stored TimeSpan is shown in whole seconds, the same unit that SaveTimeline
                 // parses.
-                var ts = State.Timeline.UpdateInterval;
-                var s = ts.TotalSeconds;
-                UpdateInterval = s.ToString();
+                UpdateInterval = State.Timeline.UpdateInterval.TotalSeconds.ToString();
                 // The cast assumes this page only edits Outlook calendar timelines.
                 UseCategories = ((OutlookCalendarTimeline)State.Timeline).UseCategories;
             }
