@@ -57,7 +57,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                 new SourceType(TimelineTypeName, () => this.translator.Translate(TimelineDisplayName), 4)
                     .WithHelpTopic(WebTopics.HelpAddOutlookTimeline)
                     .WithRibbonToolTipFile("OutlookRibbonToolTipInfo.html")
-                    .WithAddSourceTimelineHelpTitle(() => translator.Translate("" + TimelineDisplayName)));
+                    .WithAddSourceTimelineHelpTitle(() => translator.Translate(TimelineDisplayName)));
             sourceTypeRegistry.RegisterActivityFetcher(TimelineTypeName, objectBuilder.Build<OutlookCalendarActivityFetcher>());
         }
     }
