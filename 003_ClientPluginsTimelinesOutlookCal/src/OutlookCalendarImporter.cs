@@ -173,7 +173,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         }
 
         /// <summary>
-        /// Always starts or attaches through CreateInstance, unlike GetEvents, and returns every
+        /// Always starts or attaches through CreateObject, unlike GetEvents, and returns every
         /// folder whose default item type is appointments.
         /// </summary>
         public static List<OutlookCalendarFolder> GetAllCalendarFolders()

@@ -356,7 +356,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         }
 
         /// <summary>
-        /// EntryId and Name are copied from the folder. The color is taken from the saved calendar
+        /// Id and Name are copied from the folder. The color is taken from the saved calendar
         /// when there is one.
         /// </summary>
         private OutlookCalendar CreateCalendar(OutlookCalendarModelItem item)
