@@ -117,11 +117,11 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                             var evnt = getNewActivity();
                             evnt.EntityId = itemId;
                             evnt.Title = subject + (string.IsNullOrEmpty(location) ? "" : " (" + location + ")");
-                            var appointmentCategory = Convert.ToString(InvokeMember(appointment, "Categories", BindingFlags.GetProperty, null));
+                            var appointmentCategories = Convert.ToString(InvokeMember(appointment, "Categories", BindingFlags.GetProperty, null));
 
                             if (useCategories)
                             {
-                                evnt.Group = outlookGroups.GetGroup(appointmentCategory);
+                                evnt.Group = outlookGroups.GetGroup(appointmentCategories);
                             }
                             else
                             {
