@@ -21,9 +21,9 @@ namespace Plugins.CustomTitle
         {
             public string RuleName { get; set; }
             public string Pattern { get; set; }
-            public string Title { get; set; }
-            public string Category { get; set; }
-            public string Tag { get; set; }
+            public string PathReplacement { get; set; }
+            public string TitlePattern { get; set; }
+            public string TitleReplacement { get; set; }
         }
 
         /// <summary>
@@ -92,9 +92,9 @@ namespace Plugins.CustomTitle
                         // With a replacement, the path is the whole DocumentPath with every match
                         // replaced, and a rule with no match is skipped. Without one, the path is
                         // the first capture group that is non-empty after trimming.
-                        if (rule.Title != null)
+                        if (rule.PathReplacement != null)
                         {
-                            if (!TryGetReplacedString(application.DocumentPath, rule.Pattern, rule.Title, out matchedDocumentPath))
+                            if (!TryGetReplacedString(application.DocumentPath, rule.Pattern, rule.PathReplacement, out matchedDocumentPath))
                             {
                                 continue;
                             }
@@ -115,16 +115,16 @@ namespace Plugins.CustomTitle
                         // With no title fields, the title equals the path. A title pattern that
                         // fails to match leaves the title empty without skipping the rule, but a
                         // title replacement with no match skips it.
-                        if (rule.Category != null)
+                        if (rule.TitlePattern != null)
                         {
-                            if (rule.Tag != null)
+                            if (rule.TitleReplacement != null)
                             {
-                                if (!TryGetReplacedString(application.DocumentPath, rule.Category, rule.Tag, out replacedTitle))
+                                if (!TryGetReplacedString(application.DocumentPath, rule.TitlePattern, rule.TitleReplacement, out replacedTitle))
                                     continue;
                             }
                             else
                             {
-                                var match = Regex.Match(application.DocumentPath, rule.Category);
+                                var match = Regex.Match(application.DocumentPath, rule.TitlePattern);
                                 if (match.Success && match.Groups.Count >= 2)
                                 {
                                     for (int i = 1; i < match.Groups.Count; i++)
@@ -255,9 +255,9 @@ namespace Plugins.CustomTitle
                         {
                             RuleName = item[0].Trim(),
                             Pattern = item[1].Trim(),
-                            Title = GetItemOrNull(item, 2),
-                            Category = GetItemOrNull(item, 3),
-                            Tag = GetItemOrNull(item, 4)
+                            PathReplacement = GetItemOrNull(item, 2),
+                            TitlePattern = GetItemOrNull(item, 3),
+                            TitleReplacement = GetItemOrNull(item, 4)
                         }).ToArray();
             }
             catch (Exception e)
