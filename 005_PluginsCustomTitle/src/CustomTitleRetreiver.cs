@@ -237,17 +237,17 @@ namespace Plugins.CustomTitle
         {
             try
             {
-                string error = "";
+                string rulesText = "";
                 ProcessExtensions.Run(delegate
                 {
                     if (File.Exists(rulesPath))
                     {
-                        error = FileEncryption.UnprotectFile(rulesPath, EncoderHelper.Password);
+                        rulesText = FileEncryption.UnprotectFile(rulesPath, EncoderHelper.Password);
                     }
                 });
                 // Lines are split on Environment.NewLine only, so a file with bare '\n' line
                 // endings comes through as one line.
-                string[] rules = error.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                string[] rules = rulesText.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
                 return (from rule in rules
                         where !rule.StartsWith("#") && rule.IndexOfAny(new[] { ',' }) > 0
                         select rule.Split(',') into item
