@@ -47,27 +47,18 @@ namespace Plugins.CustomTitle
                     // The filter matches the file name at every depth below the grandparent, so
                     // HandleChanged must still compare the full path.
                     watcher = new FileSystemWatcher(parentDirectoryPath, fileName);
-                    FileSystemWatcher fileSystemWatcher = watcher;
-                    fileSystemWatcher.Changed += HandleChanged;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.Created += HandleChanged;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.Renamed += HandleRenamed;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.Deleted += HandleChanged;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.IncludeSubdirectories = true;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.EnableRaisingEvents = true;
+                    watcher.Changed += HandleChanged;
+                    watcher.Created += HandleChanged;
+                    watcher.Renamed += HandleRenamed;
+                    watcher.Deleted += HandleChanged;
+                    watcher.IncludeSubdirectories = true;
+                    watcher.EnableRaisingEvents = true;
                     // Without a filter this watcher reports renames of any entry, which is how a
                     // rename of the file's folder reaches HandleRenamed.
                     watcherPrevious = new FileSystemWatcher(parentDirectoryPath);
-                    fileSystemWatcher = watcherPrevious;
-                    fileSystemWatcher.Renamed += HandleRenamed;
-                    fileSystemWatcher = watcherPrevious;
-                    fileSystemWatcher.IncludeSubdirectories = true;
-                    fileSystemWatcher = watcherPrevious;
-                    fileSystemWatcher.EnableRaisingEvents = true;
+                    watcherPrevious.Renamed += HandleRenamed;
+                    watcherPrevious.IncludeSubdirectories = true;
+                    watcherPrevious.EnableRaisingEvents = true;
                 }
                 catch (Exception exception)
                 {
@@ -85,22 +76,17 @@ namespace Plugins.CustomTitle
                     // Events are turned off before the handlers are removed and the watcher
                     // disposed, so no event arrives halfway through teardown.
                     watcher.EnableRaisingEvents = false;
-                    FileSystemWatcher fileSystemWatcher = watcher;
-                    fileSystemWatcher.Changed -= HandleChanged;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.Created -= HandleChanged;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.Renamed -= HandleRenamed;
-                    fileSystemWatcher = watcher;
-                    fileSystemWatcher.Deleted -= HandleChanged;
+                    watcher.Changed -= HandleChanged;
+                    watcher.Created -= HandleChanged;
+                    watcher.Renamed -= HandleRenamed;
+                    watcher.Deleted -= HandleChanged;
                     watcher.Dispose();
                     watcher = null;
                 }
                 if (watcherPrevious != null)
                 {
                     watcherPrevious.EnableRaisingEvents = false;
-                    FileSystemWatcher fileSystemWatcher = watcherPrevious;
-                    fileSystemWatcher.Renamed -= HandleRenamed;
+                    watcherPrevious.Renamed -= HandleRenamed;
                     watcherPrevious.Dispose();
                     watcherPrevious = null;
                 }
