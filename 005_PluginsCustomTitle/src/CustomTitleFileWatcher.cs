@@ -16,7 +16,7 @@ namespace Plugins.CustomTitle
         private readonly string parentDirectoryPath;
         private readonly string directoryPath;
         private FileSystemWatcher watcher;
-        private FileSystemWatcher watcherPrevious;
+        private FileSystemWatcher renameWatcher;
 
         // Events
         public event EventHandler Changed;
@@ -55,10 +55,10 @@ namespace Plugins.CustomTitle
                     watcher.EnableRaisingEvents = true;
                     // Without a filter this watcher reports renames of any entry, which is how a
                     // rename of the file's folder reaches HandleRenamed.
-                    watcherPrevious = new FileSystemWatcher(parentDirectoryPath);
-                    watcherPrevious.Renamed += HandleRenamed;
-                    watcherPrevious.IncludeSubdirectories = true;
-                    watcherPrevious.EnableRaisingEvents = true;
+                    renameWatcher = new FileSystemWatcher(parentDirectoryPath);
+                    renameWatcher.Renamed += HandleRenamed;
+                    renameWatcher.IncludeSubdirectories = true;
+                    renameWatcher.EnableRaisingEvents = true;
                 }
                 catch (Exception exception)
                 {
@@ -83,12 +83,12 @@ namespace Plugins.CustomTitle
                     watcher.Dispose();
                     watcher = null;
                 }
-                if (watcherPrevious != null)
+                if (renameWatcher != null)
                 {
-                    watcherPrevious.EnableRaisingEvents = false;
-                    watcherPrevious.Renamed -= HandleRenamed;
-                    watcherPrevious.Dispose();
-                    watcherPrevious = null;
+                    renameWatcher.EnableRaisingEvents = false;
+                    renameWatcher.Renamed -= HandleRenamed;
+                    renameWatcher.Dispose();
+                    renameWatcher = null;
                 }
             }
         }
