@@ -203,8 +203,7 @@ namespace Plugins.CustomTitle
 
         private void DeWatcher()
         {
-            CustomTitleFileWatcher watcher = this.watcher;
-            if (watcher != null)
+            if (this.watcher != null)
             {
                 this.watcher.Changed -= new EventHandler(this.watcher_Changed);
                 this.watcher.Stop();
