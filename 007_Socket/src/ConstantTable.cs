@@ -22,7 +22,7 @@ internal class ConstantTable
 
         private ConstantData()
         {
-            MemoryStream stream = y.ea(typeof(ConstantData).GetTypeInfo().Assembly.GetManifestResourceStream(resourceNameProvider()));
+            MemoryStream stream = HiddenData.Decode(typeof(ConstantData).GetTypeInfo().Assembly.GetManifestResourceStream(resourceNameProvider()));
             Load(stream);
         }
 
@@ -163,7 +163,7 @@ internal class ConstantTable
 
     public static Array LoadArray(byte[] e)
     {
-        using (MemoryStream stream = y.ea(new MemoryStream(e)))
+        using (MemoryStream stream = HiddenData.Decode(new MemoryStream(e)))
         {
             return ConstantData.ReadArray(stream);
         }

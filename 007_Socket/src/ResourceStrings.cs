@@ -16,7 +16,7 @@ internal sealed class ResourceStrings
 
         private StringTable()
         {
-            MemoryStream stream = y.ea(typeof(StringTable).GetTypeInfo().Assembly.GetManifestResourceStream(resourceNameProvider(0)));
+            MemoryStream stream = HiddenData.Decode(typeof(StringTable).GetTypeInfo().Assembly.GetManifestResourceStream(resourceNameProvider(0)));
             long length = stream.Length;
             BinaryReader reader = new BinaryReader(stream);
             entries = new Dictionary<int, string>();

@@ -5,9 +5,9 @@ using System.IO;
 /// The reader of the assembly's hidden tables (ConstantTable, ResourceStrings). The hidden data is
 /// not decoded here, so every read of it stops with NotSupportedException.
 /// </summary>
-internal static class y
+internal static class HiddenData
 {
-    internal static MemoryStream ea(Stream stream)
+    internal static MemoryStream Decode(Stream stream)
     {
         throw new NotSupportedException("The hidden data of this assembly is not decoded here.");
     }
