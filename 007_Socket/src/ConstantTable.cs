@@ -71,9 +71,9 @@ internal class ConstantTable
             }
         }
 
-        internal static Array ReadArray(MemoryStream e)
+        internal static Array ReadArray(MemoryStream stream)
         {
-            BinaryReader reader = new BinaryReader(e);
+            BinaryReader reader = new BinaryReader(stream);
             string typeName = reader.ReadString();
             int count = reader.ReadInt32() ^ 2046588884;
             byte typeCode = reader.ReadByte();
@@ -141,29 +141,29 @@ internal class ConstantTable
         }
     }
 
-    public static int GetInt(int e)
+    public static int GetInt(int index)
     {
-        return ConstantData.Instance.intValues[e];
+        return ConstantData.Instance.intValues[index];
     }
 
-    public static long GetLong(int e)
+    public static long GetLong(int index)
     {
-        return ConstantData.Instance.longValues[e];
+        return ConstantData.Instance.longValues[index];
     }
 
-    public static float GetFloat(int e)
+    public static float GetFloat(int index)
     {
-        return ConstantData.Instance.floatValues[e];
+        return ConstantData.Instance.floatValues[index];
     }
 
-    public static double GetDouble(int e)
+    public static double GetDouble(int index)
     {
-        return ConstantData.Instance.doubleValues[e];
+        return ConstantData.Instance.doubleValues[index];
     }
 
-    public static Array LoadArray(byte[] e)
+    public static Array LoadArray(byte[] data)
     {
-        using (MemoryStream stream = HiddenData.Decode(new MemoryStream(e)))
+        using (MemoryStream stream = HiddenData.Decode(new MemoryStream(data)))
         {
             return ConstantData.ReadArray(stream);
         }

@@ -4,11 +4,11 @@ using System.Reflection;
 
 internal sealed class ResourceStrings
 {
-    private delegate string StringLookupDelegate(int p0);
+    private delegate string ResourceNameProvider(int key);
 
     private sealed class StringTable
     {
-        private static readonly StringLookupDelegate resourceNameProvider = XorTransform;
+        private static readonly ResourceNameProvider resourceNameProvider = XorTransform;
 
         public static readonly StringTable Instance = new StringTable();
 
@@ -26,23 +26,23 @@ internal sealed class ResourceStrings
             }
         }
 
-        public string GetEntry(int e)
+        public string GetEntry(int id)
         {
-            return entries[e];
+            return entries[id];
         }
     }
 
-    public static string GetString(int e)
+    public static string GetString(int id)
     {
-        return StringTable.Instance.GetEntry(e);
+        return StringTable.Instance.GetEntry(id);
     }
 
-    public static string XorTransform(int e)
+    public static string XorTransform(int key)
     {
         char[] chars = "èöòýÖ".ToCharArray();
         for (int i = chars.Length - 1; i >= 0; i--)
         {
-            chars[i] = (char)(chars[i] ^ 158 ^ e);
+            chars[i] = (char)(chars[i] ^ 158 ^ key);
         }
         return new string(chars);
     }
