@@ -106,7 +106,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 			this.ActivityType = activityType;
 		}
 
-		/// <summary>A fixed-list row (SourceDatabaseReader.5.cs): remark as name, list type as text data.</summary>
+		/// <summary>A fixed-list row (SourceDatabaseReader.SourcesAndTagHeaps.cs): remark as name, list type as text data.</summary>
 		public SourceActivity(long id, string listType, string remark, long tagHeapId, string lastTime)
 			: this((int)id, remark, null, (int)tagHeapId, DateTimeOffset.Parse(lastTime), DateTimeOffset.Parse(lastTime), listType)
 		{

@@ -9,7 +9,7 @@ using ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics;
 namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
-    /// The missing halves of the statistics enumerators of SourceDatabaseReader.6.cs, and the
+    /// The missing halves of the statistics enumerators of SourceDatabaseReader.StatisticsEnumerators.cs, and the
     /// helpers their MoveNext calls: open the connection, run the query, convert a value, create
     /// a record and set one of its members.
     /// </summary>

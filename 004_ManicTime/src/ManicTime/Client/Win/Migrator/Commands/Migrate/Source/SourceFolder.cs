@@ -24,7 +24,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public const string SqlSelectFromFolders = "SELECT [Id], [DisplayName], [Color], [Key] FROM [Folder] ";
 
-        /// <summary>A server folder (SourceDatabaseReader.4.cs): a non-numeric id becomes 0.</summary>
+        /// <summary>A server folder (SourceDatabaseReader.ServerGroups.cs): a non-numeric id becomes 0.</summary>
         public SourceFolder(string folderId, string displayName, int color, string key)
             : this(int.TryParse(folderId, out var id) ? id : 0, displayName, color, key)
         {

@@ -54,13 +54,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         public const string Sql = "SELECT [Id], [DisplayName], [Color], [Icon16], [Icon32], [FolderId], [TextData], [Key], [DeleteWhenNotUsed], [SkipColor] FROM [Group] ";
 
-        /// <summary>A group known by its name only (SourceDatabaseReader.5.cs).</summary>
+        /// <summary>A group known by its name only (SourceDatabaseReader.SourcesAndTagHeaps.cs).</summary>
         public SourceGroup(string displayName)
             : this(0, displayName, 0, null, null, null, null, displayName, false, false)
         {
         }
 
-        /// <summary>A server group row (SourceDatabaseReader.4.cs): its server values have no counterpart here.</summary>
+        /// <summary>A server group row (SourceDatabaseReader.ServerGroups.cs): its server values have no counterpart here.</summary>
         public SourceGroup(int groupId, string displayName, int serverId, string serverDisplayName, System.DateTime? serverTokenCreated, string serverTokenValue,
             string lastSynchronizationTimestamp, string lastSynchronizationUtcTimestamp, bool initialSynchronizationDone, string whereToSaveActivities)
             : this(groupId, displayName, 0, null, null, null, null, serverDisplayName, false, false)

@@ -31,7 +31,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
 		public const string Sql = "SELECT [Id], [TypeName], [DisplayName], [DisplayOrder], [GenericTypeName], [SourceTypeName], [SourceAddress], [UpdateInterval], [TextData] FROM [Timeline]";
 
-		// The server-side timeline record columns (SourceDatabaseReader.2.cs GetTimelineRecords).
+		// The server-side timeline record columns (SourceDatabaseReader.SettingsAndDocuments.cs GetTimelineRecords).
 		public int Uid { get; set; }
 		public System.DateTime CreatedAt { get; set; }
 		public int? CreatedBy { get; set; }

@@ -30,7 +30,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         /// </summary>
         public ApproveServerTagsType ApproveServerTagsType { get; set; }
 
-        // The server record columns (SourceDatabaseReader.2.cs GetServers).
+        // The server record columns (SourceDatabaseReader.SettingsAndDocuments.cs GetServers).
         public int Uid { get; set; }
         public System.DateTime CreatedAt { get; set; }
         public int User { get; set; }
@@ -43,7 +43,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         public System.DateTime? LastSynchronized { get; set; }
         public bool? HasUnsynchronizedActivities { get; set; }
 
-        // The server sync columns (SourceDatabaseReader.9.cs GetSourceServers).
+        // The server sync columns (SourceDatabaseReader.ServerSync.cs GetSourceServers).
         public string Guid { get; set; }
         public string UserGuid { get; set; }
         public string ApiLevel { get; set; }

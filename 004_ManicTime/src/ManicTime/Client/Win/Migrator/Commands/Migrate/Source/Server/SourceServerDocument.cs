@@ -14,7 +14,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         /// </summary>
         public int ServerId { get; set; }
 
-        // The server document columns (SourceDatabaseReader.2.cs, .9.cs).
+        // The server document columns (SourceDatabaseReader.SettingsAndDocuments.cs, .ServerSync.cs).
         public int Uid { get; set; }
         public int? ServerConnectedId { get; set; }
         public string Data { get; set; }

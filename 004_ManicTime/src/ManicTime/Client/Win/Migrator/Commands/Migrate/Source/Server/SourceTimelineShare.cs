@@ -27,7 +27,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Server
         /// </summary>
         public string UpdateStateKey { get; set; }
 
-        // The share columns (SourceDatabaseReader.2.cs GetTimelineShares, .9.cs GetSourceTimelineShares).
+        // The share columns (SourceDatabaseReader.SettingsAndDocuments.cs GetTimelineShares, .ServerSync.cs GetSourceTimelineShares).
         public int Uid { get => TimelineShareId; set => TimelineShareId = value; }
         public int? Server { get => ServerId; set => ServerId = value ?? 0; }
         public string Unique { get; set; }

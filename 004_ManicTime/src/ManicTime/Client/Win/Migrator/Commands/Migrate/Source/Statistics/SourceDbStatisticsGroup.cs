@@ -19,7 +19,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.Statistics
 
         public const string Sql = "SELECT [StatisticsGroupId], [Name], [DisplayOrder], [StatisticsGroupType], [GraphType], [GroupBy], [UpdatedTimestamp], [TimelineId] FROM [StatisticsGroup]";
 
-        // The statistics log columns (SourceDatabaseReader.7.cs ReadStatistics).
+        // The statistics log columns (SourceDatabaseReader.StatisticsTimesheetsShortcuts.cs ReadStatistics).
         public int TimelineGroup { get; set; }
         public System.DateTime StartTime { get; set; }
         public int Duration { get; set; }

@@ -30,7 +30,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source.TagSource
         /// </summary>
         public int DocumentId { get; set; }
 
-        // The document columns (SourceDatabaseReader.2.cs).
+        // The document columns (SourceDatabaseReader.SettingsAndDocuments.cs).
         public int Uid { get; set; }
         public System.DateTime? LastRefreshTime { get; set; }
         public int? RetrievedLogEntriesCount { get; set; }
