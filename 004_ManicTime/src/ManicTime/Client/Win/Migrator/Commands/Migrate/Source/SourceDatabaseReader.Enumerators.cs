@@ -10,8 +10,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 {
     /// <summary>
     /// The missing halves of the statistics enumerators of SourceDatabaseReader.StatisticsEnumerators.cs, and the
-    /// helpers their MoveNext calls: open the connection, run the query, convert a value, create
-    /// a record and set one of its members.
+    /// nullable-int conversion their MoveNext calls.
     /// </summary>
     public partial class SourceDatabaseReader
     {
@@ -80,9 +79,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             cancelToken.ThrowIfCancellationRequested();
                             scope = DbTransactions.Begin(nameof(SourceStatisticsGroupEnumerator), null);
                             state = -3;
-                            connection = Sentinel487.gnd(owner, cancelToken);
+                            connection = owner.OpenConnection(cancelToken);
                             state = -4;
-                            rows = Sentinel516.gpj(Sentinel515.gph(connection, SourceDbStatisticsGroup.Sql, Array.Empty<KeyValuePair<string, object>>()));
+                            rows = connection.ExecuteQuery(SourceDbStatisticsGroup.Sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
                             state = -5;
                             break;
                         case 1:
@@ -102,9 +101,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         return true;
                     }
 
-                    StatisticsEnumeratorStarter.gwz(this);
-                    StatisticsEnumeratorCloser.gxb(this);
-                    StatisticsEnumeratorDisposer.gxd(this);
+                    CloseRows();
+                    CloseConnection();
+                    DisposeScope();
                     finished = true;
                     return false;
                 }
@@ -149,138 +148,30 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             }
 
             /// <summary>Closes the rows.</summary>
-            private static class StatisticsEnumeratorStarter
+            private void CloseRows()
             {
-                public static void gwz(SourceStatisticsGroupEnumerator e)
-                {
-                    e.state = -4;
-                    e.rows?.Dispose();
-                    e.rows = null;
-                }
+                state = -4;
+                rows?.Dispose();
+                rows = null;
             }
 
             /// <summary>Closes the connection.</summary>
-            private static class StatisticsEnumeratorCloser
+            private void CloseConnection()
             {
-                public static void gxb(SourceStatisticsGroupEnumerator e)
-                {
-                    e.state = -3;
-                    e.connection?.Dispose();
-                    e.connection = null;
-                }
+                state = -3;
+                connection?.Dispose();
+                connection = null;
             }
 
             /// <summary>Ends the scope.</summary>
-            private static class StatisticsEnumeratorDisposer
+            private void DisposeScope()
             {
-                public static void gxd(SourceStatisticsGroupEnumerator e)
-                {
-                    e.state = -1;
-                    e.scope?.Dispose();
-                    e.scope = null;
-                }
+                state = -1;
+                scope?.Dispose();
+                scope = null;
             }
         }
 
-        private static class Sentinel487
-        {
-            public static SqlCeConnection gnd(SourceDatabaseReader reader, CancellationToken cancellationToken) => reader.OpenConnection(cancellationToken);
-        }
-
-        private static class Sentinel515
-        {
-            public static IEnumerable<object[]> gph(SqlCeConnection connection, string sql, KeyValuePair<string, object>[] parameters) =>
-                connection.ExecuteQuery(sql, parameters);
-        }
-
-        private static class Sentinel516
-        {
-            public static IEnumerator<object[]> gpj(IEnumerable<object[]> rows) => rows.GetEnumerator();
-        }
-
-        private static class Sentinel518
-        {
-            public static int gpn(object value) => Convert.ToInt32(value);
-        }
-
-        private static class Sentinel519
-        {
-            public static string gpp(object value, string defaultValue) => value?.ToString() ?? defaultValue;
-        }
-
-        private static class Sentinel549
-        {
-            public static int? grx(object value) => value == null ? (int?)null : Convert.ToInt32(value);
-        }
-
-        private static class Sentinel550
-        {
-            public static bool grz(object value) => Convert.ToBoolean(value);
-        }
-
-        private static class GroupFactory
-        {
-            public static SourceDbGroupStatisticsGroup gvl() => new SourceDbGroupStatisticsGroup();
-        }
-
-        private static class GroupNameWriter
-        {
-            public static void gvn(SourceDbGroupStatisticsGroup group, int value) => group.GroupStatisticsGroupId = value;
-        }
-
-        private static class GroupValueWriter
-        {
-            public static void gvp(SourceDbGroupStatisticsGroup group, int value) => group.GroupStatisticsId = value;
-        }
-
-        private static class GroupDateWriter
-        {
-            public static void gvr(SourceDbGroupStatisticsGroup group, int? value) => group.GroupId = value;
-        }
-
-        private static class GroupTimeWriter
-        {
-            public static void gvt(SourceDbGroupStatisticsGroup group, int? value) => group.FolderId = value;
-        }
-
-        private static class StatisticsFactory
-        {
-            public static SourceDbStatistics gwf() => new SourceDbStatistics();
-        }
-
-        private static class StatisticsNameWriter
-        {
-            public static void gwh(SourceDbStatistics statistics, int value) => statistics.StatisticsId = value;
-        }
-
-        private static class StatisticsValueWriter
-        {
-            public static void gwj(SourceDbStatistics statistics, string value) => statistics.Name = value;
-        }
-
-        private static class StatisticsDateWriter
-        {
-            public static void gwl(SourceDbStatistics statistics, int value) => statistics.Color = value;
-        }
-
-        private static class StatisticsTimeWriter
-        {
-            public static void gwn(SourceDbStatistics statistics, bool value) => statistics.IsVisible = value;
-        }
-
-        private static class StatisticsCountWriter
-        {
-            public static void gwp(SourceDbStatistics statistics, string value) => statistics.StatisticsType = value;
-        }
-
-        private static class StatisticsDurationWriter
-        {
-            public static void gwr(SourceDbStatistics statistics, int value) => statistics.StatisticsGroupId = value;
-        }
-
-        private static class StatisticsTextWriter
-        {
-            public static void gwt(SourceDbStatistics statistics, int? value) => statistics.TimelineId = value;
-        }
+        private static int? ToNullableInt32(object value) => value == null ? (int?)null : Convert.ToInt32(value);
     }
 }

@@ -65,8 +65,6 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         private static class DbTransactions
         {
             public static IDisposable Begin(string name, object state) => Operation.Time(name);
-
-            public static IDisposable duk(string name, object state) => Begin(name, state);
         }
 
         private static class FinkitLog

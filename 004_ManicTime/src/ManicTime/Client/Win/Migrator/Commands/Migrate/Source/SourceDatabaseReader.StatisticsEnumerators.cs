@@ -28,11 +28,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             state = -1;
                             cancelToken.ThrowIfCancellationRequested();
                             var sql = ResourceStrings.GetString(31524);
-                            disposable = DbTransactions.duk(ResourceStrings.GetString(31563), null);
+                            disposable = DbTransactions.Begin(ResourceStrings.GetString(31563), null);
                             state = -3;
-                            connection = Sentinel487.gnd(Reader, cancelToken);
+                            connection = Reader.OpenConnection(cancelToken);
                             state = -4;
-                            rows = Sentinel516.gpj(Sentinel515.gph(connection, sql, Array.Empty<KeyValuePair<string, object>>()));
+                            rows = connection.ExecuteQuery(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
                             state = -5;
                             break;
                         case 1:
@@ -47,11 +47,11 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     {
                         var row = rows.Current;
                         cancelToken.ThrowIfCancellationRequested();
-                        var group = GroupFactory.gvl();
-                        GroupNameWriter.gvn(group, Sentinel518.gpn(row[ConstantTable.GetInt(0)]));
-                        GroupValueWriter.gvp(group, Sentinel518.gpn(row[ConstantTable.GetInt(4)]));
-                        GroupDateWriter.gvr(group, Sentinel549.grx(row[ConstantTable.GetInt(3)]));
-                        GroupTimeWriter.gvt(group, Sentinel549.grx(row[ConstantTable.GetInt(6)]));
+                        var group = new SourceDbGroupStatisticsGroup();
+                        group.GroupStatisticsGroupId = Convert.ToInt32(row[ConstantTable.GetInt(0)]);
+                        group.GroupStatisticsId = Convert.ToInt32(row[ConstantTable.GetInt(4)]);
+                        group.GroupId = ToNullableInt32(row[ConstantTable.GetInt(3)]);
+                        group.FolderId = ToNullableInt32(row[ConstantTable.GetInt(6)]);
                         current = group;
                         state = 1;
                         finished = true;
@@ -233,14 +233,14 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                             state = -1;
                             cancelToken.ThrowIfCancellationRequested();
                             var sql = ResourceStrings.GetString(31705);
-                            scope = DbTransactions.duk(ResourceStrings.GetString(31686), null);
+                            scope = DbTransactions.Begin(ResourceStrings.GetString(31686), null);
                             // Each state value is stored only after its resource has been
                             // assigned. If the next step throws, Dispose releases exactly the
                             // resources opened so far.
                             state = -3;
-                            connection = Sentinel487.gnd(owner, cancelToken);
+                            connection = owner.OpenConnection(cancelToken);
                             state = -4;
-                            rows = Sentinel516.gpj(Sentinel515.gph(connection, sql, Array.Empty<KeyValuePair<string, object>>()));
+                            rows = connection.ExecuteQuery(sql, Array.Empty<KeyValuePair<string, object>>()).GetEnumerator();
                             state = -5;
                             break;
                         // Resuming after a yielded row: step back to the "rows open" state while
@@ -262,17 +262,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         // Cancellation is checked per row as well as at start, so a long read
                         // stops between rows rather than only before the query.
                         cancelToken.ThrowIfCancellationRequested();
-                        var statistics = StatisticsFactory.gwf();
-                        StatisticsNameWriter.gwh(statistics, Sentinel518.gpn(row[ConstantTable.GetInt(0)]));
-                        // Some columns pass through gpp with a null second argument, while others
-                        // use gpn, grz or grx. Keep each column index paired with its converter
+                        var statistics = new SourceDbStatistics();
+                        statistics.StatisticsId = Convert.ToInt32(row[ConstantTable.GetInt(0)]);
+                        // Some columns are read as strings (null stays null), others as int, bool or
+                        // nullable int. Keep each column index paired with its converter
                         // when changing the query.
-                        StatisticsValueWriter.gwj(statistics, Sentinel519.gpp(row[ConstantTable.GetInt(4)], null));
-                        StatisticsDateWriter.gwl(statistics, Sentinel518.gpn(row[ConstantTable.GetInt(3)]));
-                        StatisticsTimeWriter.gwn(statistics, Sentinel550.grz(row[ConstantTable.GetInt(6)]));
-                        StatisticsCountWriter.gwp(statistics, Sentinel519.gpp(row[ConstantTable.GetInt(15)], null));
-                        StatisticsDurationWriter.gwr(statistics, Sentinel518.gpn(row[ConstantTable.GetInt(14)]));
-                        StatisticsTextWriter.gwt(statistics, Sentinel549.grx(row[ConstantTable.GetInt(16)]));
+                        statistics.Name = row[ConstantTable.GetInt(4)]?.ToString();
+                        statistics.Color = Convert.ToInt32(row[ConstantTable.GetInt(3)]);
+                        statistics.IsVisible = Convert.ToBoolean(row[ConstantTable.GetInt(6)]);
+                        statistics.StatisticsType = row[ConstantTable.GetInt(15)]?.ToString();
+                        statistics.StatisticsGroupId = Convert.ToInt32(row[ConstantTable.GetInt(14)]);
+                        statistics.TimelineId = ToNullableInt32(row[ConstantTable.GetInt(16)]);
                         currentStatistics = statistics;
                         state = 1;
                         finished = true;
@@ -430,18 +430,18 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                         {
                             if (currentState == -5 || currentState == 1)
                             {
-                                StatisticsEnumeratorStarter.gwz(this);
+                                CloseRows();
                             }
                         }
                         finally
                         {
-                            StatisticsEnumeratorCloser.gxb(this);
+                            CloseConnection();
                         }
                     }
                 }
                 finally
                 {
-                    StatisticsEnumeratorDisposer.gxd(this);
+                    DisposeScope();
                 }
             }
         }
