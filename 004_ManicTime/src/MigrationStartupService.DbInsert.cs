@@ -19,14 +19,14 @@ using Shared.Storage.Timelines.ChangeLogs;
 internal partial class MigrationStartupService : IStartupService
 {
 	/// <summary>
-	/// Groups queued changes into batches and writes each one inside transaction t. Returns the
+	/// Groups queued changes into batches and writes each one inside the transaction. Returns the
 	/// last batch id used (maxId when nothing was written) and the number of change-log entries
 	/// written.
 	/// </summary>
-	private async Task<Tuple<int, int>> DbInsertAsync(ConcurrentQueue<Change> queue, IDatabaseTransaction t, string guid, int maxId, bool all, int insertRecords, CancellationToken ct)
+	private async Task<Tuple<int, int>> DbInsertAsync(ConcurrentQueue<Change> queue, IDatabaseTransaction transaction, string changeLogKey, int maxId, bool all, int insertRecords, CancellationToken cancellationToken)
 	{
-		var inserted = maxId;
-		var inserted2 = 0;
+		var lastContentId = maxId;
+		var changeLogEntryCount = 0;
 
 		var chunks = new List<Change[]>();
 		// When all is false, items left over below insertRecords stay queued for a later call.
@@ -47,17 +47,17 @@ internal partial class MigrationStartupService : IStartupService
 		foreach (var chunk in insertedChunks)
 		{
 			// Batch ids follow on from maxId, so the first batch written is maxId + 1.
-			await this.targetCoreDatabase.CreateContentRowAsync(t, guid, ++inserted, chunk.chunkData, ct).ConfigureAwait(false);
+			await this.targetCoreDatabase.CreateContentRowAsync(transaction, changeLogKey, ++lastContentId, chunk.chunkData, cancellationToken).ConfigureAwait(false);
 
 			var lastChunk = chunk.chunk.Last();
 			// Each batch's last change is also recorded against that batch's id.
-			await this.targetCoreDatabase.CreateChangeRowAsync(t, guid, lastChunk.RandomSequence.Value, inserted, ct).ConfigureAwait(false);
+			await this.targetCoreDatabase.CreateChangeRowAsync(transaction, changeLogKey, lastChunk.RandomSequence.Value, lastContentId, cancellationToken).ConfigureAwait(false);
 
 			// Counts only the changes that are change-log entries, not every change in the batch.
-			inserted2 += chunk.chunk.Count(x => !TargetCoreDatabase.IsNotChangeLog(x.EntityType));
+			changeLogEntryCount += chunk.chunk.Count(x => !TargetCoreDatabase.IsNotChangeLog(x.EntityType));
 		}
 
-		return Tuple.Create(inserted, inserted2);
+		return Tuple.Create(lastContentId, changeLogEntryCount);
 	}
 
 	internal sealed partial class ComputerUsageContext
