@@ -42,7 +42,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// </summary>
 	private void MigrateSettings(MigrationInfo migrationInfo, ref DynamicSettings settings, CancellationToken cancellationToken) {
 		using (Operation.Time("ReadSettingsServers")) {
-			var result = sourceDatabaseReader.ReadSettingsServers(sourceSnapshotCache, migrationInfo, cancellationToken);
+			var result = sourceDatabaseReader.ReadSettingsServers(settingsTarget, migrationInfo, cancellationToken);
 			var appUsageDefaultCategoryRuleId = result.Item1;
 			var settingsServers = result.Item2;
 			if (settingsServers.Any() == false)

@@ -39,7 +39,7 @@ internal partial class MigrationStartupService : IStartupService
     private readonly Shared.Storage.AppSettings.SettingsDatabase settingsDatabase;
     private readonly TagSourceInstanceDatabase tagSourceInstanceDatabase;
     private readonly TagCombinationListDatabase tagCombinationListDatabase;
-    private readonly ISettingsTarget sourceSnapshotCache;
+    private readonly ISettingsTarget settingsTarget;
     private readonly SourceDatabaseReader sourceDatabaseReader;
     /// <summary>
     /// Upper bound for the progress percentage reported during the copy, which keeps the reported
@@ -64,7 +64,7 @@ internal partial class MigrationStartupService : IStartupService
         Shared.Storage.AppSettings.SettingsDatabase settingsDatabase,
         TagSourceInstanceDatabase tagSourceInstanceDatabase,
         TagCombinationListDatabase tagCombinationListDatabase,
-        ISettingsTarget sourceSnapshotCache)
+        ISettingsTarget settingsTarget)
     {
         this.targetCoreDatabase = targetCoreDatabase;
         this.deviceInfoReader = deviceInfoReader;
@@ -80,7 +80,7 @@ internal partial class MigrationStartupService : IStartupService
         this.settingsDatabase = settingsDatabase;
         this.tagSourceInstanceDatabase = tagSourceInstanceDatabase;
         this.tagCombinationListDatabase = tagCombinationListDatabase;
-        this.sourceSnapshotCache = sourceSnapshotCache;
+        this.settingsTarget = settingsTarget;
 
         // Opens the target database named by a value in the global settings snapshot. This runs
         // during construction, so a failure here stops the service from being created.
