@@ -75,7 +75,7 @@ internal partial class MigrationStartupService : IStartupService
 				await lastActiveTagDatabase.UpdateLastActiveTagControllerAsync(lastActiveTagController, cancellationToken).ConfigureAwait(false);
 			}
 
-			var lastStopwatchTag = ActiveTagLoaderStep.Load(sourceDatabaseReader, cancellationToken);
+			var lastStopwatchTag = ActiveTagStopwatchLoader.Load(sourceDatabaseReader, cancellationToken);
 			if (lastStopwatchTag != null)
 			{
 				await lastActiveTagDatabase.UpdateLastStopwatchTagAsync(lastStopwatchTag, cancellationToken).ConfigureAwait(false);

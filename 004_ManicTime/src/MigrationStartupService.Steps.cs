@@ -327,7 +327,7 @@ internal partial class MigrationStartupService : IStartupService
         }
     }
 
-    private static class ActiveTagLoaderStep
+    private static class ActiveTagStopwatchLoader
     {
         public static LastStopwatchTag Load(SourceDatabaseReader reader, CancellationToken cancellationToken)
         {
