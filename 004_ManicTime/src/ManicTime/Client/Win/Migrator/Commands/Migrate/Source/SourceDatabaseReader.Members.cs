@@ -150,43 +150,43 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         }
 
         /// <summary>Rows of tag heap id and id list ("[1 , 2]") grouped into id to tag ids.</summary>
-        private sealed class FolderSortHelpers
+        private sealed class TagHeapTagIds
         {
-            public static readonly FolderSortHelpers Instance = new FolderSortHelpers();
+            public static readonly TagHeapTagIds Instance = new TagHeapTagIds();
 
-            public KeyValuePair<int, int[]> ReadKey(object[] row) =>
+            public KeyValuePair<int, int[]> ReadRow(object[] row) =>
                 new KeyValuePair<int, int[]>(Convert.ToInt32(row[0]), ParseIds(row[1] as string));
 
-            public int GetKeyPart(KeyValuePair<int, int[]> item) => item.Key;
+            public int GetTagHeapId(KeyValuePair<int, int[]> item) => item.Key;
 
-            public int GetGroupCount(IGrouping<int, KeyValuePair<int, int[]>> group) => group.Key;
+            public int GetGroupTagHeapId(IGrouping<int, KeyValuePair<int, int[]>> group) => group.Key;
 
-            public int[] OrderGroupValues(IGrouping<int, KeyValuePair<int, int[]>> group) =>
+            public int[] GetOrderedTagIds(IGrouping<int, KeyValuePair<int, int[]>> group) =>
                 group.SelectMany(x => x.Value).OrderBy(x => x).ToArray();
 
             public static int[] ParseIds(string list) =>
                 (list ?? string.Empty).Trim('[', ']').Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
         }
 
-        private static class SourceParList
+        private static class TagHeapIds
         {
-            public static int Get(string tagHeapId) => int.Parse(tagHeapId, CultureInfo.InvariantCulture);
+            public static int Parse(string tagHeapId) => int.Parse(tagHeapId, CultureInfo.InvariantCulture);
         }
 
-        private static class TaggingList
+        private static class FileItemLists
         {
-            public static bool Get(string fileItemList) => string.IsNullOrEmpty(fileItemList);
+            public static bool IsEmpty(string fileItemList) => string.IsNullOrEmpty(fileItemList);
         }
 
-        private static class ActivityList
+        private static class TagLists
         {
-            public static int? Get(string tagList) => FolderSortHelpers.ParseIds(tagList).Cast<int?>().FirstOrDefault();
+            public static int? FirstTagId(string tagList) => TagHeapTagIds.ParseIds(tagList).Cast<int?>().FirstOrDefault();
         }
 
-        private static class ParTaggingActivities
+        private static class SelectedTagIds
         {
             public static int[] Get(Dictionary<int, int[]> selectedTagIds, string tagHeapId) =>
-                selectedTagIds.TryGetValue(SourceParList.Get(tagHeapId), out var ids) ? ids : new int[0];
+                selectedTagIds.TryGetValue(TagHeapIds.Parse(tagHeapId), out var ids) ? ids : new int[0];
         }
     }
 

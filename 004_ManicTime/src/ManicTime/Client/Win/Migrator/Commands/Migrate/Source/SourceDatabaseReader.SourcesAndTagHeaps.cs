@@ -20,13 +20,13 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
         /// Lazy iterator: the connection opens on the first MoveNext and is disposed when
         /// enumeration ends or the enumerator is disposed.
         /// </summary>
-        public IEnumerable<SourceGroup> GetSources(CancellationToken cancellationToken, params string[] columnNames)
+        public IEnumerable<SourceGroup> GetSources(CancellationToken cancellationToken, params string[] sourceNames)
         {
             using (SqlCeConnection conn = OpenConnection(cancellationToken))
             {
                 // One parameter per requested name, numbered from zero, e.g. two names give
                 // "@name0" and "@name1", which the IN list below is built from.
-                KeyValuePair<string, object>[] parameters = columnNames
+                KeyValuePair<string, object>[] parameters = sourceNames
                     .Select((x, i) => new KeyValuePair<string, object>("@name" + i, x))
                     .ToArray();
                 // Only the parameter names are placed in the SQL text; the requested names
@@ -48,12 +48,12 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                 }
             }
         }
-        public IEnumerable<SourceGroupList> GetActivites(CancellationToken token, int[] groupIds)
+        public IEnumerable<SourceGroupList> GetTagHeapGroupLists(CancellationToken token, int[] groupIds)
         {
             // Checked before opening the connection so an already cancelled token does no database
             // work.
             token.ThrowIfCancellationRequested();
-            using (FinkitLog.Stopwatch.StartIfVerbose("GetActivites query"))
+            using (FinkitLog.Stopwatch.StartIfVerbose("GetTagHeapGroupLists query"))
             using (SqlCeConnection connection = OpenConnection(token))
             {
                 // Built in full before any row is yielded, so it is ready when each activity list
@@ -69,9 +69,9 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                                                group by CT.tag_heap_id
                                                )TagHeapSelectTagId on TagHeapSelectTagId.tag_heap_id = SampleTagHeaps.tag_heap_id 
                                                where SampleTagHeaps.tag_heap_id in (" + string.Join(", ", groupIds) + ")")
-                        .Select(FolderSortHelpers.Instance.ReadKey)
-                        .GroupBy(FolderSortHelpers.Instance.GetKeyPart)
-                        .ToDictionary(FolderSortHelpers.Instance.GetGroupCount, FolderSortHelpers.Instance.OrderGroupValues);
+                        .Select(TagHeapTagIds.Instance.ReadRow)
+                        .GroupBy(TagHeapTagIds.Instance.GetTagHeapId)
+                        .ToDictionary(TagHeapTagIds.Instance.GetGroupTagHeapId, TagHeapTagIds.Instance.GetOrderedTagIds);
 
                 string queryString = @"
                                                select SampleTagHeaps.tag_heap_id,FileItemList.fileitemlist as list ,TagHeapTagId.tagheaplist,lasttime_utc from SampleTagHeaps
@@ -107,17 +107,17 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
                     // time.
                     yield return
                         new SourceGroupList(
-                        SourceParList.Get((string)groupItemArray[0]),
-                        TaggingList.Get((string)groupItemArray[1]),
-                        ActivityList.Get((string)groupItemArray[2]),
-                        ParTaggingActivities.Get(tagHeapIdToSelectedTagIds, (string)groupItemArray[0])
+                        TagHeapIds.Parse((string)groupItemArray[0]),
+                        FileItemLists.IsEmpty((string)groupItemArray[1]),
+                        TagLists.FirstTagId((string)groupItemArray[2]),
+                        SelectedTagIds.Get(tagHeapIdToSelectedTagIds, (string)groupItemArray[0])
                         );
                 }
 
             }
         }
 
-        public IEnumerable<SourceActivity> GetSoursActivies(CancellationToken token, int groupId)
+        public IEnumerable<SourceActivity> GetFixedListActivities(CancellationToken token, int groupId)
         {
             token.ThrowIfCancellationRequested();
             using (SqlCeConnection conn = OpenConnection(token))
