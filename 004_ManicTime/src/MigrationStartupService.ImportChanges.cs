@@ -137,10 +137,10 @@ internal partial class MigrationStartupService : IStartupService
         var values = CreateGroupListValues(sourceGroupList, groupIds);
         // The group list's key value is its new group ids joined into one string, so two source
         // lists with the same groups in the same order map to one new entity.
-        var groupIdesString = string.Join(ResourceStrings.GetString(26684), values.GetValue<int[]>(schemaType.Entities[EntityTypes.GroupList].KeyPropertyName));
-        if(groupListsByHashCode.ContainsKey(groupIdesString))
+        var groupIdsKey = string.Join(ResourceStrings.GetString(26684), values.GetValue<int[]>(schemaType.Entities[EntityTypes.GroupList].KeyPropertyName));
+        if(groupListsByHashCode.ContainsKey(groupIdsKey))
         {
-            var currentItemId = groupListsByHashCode[groupIdesString];
+            var currentItemId = groupListsByHashCode[groupIdsKey];
             // Removing the list from the pending set makes the next activity with the same list
             // take the mapped path above instead of importing it again.
             groupLists.Remove(sourceGroupList.GroupListId);
@@ -152,7 +152,7 @@ internal partial class MigrationStartupService : IStartupService
         maxId++;
         var change = new Change(randomSequence, EntityTypes.GroupList, maxId, values);
         changes.Add(change);
-        groupListsByHashCode.Add(groupIdesString, change.EntityId);
+        groupListsByHashCode.Add(groupIdsKey, change.EntityId);
         groupLists.Remove(sourceGroupList.GroupListId);
         groupListIds.Add(sourceGroupList.GroupListId, change.EntityId);
         return true;

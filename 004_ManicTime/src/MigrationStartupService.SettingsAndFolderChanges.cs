@@ -62,7 +62,7 @@ internal partial class MigrationStartupService : IStartupService
 		}
 	}
 
-	private Change[] ReadChangeLogs(string primaryKeyHash,
+	private Change[] ReadChangeLogs(string schemaName,
 		ChangeLogSchema primarySchema,
 		Dictionary<int, int> primaryGroupIdMappings,
 		Dictionary<int, int> primaryFolderIdMappings,
@@ -73,7 +73,7 @@ internal partial class MigrationStartupService : IStartupService
 		using (Operation.Time("GetDocumentFoldersFromSourceDatabase")) {
 			// Dispatches on the schema name. Only the document and computer-usage change logs have
 			// groups to import, and every other schema yields an empty array.
-			if (primaryKeyHash == ChangeLogSchemas.Document.Definition.Name) {
+			if (schemaName == ChangeLogSchemas.Document.Definition.Name) {
 				var keys = new[] { DocumentFolderKeys.WebSites, DocumentFolderKeys.Files };
 				var folders = sourceDatabaseReader.GetFolders(keys, cancellationToken).ToDictionary(x => x.FolderId);
 
@@ -92,13 +92,13 @@ internal partial class MigrationStartupService : IStartupService
 				// Iterates in the order of keys, not in dictionary order, so the output groups
 				// keep a fixed order, for example WebSites before Files.
 				foreach (var folder in keys.Select(x => folders.Values.First(f => f.Key == x))) {
-					TryImportFolder(primaryKeyHash, folder.FolderId, primaryGroupIdMappings, folders, dstGroups, ref sequence, ref idAllocFromSequence);
+					TryImportFolder(schemaName, folder.FolderId, primaryGroupIdMappings, folders, dstGroups, ref sequence, ref idAllocFromSequence);
 				}
 
 				return dstGroups.ToArray();
 			}
 
-			if (primaryKeyHash == ChangeLogSchemas.ComputerUsage.Definition.Name) {
+			if (schemaName == ChangeLogSchemas.ComputerUsage.Definition.Name) {
 				var keys = new[] {
 					ComputerUsageKeys.Active,
 					ComputerUsageKeys.Away,
@@ -134,7 +134,7 @@ internal partial class MigrationStartupService : IStartupService
 				}
 
 				foreach (var group in keys.Select(x => groups.Values.First(g => g.Key == x))) {
-					TryImportSingleGroup(primaryKeyHash, primarySchema, group.GroupId,
+					TryImportSingleGroup(schemaName, primarySchema, group.GroupId,
 						primaryGroupIdMappings, primaryFolderIdMappings, primaryFolderKeys,
 						groups, additionalSourceFolders, dstGroups, primaryFolderIdsByKeys,
 						ref sequence, ref idAllocFromSequence);
@@ -151,7 +151,7 @@ internal partial class MigrationStartupService : IStartupService
 	/// The sequence and counter arrive by value. Ref updates inside this method are lost to the
 	/// caller, so ids allocated here do not advance the caller's run.
 	/// </summary>
-	private Change[] ReadFolderChanges(string primaryKeyHash,
+	private Change[] ReadFolderChanges(string schemaName,
 		int groupId,
 		Dictionary<int, int> primaryGroupIdMappings,
 		RandomSequence sequence,
@@ -175,7 +175,7 @@ internal partial class MigrationStartupService : IStartupService
 			var dstGroups = new List<Change>();
 
 			foreach (var folder in folders) {
-				TryImportFolder(primaryKeyHash, folder.FolderId, primaryGroupIdMappings,
+				TryImportFolder(schemaName, folder.FolderId, primaryGroupIdMappings,
 					folders.Where(x => folderIds.Contains(x.FolderId)).ToDictionary(x => x.FolderId),
 					dstGroups, ref sequence, ref idAllocFromSequence);
 			}
