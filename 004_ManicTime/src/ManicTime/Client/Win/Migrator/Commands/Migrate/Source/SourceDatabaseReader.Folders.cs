@@ -15,7 +15,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             // MoveNext, not when the method is called. The connection stays open until enumeration
             // ends or the enumerator is disposed.
             cancellationToken.ThrowIfCancellationRequested();
-            using (var connection = this.CreateOpenedSourceDatabaseConnection(cancellationToken))
+            using (var connection = this.OpenConnection(cancellationToken))
             {
                 foreach (var row in connection.Query(@"SELECT [Id], [Name], [Persistent], [ConnectionString], [Type], [Bitmap] FROM Folder WHERE [Type] = @Type",
                              new KeyValuePair<string, object>("Type", type)))
@@ -42,7 +42,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             var parameters = ids.Select(x => new KeyValuePair<string, object>("p" + index++, x)).ToArray();
             var paramString = string.Join(",", parameters.Select(x => "@" + x.Key));
             var sql = "SELECT [Id], [Name], [Persistent], [ConnectionString], [Type], [Bitmap] FROM Folder WHERE [Id] IN (" + paramString + ")";
-            using (var connection = this.CreateOpenedSourceDatabaseConnection(cancellationToken))
+            using (var connection = this.OpenConnection(cancellationToken))
             {
                 foreach (var row in connection.Query(sql, parameters))
                 {
@@ -66,7 +66,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             var whereClause = types.Length == 0
                 ? string.Empty
                 : $"WHERE [Type] IN ({paramString})";
-            using (var connection = this.CreateOpenedSourceDatabaseConnection(cancellationToken))
+            using (var connection = this.OpenConnection(cancellationToken))
             {
                 // Rows come back in ascending Id order.
                 foreach (var row in connection.Query(

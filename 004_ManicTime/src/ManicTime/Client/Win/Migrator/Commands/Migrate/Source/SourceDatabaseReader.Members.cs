@@ -43,11 +43,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
 
         private SqlCeConnection OpenSourceConnection(CancellationToken cancellationToken) => OpenConnection(cancellationToken);
 
-        private SqlCeConnection CreateOpenedSourceDatabaseConnection(CancellationToken cancellationToken) => OpenConnection(cancellationToken);
-
-        private SqlCeConnection OpenSqlCe(CancellationToken cancellationToken) => OpenConnection(cancellationToken);
-
-        /// <summary>The connection the last OpenConnection opened (.4 queries through it).</summary>
+        /// <summary>The connection the last OpenConnection opened (GetAllGroups in SourceDatabaseReader.ServerGroups.cs queries through it).</summary>
         private SqlCeConnection Connection { get; set; }
 
         private SourceDatabaseReader Database => this;

@@ -26,7 +26,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (CommandFactory.BeginScope(nameof(GetSourceServers), null))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var db = this.OpenSqlCe(cancellationToken))
+                using (var db = this.OpenConnection(cancellationToken))
                 {
                     // Column order must match the row indices read below; Username, Password and
                     // UserGuid may be null, while Guid and ApproveServerTags are read as required.
@@ -62,7 +62,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (CommandFactory.BeginScope(nameof(GetSourceServerDocuments), null))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var db = this.OpenSqlCe(cancellationToken))
+                using (var db = this.OpenConnection(cancellationToken))
                 {
                     var sql = "select Data, Status from ServerSyncDocument";
                     foreach (var row in db.ExecuteReader(sql))
@@ -90,7 +90,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Source
             using (CommandFactory.BeginScope(nameof(GetSourceTimelineShares), null))
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                using (var db = this.OpenSqlCe(cancellationToken))
+                using (var db = this.OpenConnection(cancellationToken))
                 {
                     var sql = "select ServerSyncGuid, DocumentGuid, Id, Username, Password from TimelineShare";
                     foreach (var row in db.ExecuteReader(sql))
