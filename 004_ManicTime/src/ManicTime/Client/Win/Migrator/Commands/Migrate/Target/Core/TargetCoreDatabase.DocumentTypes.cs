@@ -77,7 +77,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
     }
 
     /// <summary>Upsert of a named value in the Sequence table.</summary>
-    public static class PlaceholderScripts
+    public static class SequenceScripts
     {
         public const string UpdateSequence = "UPDATE Sequence SET Value = @value WHERE Name = @name";
         public const string InsertSequence = "INSERT INTO Sequence (Name, Value) VALUES (@name, @value)";

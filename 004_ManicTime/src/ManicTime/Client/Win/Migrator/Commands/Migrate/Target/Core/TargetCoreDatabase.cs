@@ -134,7 +134,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
             // duplicated. Both statements share the caller's transaction.
             var affectedRows = await transaction
                 .ExecuteCommandAsync(
-                    PlaceholderScripts.UpdateSequence,
+                    SequenceScripts.UpdateSequence,
                     new[]
                     {
                         DbQueryParameter.Create("@name", name),
@@ -149,7 +149,7 @@ namespace ManicTime.Client.Win.Migrator.Commands.Migrate.Target.Core
 
             await transaction
                 .ExecuteCommandAsync(
-                    PlaceholderScripts.InsertSequence,
+                    SequenceScripts.InsertSequence,
                     new[]
                     {
                         DbQueryParameter.Create("@name", name),
