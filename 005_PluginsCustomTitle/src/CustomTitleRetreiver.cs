@@ -246,10 +246,10 @@ namespace Plugins.CustomTitle
                 });
                 // Lines are split on Environment.NewLine only, so a file with bare '\n' line
                 // endings comes through as one line.
-                string[] rules = rulesText.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-                return (from rule in rules
-                        where !rule.StartsWith("#") && rule.IndexOfAny(new[] { ',' }) > 0
-                        select rule.Split(',') into item
+                string[] lines = rulesText.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                return (from line in lines
+                        where !line.StartsWith("#") && line.IndexOfAny(new[] { ',' }) > 0
+                        select line.Split(',') into item
                         select new CustomTitleRetreiver.TitleRule
                         {
                             RuleName = item[0].Trim(),
