@@ -272,13 +272,11 @@ namespace Plugins.CustomTitle
         /// </summary>
         internal static string GetItemOrNull(string[] strArray, int pos)
         {
-            var strLength = strArray.Length;
-            if (strLength <= pos)
+            if (strArray.Length <= pos)
             {
                 return null;
             }
-            var tempValue = strArray[pos];
-            string strValue = tempValue?.Trim();
+            string strValue = strArray[pos]?.Trim();
             if ((strValue != null) && strValue.Length > 0) 
                 return strValue;
             
