@@ -127,10 +127,8 @@ internal partial class MigrationStartupService : IStartupService
 		public Dictionary<int, int> VisitedIds;
 		public Dictionary<int, SourceFolder> FoldersById;
 
-		internal bool ContainsProcessedId(int id)
+		internal bool LacksProcessedId(int id)
 		{
-			// Returns true when the id is absent, despite the name. The same inverted meaning
-			// holds for the other Contains and Has members below.
 			return !this.ProcessedIds.ContainsKey(id);
 		}
 
@@ -140,12 +138,12 @@ internal partial class MigrationStartupService : IStartupService
 			this.GroupListsById.Add(groupList.GroupListId, groupList);
 		}
 
-		internal bool HasGroupList(int id)
+		internal bool LacksGroupList(int id)
 		{
 			return !this.GroupListsById.ContainsKey(id);
 		}
 
-		internal bool ContainsSkippedId(int id)
+		internal bool LacksSkippedId(int id)
 		{
 			return !this.SkippedIds.ContainsKey(id);
 		}
@@ -155,12 +153,12 @@ internal partial class MigrationStartupService : IStartupService
 			this.GroupsById.Add(group.GroupId, group);
 		}
 
-		internal bool HasGroup(int id)
+		internal bool LacksGroup(int id)
 		{
 			return !this.GroupsById.ContainsKey(id);
 		}
 
-		internal bool ContainsVisitedId(int id)
+		internal bool LacksVisitedId(int id)
 		{
 			return !this.VisitedIds.ContainsKey(id);
 		}
@@ -170,7 +168,7 @@ internal partial class MigrationStartupService : IStartupService
 			this.FoldersById.Add(folder.FolderId, folder);
 		}
 
-		internal bool HasFolder(int id)
+		internal bool LacksFolder(int id)
 		{
 			return !this.FoldersById.ContainsKey(id);
 		}
